@@ -6,9 +6,6 @@ using NS_KingModUtilities;
 using EntityStates;
 using EntityStates.Toolbot;
 
-using NS_Broly.Achievements;
-using NS_Broly.States;
-using NS_Broly.Arenas;
 
 using R2API;
 using R2API.Utils;
@@ -198,6 +195,7 @@ namespace NS_Broly {
             // Utility
             Register_Skill<GiganticChargeSkill>(utilityFamily, typeof(GiganticChargeSkill), "Gigantic Charge", GiganticChargeSkill.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, 20f, 0f, 1, 6f);
             Register_Skill<BrolyKichargeSkill>(utilityFamily, typeof(BrolyKichargeSkill), "Ki Charge", BrolyKichargeSkill.GetSkillDescription(), BaseAssets.KiChargeSkillIcon, false, 0, 0f, 1, 8f);
+            Register_Skill<EnergyShieldSkill>(utilityFamily, typeof(EnergyShieldSkill), EnergyShieldSkill.SkillName, EnergyShieldSkill.GetSkillDescription(), BaseAssets.UtilitySkillIcon, false, 0f, EnergyShieldSkill.KiPercentCost, 1, 8f);
             
             // Special
             Register_Skill<EraserCannonSkill>(specialFamily, typeof(EraserCannonSkill), "Eraser Cannon", EraserCannonSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, 80f, 0f, 1, 10f);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using R2API.Networking.Interfaces;
 using RoR2;
-using NS_TooManySoundcuts;
 
 namespace NS_Broly
 {

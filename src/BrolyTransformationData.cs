@@ -8,7 +8,6 @@ using UnityEngine.Networking;
 using RoR2;
 using RoR2.UI;
 using RoR2.Skills;
-using NS_Broly.States;
 
 namespace NS_Broly {
     /// <summary>

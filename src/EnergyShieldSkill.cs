@@ -1,7 +1,6 @@
 using EntityStates;
 using R2API;
 using UnityEngine;
-using NS_TooManySoundcuts;
 using NS_KingModUtilities;
 using RoR2;
 

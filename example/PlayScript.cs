@@ -1,0 +1,181 @@
+// The start's play script: one command a line, # starts a comment. Each command is what the game and its player
+// do; the game stand-in prints what happens.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using NS_KingModUtilities;
+using RoR2;
+using RoR2.Projectile;
+using RoR2.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace BrolyExample
+{
+    public class PlayScript
+    {
+        private readonly Dictionary<string, string> m_loadout = new Dictionary<string, string>();
+        private CharacterBody m_player;
+        private SurvivorDef m_survivor;
+
+        public CharacterBody Player => m_player;
+
+        public PlayScript()
+        {
+            RoR2.Run.StartStage();
+            m_survivor = SurvivorCatalog.allSurvivorDefs.LastOrDefault();
+        }
+
+        public void Run(IEnumerable<string> lines)
+        {
+            foreach (string raw in lines)
+            {
+                string line = raw.Split('#')[0].Trim();
+                if (line.Length > 0) Do(line);
+            }
+            if (m_survivor != null) RoR2.Run.EndRun(m_survivor);
+        }
+
+        public void Do(string line)
+        {
+            Debug.Log("> " + line);
+            string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string rest = string.Join(" ", w.Skip(1));
+            switch (w[0])
+            {
+                case "broly": SpawnFighter(Vec(w, 1), w.Length > 4 && w[4] == "ai"); break;
+                case "enemy": SpawnEnemy(w[1], Vec(w, 2)); break;
+                case "loadout": m_loadout[w[1]] = string.Join(" ", w.Skip(2)); ApplyLoadout(); break;
+                case "aim": Input().aimDirection = Vec(w, 1).normalized; break;
+                case "press": SetKey(w[1], true); Wait(Time.fixedDeltaTime); SetKey(w[1], false); break;
+                case "hold": SetKey(w[1], true); break;
+                case "release": SetKey(w[1], false); break;
+                case "transform": m_player.GetComponent<TransformationHandler>().RequestTransformation(TransformationBank.FindLoadedTransformationIndex(rest)); break;
+                case "hit": Hit(Num(w[1]), w.Length > 2 && w[2] == "projectile"); break;
+                case "wait": Wait(Num(w[1])); break;
+                case "status": Status(); break;
+                case "lobby": CharacterSelectController.Open(); Wait(Time.fixedDeltaTime); break;
+                case "ready": RoR2.Run.PlayerReadied(m_player?.gameObject); break;
+                case "die": m_player.healthComponent.Die(); Wait(Time.fixedDeltaTime); break;
+                case "duo": m_player.GetComponent<DuoSkillHandler>().RequestDuoSkill(); break;
+                default: Debug.Log($"unknown command {w[0]}"); break;
+            }
+        }
+
+        private static float Num(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+        private static Vector3 Vec(string[] w, int i) => new Vector3(Num(w[i]), Num(w[i + 1]), Num(w[i + 2]));
+
+        public void Wait(float seconds)
+        {
+            for (int i = 0, n = Math.Max(1, (int)Math.Round(seconds / Time.fixedDeltaTime)); i < n; i++) SceneManager.Step();
+        }
+
+        private void SpawnFighter(Vector3 position, bool ai)
+        {
+            GameObject master = ai ? UnityEngine.Object.Instantiate(MasterCatalog.FindMasterForBody(m_survivor.bodyPrefab)) : new GameObject("PlayerMaster");
+            CharacterMaster cm = master.GetComponent<CharacterMaster>() ?? master.AddComponent<CharacterMaster>();
+            cm.bodyPrefab = m_survivor.bodyPrefab;
+            cm.teamIndex = TeamIndex.Player;
+            cm.isPlayer = !ai;
+            CharacterBody body = cm.SpawnBody(position, Quaternion.identity);
+            if (!ai) m_player = body;
+            ApplyLoadout();
+            Wait(Time.fixedDeltaTime);
+        }
+
+        private void SpawnEnemy(string bodyName, Vector3 position)
+        {
+            var prefab = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterMasters/" + bodyName + "MonsterMaster");
+            if (prefab == null) { Debug.Log($"no monster {bodyName}"); return; }
+            CharacterMaster cm = UnityEngine.Object.Instantiate(prefab).GetComponent<CharacterMaster>();
+            cm.teamIndex = TeamIndex.Monster;
+            cm.SpawnBody(position, Quaternion.identity);
+        }
+
+        private void ApplyLoadout()
+        {
+            if (m_player == null) return;
+            foreach (var pick in m_loadout)
+            {
+                GenericSkill slot = Slot(pick.Key);
+                RoR2.Skills.SkillDef def = slot?.skillFamily.FindSkillDef(pick.Value);
+                if (def == null) { Debug.Log($"no {pick.Key} variant {pick.Value}"); continue; }
+                if (slot.skillDef != def) slot.SetBaseSkill(def);
+            }
+        }
+
+        private GenericSkill Slot(string slotName)
+        {
+            SkillLocator locator = m_player.skillLocator;
+            switch (slotName)
+            {
+                case "primary": return locator.primary;
+                case "secondary": return locator.secondary;
+                case "utility": return locator.utility;
+                case "special": return locator.special;
+                case "ultimate": return m_player.GetComponent<CharacterModSkillsHandler>()?.ultimate;
+                default: return null;
+            }
+        }
+
+        private InputBankTest Input() => m_player.inputBank;
+
+        private void SetKey(string slotName, bool down)
+        {
+            InputBankTest input = Input();
+            switch (slotName)
+            {
+                case "primary": input.skill1.PushState(down); break;
+                case "secondary": input.skill2.PushState(down); break;
+                case "utility": input.skill3.PushState(down); break;
+                case "special": input.skill4.PushState(down); break;
+                case "ultimate": m_player.GetComponent<CharacterModSkillsHandler>().ultimateButton.PushState(down); break;
+            }
+        }
+
+        /// <summary>The nearest enemy hits the fighter; with "projectile" the inflictor is a projectile of its.</summary>
+        private void Hit(float damage, bool projectile)
+        {
+            CharacterBody enemy = Bodies().Where(b => b.teamComponent.teamIndex != m_player.teamComponent.teamIndex)
+                .OrderBy(b => (b.transform.position - m_player.transform.position).sqrMagnitude).FirstOrDefault();
+            GameObject inflictor = enemy?.gameObject;
+            if (projectile)
+            {
+                inflictor = new GameObject("EnemyProjectile");
+                inflictor.AddComponent<ProjectileController>().owner = enemy?.gameObject;
+            }
+            m_player.healthComponent.TakeDamage(new DamageInfo { damage = damage, attacker = enemy?.gameObject, inflictor = inflictor, position = m_player.corePosition });
+            if (projectile) UnityEngine.Object.Destroy(inflictor);
+        }
+
+        private static IEnumerable<CharacterBody> Bodies() => SceneManager.objects.Select(o => o.GetComponent<CharacterBody>()).Where(b => b != null).ToArray();
+
+        public void Status()
+        {
+            foreach (CharacterBody b in Bodies())
+            {
+                var parts = new List<string>
+                {
+                    $"{b.name} ({b.teamComponent.teamIndex}) at {b.transform.position}",
+                    $"health {b.healthComponent.health:0.##}/{b.maxHealth:0.##}",
+                };
+                KiHandler ki = b.GetComponent<KiHandler>();
+                if (ki != null) parts.Add(ki.Describe());
+                parts.Add("buffs [" + string.Join(", ", b.BuffNames) + "]");
+                parts.Add("states " + string.Join(", ", b.GetComponents<EntityStateMachine>().Select(m => $"{m.customName}={m.state}")));
+                Debug.Log("status " + string.Join("; ", parts));
+                if (b != m_player) continue;
+                Debug.Log("status loadout " + string.Join(", ", new[] { "primary", "secondary", "utility", "special", "ultimate" }
+                    .Select(s => $"{s}={Slot(s)?.skillDef?.skillName ?? "none"}")));
+                Debug.Log("status parts " + string.Join(", ", b.GetComponents<MonoBehaviour>().Select(c => c.GetType().Name).Distinct()));
+                CharacterModelSwapBase swap = b.GetComponent<CharacterModelSwapBase>();
+                HurtBoxGroup group = b.hurtBoxGroup;
+                Debug.Log($"status model {swap?.activeModel?.name}, animator {b.GetComponent<CharacterDirection>().modelAnimator?.name}, hurt boxes " +
+                    string.Join(", ", group.hurtBoxes.Select(h => h.name + (h.gameObject.activeInHierarchy ? "" : " (hidden)"))));
+                TransformationHandler forms = b.GetComponent<TransformationHandler>();
+                if (forms != null) Debug.Log($"status forms current {forms.GetCurrentTransformationState()}; valid: {forms.DescribeValidForms()}");
+            }
+        }
+    }
+}

@@ -1,0 +1,117 @@
+// Engine stand-in (UnityEngine): asset bundles, sprites, textures, materials and the Animator.
+// The placeholder bundle is a text file: "sprite NAME", "material NAME", "clip NAME SECONDS", and
+// "prefab NAME" followed by its child objects indented two spaces a level ("NAME [animator] [layer N]").
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Texture : Object { }
+    public class Texture2D : Texture { }
+
+    public class Sprite : Object
+    {
+        public Texture texture { get; internal set; }
+    }
+
+    public class Material : Object { }
+
+    public enum HumanBodyBones { LeftHand = 17, RightHand = 18 }
+
+    public class Animator : Behaviour
+    {
+        /// <summary>Clip lengths of the controller, by clip name.</summary>
+        public Dictionary<string, float> clipLengths = new Dictionary<string, float>();
+        private readonly Dictionary<int, string> m_layerStates = new Dictionary<int, string>();
+        public float speed = 1f;
+
+        public string GetCurrentState(int layer) => m_layerStates.TryGetValue(layer, out string s) ? s : null;
+
+        public void Play(string stateName, int layer = 0) => CrossFadeInFixedTime(stateName, 0f, layer);
+
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = 0)
+        {
+            m_layerStates[layer] = stateName;
+            Debug.Log($"animation {name} layer {layer}: {stateName}");
+        }
+
+        /// <summary>The bone is the child transform named after it.</summary>
+        public Transform GetBoneTransform(HumanBodyBones bone) =>
+            transform.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == bone.ToString());
+    }
+
+    public class AssetBundle : Object
+    {
+        private static readonly List<AssetBundle> s_loaded = new List<AssetBundle>();
+        private readonly Dictionary<string, Object> m_assets = new Dictionary<string, Object>();
+        private string m_text;
+
+        /// <summary>Null when the data is not a bundle, or when a bundle with the same contents is loaded already.</summary>
+        public static AssetBundle LoadFromStream(Stream stream)
+        {
+            if (stream == null) return null;
+            string text = new StreamReader(stream).ReadToEnd();
+            if (s_loaded.Any(b => b.m_text == text))
+            {
+                Debug.LogError("The AssetBundle can't be loaded because another AssetBundle with the same files is already loaded.");
+                return null;
+            }
+            var bundle = new AssetBundle { m_text = text };
+            if (!bundle.Parse(text)) return null;
+            s_loaded.Add(bundle);
+            return bundle;
+        }
+
+        public static void UnloadAllAssetBundles(bool unloadAllObjects) => s_loaded.Clear();
+
+        public T LoadAsset<T>(string assetName) where T : Object =>
+            m_assets.TryGetValue(assetName, out Object o) ? o as T : null;
+
+        public string[] GetAllAssetNames() => m_assets.Keys.ToArray();
+
+        private bool Parse(string text)
+        {
+            var clips = new Dictionary<string, float>();
+            var animators = new List<Animator>();
+            var parents = new List<Transform>();
+            foreach (string raw in text.Split('\n'))
+            {
+                string line = raw.Split('#')[0].TrimEnd();
+                if (line.Trim().Length == 0) continue;
+                int depth = (line.Length - line.TrimStart().Length) / 2;
+                string[] words = line.Trim().Split(' ');
+                if (depth > 0)
+                {
+                    if (parents.Count < depth) return false;
+                    var child = GameObject.CreatePrefab(words[0]);
+                    child.transform.SetParent(parents[depth - 1], false);
+                    for (int i = 1; i < words.Length; i++)
+                    {
+                        if (words[i] == "animator") animators.Add(child.AddComponent<Animator>());
+                        if (words[i] == "layer") child.layer = int.Parse(words[++i]);
+                    }
+                    parents.RemoveRange(depth, parents.Count - depth);
+                    parents.Add(child.transform);
+                    continue;
+                }
+                parents.Clear();
+                switch (words[0])
+                {
+                    case "sprite": m_assets[words[1]] = new Sprite { name = words[1], texture = new Texture2D { name = words[1] } }; break;
+                    case "material": m_assets[words[1]] = new Material { name = words[1] }; break;
+                    case "clip": clips[words[1]] = float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture); break;
+                    case "prefab":
+                        var go = GameObject.CreatePrefab(words[1]);
+                        m_assets[words[1]] = go;
+                        parents.Add(go.transform);
+                        break;
+                    default: return false;
+                }
+            }
+            foreach (Animator a in animators) a.clipLengths = new Dictionary<string, float>(clips);
+            return true;
+        }
+    }
+}

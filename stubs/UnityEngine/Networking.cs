@@ -1,0 +1,8 @@
+// Engine stand-in (UnityEngine.Networking): one process is host and player, so the server is active.
+namespace UnityEngine.Networking
+{
+    public static class NetworkServer
+    {
+        public static bool active = true;
+    }
+}
