@@ -1,6 +1,6 @@
 // Engine stand-in (UnityEngine): asset bundles, sprites, textures, materials and the Animator.
 // The placeholder bundle is a text file: "sprite NAME", "material NAME", "clip NAME SECONDS", and
-// "prefab NAME" followed by its child objects indented two spaces a level ("NAME [animator] [layer N]").
+// "prefab NAME" followed by its child objects indented two spaces a level ("NAME [animator] [layer N] [at X Y Z]").
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -71,6 +71,8 @@ namespace UnityEngine
 
         public string[] GetAllAssetNames() => m_assets.Keys.ToArray();
 
+        private static float Num(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
+
         private bool Parse(string text)
         {
             var clips = new Dictionary<string, float>();
@@ -91,6 +93,7 @@ namespace UnityEngine
                     {
                         if (words[i] == "animator") animators.Add(child.AddComponent<Animator>());
                         if (words[i] == "layer") child.layer = int.Parse(words[++i]);
+                        if (words[i] == "at") child.transform.localPosition = new Vector3(Num(words[++i]), Num(words[++i]), Num(words[++i]));
                     }
                     parents.RemoveRange(depth, parents.Count - depth);
                     parents.Add(child.transform);
@@ -101,7 +104,7 @@ namespace UnityEngine
                 {
                     case "sprite": m_assets[words[1]] = new Sprite { name = words[1], texture = new Texture2D { name = words[1] } }; break;
                     case "material": m_assets[words[1]] = new Material { name = words[1] }; break;
-                    case "clip": clips[words[1]] = float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture); break;
+                    case "clip": clips[words[1]] = Num(words[2]); break;
                     case "prefab":
                         var go = GameObject.CreatePrefab(words[1]);
                         m_assets[words[1]] = go;
