@@ -17,6 +17,7 @@ namespace BrolyExample
     {
         private readonly Dictionary<string, string> m_loadout = new Dictionary<string, string>();
         private CharacterBody m_player;
+        private CharacterBody m_ai;
         private SurvivorDef m_survivor;
 
         public CharacterBody Player => m_player;
@@ -79,7 +80,7 @@ namespace BrolyExample
             cm.teamIndex = TeamIndex.Player;
             cm.isPlayer = !ai;
             CharacterBody body = cm.SpawnBody(position, Quaternion.identity);
-            if (!ai) m_player = body;
+            if (ai) m_ai = body; else m_player = body;
             ApplyLoadout();
             Wait(Time.fixedDeltaTime);
         }
@@ -93,28 +94,30 @@ namespace BrolyExample
             cm.SpawnBody(position, Quaternion.identity);
         }
 
+        /// <summary>The picks go to the player's fighter and the AI-driven one.</summary>
         private void ApplyLoadout()
         {
-            if (m_player == null) return;
+            foreach (CharacterBody body in new[] { m_player, m_ai }.Where(b => b != null))
             foreach (var pick in m_loadout)
             {
-                GenericSkill slot = Slot(pick.Key);
+                GenericSkill slot = Slot(pick.Key, body);
                 RoR2.Skills.SkillDef def = slot?.skillFamily.FindSkillDef(pick.Value);
                 if (def == null) { Debug.Log($"no {pick.Key} variant {pick.Value}"); continue; }
                 if (slot.skillDef != def) slot.SetBaseSkill(def);
             }
         }
 
-        private GenericSkill Slot(string slotName)
+        private GenericSkill Slot(string slotName, CharacterBody body = null)
         {
-            SkillLocator locator = m_player.skillLocator;
+            body = body ?? m_player;
+            SkillLocator locator = body.skillLocator;
             switch (slotName)
             {
                 case "primary": return locator.primary;
                 case "secondary": return locator.secondary;
                 case "utility": return locator.utility;
                 case "special": return locator.special;
-                case "ultimate": return m_player.GetComponent<CharacterModSkillsHandler>()?.ultimate;
+                case "ultimate": return body.GetComponent<CharacterModSkillsHandler>()?.ultimate;
                 default: return null;
             }
         }

@@ -209,9 +209,9 @@ namespace NS_KingModUtilities
         protected ModAISkillDriver CreateMeleeAISkillDriver(ref GameObject masterGO, SkillSlot slot, string skillName) =>
             CreateAISkillDriver(masterGO, slot, skillName, 0f, 6f, AISkillDriver.MovementType.ChaseMoveTarget);
 
-        /// <summary>Charges ki when nothing else fits: at a distance, standing still.</summary>
+        /// <summary>Charges ki standing still, out of melee reach.</summary>
         protected ModAISkillDriver CreateKiChargeAISkillDriver(ref GameObject masterGO, SkillSlot slot, string skillName) =>
-            CreateAISkillDriver(masterGO, slot, skillName, 20f, float.PositiveInfinity, AISkillDriver.MovementType.Stop);
+            CreateAISkillDriver(masterGO, slot, skillName, 10f, float.PositiveInfinity, AISkillDriver.MovementType.Stop);
 
         /// <summary>Every slot, the ultimate too, gets a family of its own.</summary>
         protected virtual void RegisterSkills(GameObject characterPrefab, SkillLocator locator)

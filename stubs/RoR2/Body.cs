@@ -240,6 +240,7 @@ namespace RoR2
 
         private void OriginalStart(CharacterDirection self)
         {
+            Debug.Log($"CharacterDirection start {name}");
             ModelLocator locator = GetComponent<ModelLocator>();
             if (locator != null && locator.modelTransform != null) modelAnimator = locator.modelTransform.GetComponent<Animator>();
             UpdateAuthority();
