@@ -121,7 +121,8 @@ namespace RoR2
             health = 0f;
             Debug.Log($"death {name}");
             GlobalEventManager.CharacterDeath(report ?? new DamageReport { damageInfo = new DamageInfo(), victim = this });
-            Destroy(gameObject);
+            // Gone at the end of the frame, as the engine destroys, so this frame's callers still reach its parts.
+            Destroy(gameObject, 1E-5f);
         }
 
         public void TakeDamageForce(PhysForceInfo info)

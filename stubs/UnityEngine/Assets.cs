@@ -91,6 +91,7 @@ namespace UnityEngine
                     {
                         if (words[i] == "animator") animators.Add(child.AddComponent<Animator>());
                         if (words[i] == "layer") child.layer = int.Parse(words[++i]);
+                        if (words[i] == "at") child.transform.localPosition = new Vector3(Num(words[++i]), Num(words[++i]), Num(words[++i]));
                     }
                     parents.RemoveRange(depth, parents.Count - depth);
                     parents.Add(child.transform);
@@ -113,5 +114,7 @@ namespace UnityEngine
             foreach (Animator a in animators) a.clipLengths = new Dictionary<string, float>(clips);
             return true;
         }
+
+        private static float Num(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
     }
 }
