@@ -71,7 +71,11 @@ namespace NS_KingModUtilities
         /// <summary>Adds that percent of max ki.</summary>
         public void RefillKi(float percent) => AddCurrentKi(m_maxKi * percent / 100f);
 
-        public void SetLockCurrentKi(bool locked) => m_lockCurrentKi = locked;
+        public void SetLockCurrentKi(bool locked)
+        {
+            if (locked != m_lockCurrentKi) Debug.Log($"ki {(locked ? "locked" : "unlocked")} {name}");
+            m_lockCurrentKi = locked;
+        }
         public bool IsKiEmpty() => m_currentKi <= 0f;
         public bool IsKiOverflowing() => m_currentKi > m_maxKi;
 
@@ -253,6 +257,7 @@ namespace NS_KingModUtilities
         {
             gravityDisableCounter = Math.Max(0, gravityDisableCounter + change);
             CharacterMotor motor = GetComponent<CharacterMotor>();
+            if (motor != null && motor.useGravity != (gravityDisableCounter == 0)) Debug.Log($"gravity {(gravityDisableCounter == 0 ? "on" : "off")} {name}");
             if (motor != null) motor.useGravity = gravityDisableCounter == 0;
         }
     }

@@ -198,7 +198,7 @@ namespace NS_KingModUtilities
             if (!m_running) return;
             m_current = Mathf.Min(m_current + deltaTime, m_duration);
             m_onTick?.Invoke();
-            if (m_running && m_current >= m_duration) Elapse();
+            if (m_running && m_current >= m_duration - 1E-4f) Elapse();
         }
 
         /// <summary>Ends the timer now and runs the elapse callback.</summary>

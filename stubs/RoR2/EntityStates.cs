@@ -42,7 +42,11 @@ namespace EntityStates
             if (snap) characterDirection.forward = new Vector3(inputBank.aimDirection.x, 0f, inputBank.aimDirection.z);
         }
 
-        public static void Destroy(UnityEngine.Object obj) => UnityEngine.Object.Destroy(obj);
+        public static void Destroy(UnityEngine.Object obj)
+        {
+            if (obj is GameObject go && go) Debug.Log($"destroyed {go.name}");
+            UnityEngine.Object.Destroy(obj);
+        }
 
         public override string ToString() => GetType().Name;
     }
