@@ -75,7 +75,7 @@ namespace RoR2.Projectile
         private void FixedUpdate() => transform.position += transform.forward * desiredForwardSpeed * Time.fixedDeltaTime;
     }
 
-    /// <summary>Detonates on touching an enemy hurt box or the world, or at the end of its lifetime.</summary>
+    /// <summary>Detonates on touching an enemy hurt box or sinking into the world, or at the end of its lifetime.</summary>
     public class ProjectileImpactExplosion : MonoBehaviour
     {
         public float blastRadius = 1f;
@@ -98,7 +98,7 @@ namespace RoR2.Projectile
             {
                 float r = sphere.radius;
                 touching = (destroyOnEnemy && controller.EnemyHurtBoxes(transform.position, r).Any())
-                    || (destroyOnWorld && Physics.OverlapSphere(transform.position, r, LayerIndex.world.mask).Length > 0);
+                    || (destroyOnWorld && Physics.OverlapSphere(transform.position, r, LayerIndex.world.mask).Any(c => (c.ClosestPoint(transform.position) - transform.position).magnitude < r - 1E-3f));
             }
             if (touching || m_age >= lifetime) Detonate();
         }
