@@ -52,7 +52,7 @@ namespace BrolyExample
                 case "hold": SetKey(w[1], true); break;
                 case "release": SetKey(w[1], false); break;
                 case "transform": m_player.GetComponent<TransformationHandler>().RequestTransformation(TransformationBank.FindLoadedTransformationIndex(rest)); break;
-                case "hit": Hit(Num(w[1]), w.Length > 2 && w[2] == "projectile"); break;
+                case "hit": Hit(Num(w[1]), w.Contains("projectile"), w.Contains("stun")); break;
                 case "wait": Wait(Num(w[1])); break;
                 case "status": Status(); break;
                 case "lobby": CharacterSelectController.Open(); Wait(Time.fixedDeltaTime); break;
@@ -134,8 +134,8 @@ namespace BrolyExample
             }
         }
 
-        /// <summary>The nearest enemy hits the fighter; with "projectile" the inflictor is a projectile of its.</summary>
-        private void Hit(float damage, bool projectile)
+        /// <summary>The nearest enemy hits the fighter; with "projectile" the inflictor is a projectile of its; "stun" stuns.</summary>
+        private void Hit(float damage, bool projectile, bool stun)
         {
             CharacterBody enemy = Bodies().Where(b => b.teamComponent.teamIndex != m_player.teamComponent.teamIndex)
                 .OrderBy(b => (b.transform.position - m_player.transform.position).sqrMagnitude).FirstOrDefault();
@@ -145,7 +145,8 @@ namespace BrolyExample
                 inflictor = new GameObject("EnemyProjectile");
                 inflictor.AddComponent<ProjectileController>().owner = enemy?.gameObject;
             }
-            m_player.healthComponent.TakeDamage(new DamageInfo { damage = damage, attacker = enemy?.gameObject, inflictor = inflictor, position = m_player.corePosition });
+            m_player.healthComponent.TakeDamage(new DamageInfo { damage = damage, attacker = enemy?.gameObject, inflictor = inflictor, position = m_player.corePosition,
+                damageType = stun ? DamageType.Stun1s : DamageType.Generic });
             if (projectile) UnityEngine.Object.Destroy(inflictor);
         }
 

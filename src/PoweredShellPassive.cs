@@ -16,6 +16,7 @@ namespace NS_Broly {
         public const string SkillName = "Powered Shell";
 
         private BrolyKiHandler m_kiHandler;
+        private bool m_addedBuff;
 
         public override void Init() {
             m_kiHandler = GetComponent<BrolyKiHandler>();
@@ -41,11 +42,14 @@ namespace NS_Broly {
                 // final-stack hooks each fire once per transition.
                 if (!hasBuff) {
                     body.AddBuff(EnergyShieldBuff.s_buffDef);
+                    m_addedBuff = true;
                 }
             } else {
-                if (hasBuff) {
+                // Only the stack this passive added goes, so the skill's timed buff runs its time.
+                if (hasBuff && m_addedBuff) {
                     body.RemoveBuff(EnergyShieldBuff.s_buffDef);
                 }
+                m_addedBuff = false;
             }
         }
     }

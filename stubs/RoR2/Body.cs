@@ -159,6 +159,7 @@ namespace RoR2
     {
         public const float gravity = -30f;
         public const float acceleration = 80f;
+        public float airControl = 0.25f;
         public float mass = 100f;
         public Vector3 velocity;
         public Vector3 rootMotion;
@@ -174,13 +175,13 @@ namespace RoR2
             if (info.ignoreGroundStick) Motor.ForceUnground();
         }
 
-        /// <summary>Steers toward the move direction, falls under gravity, moves, and lands on the world below.</summary>
+        /// <summary>Steers toward the move direction (less in the air), falls under gravity, moves, and lands on the world below.</summary>
         private void FixedUpdate()
         {
             float dt = Time.fixedDeltaTime;
             CharacterBody body = GetComponent<CharacterBody>();
             Vector3 target = moveDirection * (body != null ? body.moveSpeed : 0f);
-            Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), new Vector3(target.x, 0f, target.z), acceleration * dt);
+            Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), new Vector3(target.x, 0f, target.z), acceleration * (isGrounded ? 1f : airControl) * dt);
             velocity = new Vector3(flat.x, velocity.y, flat.z);
             bool forcedUnground = Motor.ungroundTimer > 0f;
             if (useGravity && (!isGrounded || forcedUnground)) velocity.y += gravity * dt;
