@@ -196,9 +196,11 @@ namespace NS_KingModUtilities
         public void Update(float deltaTime)
         {
             if (!m_running) return;
-            m_current = Mathf.Min(m_current + deltaTime, m_duration);
+            m_current += deltaTime;
+            // Frame times add up with rounding, so a time within 1E-4 of the end counts as reached.
+            if (m_current >= m_duration - 1E-4f) m_current = m_duration;
             m_onTick?.Invoke();
-            if (m_running && m_current >= m_duration - 1E-4f) Elapse();
+            if (m_running && m_current >= m_duration) Elapse();
         }
 
         /// <summary>Ends the timer now and runs the elapse callback.</summary>
