@@ -201,12 +201,12 @@ namespace NS_KingModUtilities
             if (m_running && m_current >= m_duration) Elapse();
         }
 
-        /// <summary>Ends the timer now and runs the elapse callback.</summary>
+        /// <summary>Ends the timer now and runs the elapse callback; a repeating one starts over.</summary>
         public void Elapse()
         {
             m_elapsed = true;
             m_running = m_repeat;
-            m_current = 0f;
+            m_current = m_repeat ? 0f : m_duration;
             m_onElapsed?.Invoke();
         }
 

@@ -66,6 +66,7 @@ namespace NS_KingModUtilities
             m_attack = m_meleeAttacks[m_index];
             m_duration = GetAnimationTime(m_attack.animName);
             PlaySkillAnimation(m_attack.animStateName, m_attack.crossfadeDuration);
+            Debug.Log($"melee {gameObject.name} swing {m_index}: {m_attack.animStateName}, clip {m_attack.animName} {m_duration:0.##}s, hit at {m_duration * m_attack.hitTimeScaled:0.##}s");
             StartAimMode(m_duration);
             GetNetworkHandler().PlaySoundNetworked(gameObject, m_attack.swingSoundID);
             GetNetworkHandler().PlaySoundNetworked(gameObject, GetSwingVoiceSoundID(m_attack.voiceIndex), 100, true);
@@ -93,8 +94,8 @@ namespace NS_KingModUtilities
             base.OnExit();
         }
 
-        /// <summary>A swing cannot be cut by another swing until its hit has landed.</summary>
-        public override InterruptPriority GetMinimumInterruptPriority() => m_hasHit ? InterruptPriority.Skill : InterruptPriority.PrioritySkill;
+        /// <summary>A swing plays its whole clip before a skill can cut it, so a held key keeps the clip timing.</summary>
+        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.PrioritySkill;
     }
 
     /// <summary>While its key is held, ki rises toward the cap, with the charge effect and voice; the end effect plays on release.</summary>

@@ -25,7 +25,14 @@ namespace UnityEngine
         /// <summary>Clip lengths of the controller, by clip name.</summary>
         public Dictionary<string, float> clipLengths = new Dictionary<string, float>();
         private readonly Dictionary<int, string> m_layerStates = new Dictionary<int, string>();
-        public float speed = 1f;
+        private float m_speed = 1f;
+
+        /// <summary>Playback speed; 0 pauses the animation.</summary>
+        public float speed
+        {
+            get => m_speed;
+            set { if (value != m_speed) Debug.Log($"animation {name} speed {value:0.##}"); m_speed = value; }
+        }
 
         public string GetCurrentState(int layer) => m_layerStates.TryGetValue(layer, out string s) ? s : null;
 
