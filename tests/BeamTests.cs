@@ -25,10 +25,10 @@ namespace BrolyZMod.Tests
             Assert.Equal((41f, 4.5f), (body.armor, body.moveSpeed));
             Assert.InRange(Ki(s), 100f, 119f);
             s.Do("wait 1.5");
-            Assert.Contains(Game.Log, l => l.StartsWith($"projectile fired EraserCannonProjectile by BrolyBody(Clone) at (0, 0, 0) toward (0, 0, 1), damage {body.damage * 16f:0.##}, speed 80"));
+            Assert.Contains(Game.Log, l => l.StartsWith($"projectile fired EraserCannonProjectile by BrolyBody(Clone) at (0, 2, 0.6) toward (0, 0, 1), damage {body.damage * 16f:0.##}, speed 80"));
             Assert.Contains(Game.Log, l => l.StartsWith("projectile exploded EraserCannonProjectile") && l.EndsWith("radius 12"));
-            Assert.Contains("effect spawned EraserCannonExplosionFX at (0, 0, 28.8) for 2s", Game.Log);
-            Assert.Contains("camera shake at (0, 0, 28.8): amplitude 2, frequency 180, 1.1s, radius 150", Game.Log);
+            Assert.Contains("effect spawned EraserCannonExplosionFX at (0, 2, 29.4) for 2s", Game.Log);
+            Assert.Contains("camera shake at (0, 2, 29.4): amplitude 2, frequency 180, 1.1s, radius 150", Game.Log);
             Assert.Contains("death LemurianBody(Clone)", Game.Log);
             Assert.IsType<Idle>(Weapon(s));
             Assert.Equal((16f, 9f), (body.armor, body.moveSpeed));
@@ -55,7 +55,7 @@ namespace BrolyZMod.Tests
             Assert.Equal(100f, Ki(s));
             Assert.Equal(4.5f, body.moveSpeed);
             s.Do("wait 0.4");
-            Assert.Contains($"projectile fired GiganticMeteorProjectile by BrolyBody(Clone) at (0, 0, 0) toward (0, 0, 1), damage {body.damage * 4f:0.##}, speed 40", Game.Log);
+            Assert.Contains($"projectile fired GiganticMeteorProjectile by BrolyBody(Clone) at (0.4, 2, 0.6) toward (0, 0, 1), damage {body.damage * 4f:0.##}, speed 40", Game.Log);
             Assert.Contains("stun LemurianBody(Clone) for 1s", Game.Log);
             s.Do("wait 2");
             Assert.IsType<GiganticMeteorChargeSkill>(Weapon(s));

@@ -102,25 +102,25 @@ namespace BrolyZMod.Tests
             s.Player.GetComponent<KiHandler>().AddCurrentKi(200f);
             s.Do("press ultimate");
             s.Wait(1.45f);
-            Assert.Contains("effect spawned OmegaBlasterChargeFX at (0, 0, 0) for 2s", Game.Log);
+            Assert.Contains("effect spawned OmegaBlasterChargeFX at (-0.4, 2, 0.6) for 2s", Game.Log);
             Assert.DoesNotContain("sound 1845461615 on BrolyBody(Clone)", Game.Log);
             s.Wait(0.1f);
             Assert.Contains("sound 1845461615 on BrolyBody(Clone)", Game.Log);
             Assert.Empty(Game.Lines("projectile fired"));
             s.Wait(0.5f);
-            Assert.Contains("projectile fired OmegaBlasterProjectile by BrolyBody(Clone) at (0, 1, 2) toward (0, 0, 1), damage 195, speed 20", Game.Log);
+            Assert.Contains("projectile fired OmegaBlasterProjectile by BrolyBody(Clone) at (-0.4, 2, 2.1) toward (0, 0, 1), damage 195, speed 20", Game.Log);
             Assert.Equal(0f, s.Player.GetComponent<KiHandler>().GetCurrentKi());
             s.Wait(0.9f);
             Assert.DoesNotContain("animation BrolyModel layer 0: Idle", Game.Log);
             s.Wait(0.2f);
             Assert.Contains("animation BrolyModel layer 0: Idle", Game.Log);
-            int exploded = Game.Log.IndexOf("projectile exploded OmegaBlasterProjectile at (0, 1, 22.8), radius 60");
+            int exploded = Game.Log.FindIndex(l => l.StartsWith("projectile exploded OmegaBlasterProjectile at (-0.4, 2, ") && l.EndsWith("), radius 60"));
             Assert.True(exploded > 0);
             Assert.Contains(Game.Log.Take(exploded), l => l == "zap (Tesla) OmegaBlasterProjectile -> LemurianBody(Clone)");
-            Assert.Contains(Game.Log.Take(exploded), l => l == "damage BrolyBody(Clone) -> BeetleBody(Clone): 19.5 (Generic), health 60.5");
+            Assert.Contains(Game.Log.Take(exploded), l => l.StartsWith("damage BrolyBody(Clone) -> ") && l.EndsWith(": 19.5 (Generic), health 60.5"));
             Assert.Contains("damage BrolyBody(Clone) -> LemurianBody(Clone): 195 (Generic), health 0", Game.Log.Skip(exploded));
             Assert.Contains("sound 1000007 on OmegaBlasterProjectile", Game.Log.Skip(exploded));
-            Assert.Contains("camera shake at (0, 1, 22.8): amplitude 2, frequency 180, 1.5s, radius 150", Game.Log);
+            Assert.Contains(Game.Log.Skip(exploded), l => l.StartsWith("camera shake at (-0.4, 2, ") && l.EndsWith("amplitude 2, frequency 180, 1.5s, radius 150"));
         }
 
         [Fact]

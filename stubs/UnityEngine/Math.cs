@@ -184,6 +184,8 @@ namespace UnityEngine
     {
         public static float fixedDeltaTime = 0.02f;
         public static float deltaTime => fixedDeltaTime;
-        public static float time { get; internal set; }
+        public static int frameCount { get; internal set; }
+        /// <summary>Counted in frames, so long runs do not drift.</summary>
+        public static float time => frameCount * fixedDeltaTime;
     }
 }

@@ -18,7 +18,7 @@ namespace UnityEngine.SceneManagement
         /// <summary>One frame: Start once for new components, then FixedUpdate and Update, then due destroys.</summary>
         public static void Step()
         {
-            Time.time += Time.fixedDeltaTime;
+            Time.frameCount++;
             Component[] live = Live().ToArray();
             foreach (Component c in live.Where(c => !c.m_started && Alive(c)))
             {
