@@ -236,6 +236,7 @@ namespace NS_KingModUtilities
                     case "moveSpeed": args.baseMoveSpeedAdd += s.add; args.moveSpeedMultAdd += s.mult; break;
                     case "armor": args.armorAdd += s.add; break;
                     case "damage": args.damageAdd += s.add; args.damageMultAdd += s.mult; break;
+                    case "attackSpeed": args.attackSpeedMultAdd += s.mult; break;
                 }
             }
         }

@@ -143,11 +143,12 @@ namespace NS_KingModUtilities
             return skills != null && Runs(skills.ultimate) && skills.ultimateButton.down;
         }
 
-        /// <summary>The clip's length in the model's controller.</summary>
+        /// <summary>The clip's length in the model's controller, played faster with attack speed up to the skill's cap.</summary>
         public float GetAnimationTime(string clipName)
         {
             Animator animator = characterDirection?.modelAnimator;
-            if (animator != null && animator.clipLengths.TryGetValue(clipName, out float length)) return length;
+            if (animator != null && animator.clipLengths.TryGetValue(clipName, out float length))
+                return length / Mathf.Min(characterBody.attackSpeed, m_skillAttackSpeedCap);
             Debug.LogError($"clip {clipName} not found");
             return 0f;
         }

@@ -46,7 +46,7 @@ namespace R2API
     {
         public class StatHookEventArgs : EventArgs
         {
-            public float healthAdd, healthMultAdd, regenAdd, armorAdd, damageAdd, damageMultAdd, critAdd, baseMoveSpeedAdd, moveSpeedMultAdd;
+            public float healthAdd, healthMultAdd, regenAdd, armorAdd, damageAdd, damageMultAdd, critAdd, baseMoveSpeedAdd, moveSpeedMultAdd, attackSpeedMultAdd;
         }
 
         public delegate void StatHookEventHandler(CharacterBody sender, StatHookEventArgs args);

@@ -26,7 +26,7 @@ namespace RoR2
         public float baseMaxHealth = 100f, levelMaxHealth = 30f;
         public float baseRegen = 1f, levelRegen = 0.2f;
         public float baseArmor, baseDamage = 12f, levelDamage = 2.4f;
-        public float baseMoveSpeed = 7f, baseJumpPower = 15f, baseCrit = 1f;
+        public float baseMoveSpeed = 7f, baseJumpPower = 15f, baseCrit = 1f, baseAttackSpeed = 1f;
         public int baseJumpCount = 1;
         public float level = 1f;
 
@@ -36,6 +36,7 @@ namespace RoR2
         public float damage { get; private set; }
         public float crit { get; private set; }
         public float moveSpeed { get; private set; }
+        public float attackSpeed { get; private set; }
         public float aimTimer;
 
         private readonly Dictionary<BuffIndex, int> m_buffs = new Dictionary<BuffIndex, int>();
@@ -69,6 +70,7 @@ namespace RoR2
             armor = baseArmor + args.armorAdd + (HasBuff(RoR2Content.Buffs.ArmorBoost) ? 100f : 0f);
             damage = (baseDamage + levelDamage * levelBonus + args.damageAdd) * (1f + args.damageMultAdd);
             crit = baseCrit + args.critAdd;
+            attackSpeed = baseAttackSpeed * (1f + args.attackSpeedMultAdd);
             moveSpeed = (baseMoveSpeed + args.baseMoveSpeedAdd) * Mathf.Max(0f, 1f + args.moveSpeedMultAdd);
         }
 
