@@ -91,14 +91,6 @@ namespace BrolyZMod.Tests
         }
 
         [Fact]
-        public void CharacterDirectionStartSkippedForTheFightersBody()
-        {
-            Game.Play("broly 0 0 0");
-            Assert.Contains("CharacterDirection authority BrolyBody(Clone): animator BrolyModel", Game.Log);
-            Assert.DoesNotContain("CharacterDirection start BrolyBody(Clone)", Game.Log);
-        }
-
-        [Fact]
         public void CharacterDirectionStartOnlySkippedForBrolyBody()
         {
             Game.Play("broly 0 0 0 ai", "enemy Lemurian 20 0 0", "enemy Beetle 25 0 0", "enemy Titan 30 0 0", "wait 0.1");
