@@ -39,7 +39,7 @@ namespace BrolyZMod.Tests
             CharacterBody body = Game.Play("broly 0 0 0").Player;
             var swap = body.GetComponent<BrolyCharacterModelSwap>();
             Assert.Equal("BrolyModel", body.GetComponent<CharacterDirection>().modelAnimator.name);
-            swap.SetActiveModel("BrolyModel_LSSJ");
+            swap.SetActiveModel(1);
             Assert.Equal("BrolyModel_LSSJ", swap.activeModel.name);
             Assert.Equal(swap.activeModel.GetComponent<Animator>(), body.GetComponent<CharacterDirection>().modelAnimator);
         }

@@ -26,10 +26,7 @@ namespace BepInEx
         public BepInDependency(string dependencyGUID, DependencyFlags flags = DependencyFlags.HardDependency) { DependencyGUID = dependencyGUID; Flags = flags; }
     }
 
-    public abstract class BaseUnityPlugin : MonoBehaviour
-    {
-        public BepInPlugin Info => GetType().GetCustomAttribute<BepInPlugin>();
-    }
+    public abstract class BaseUnityPlugin : MonoBehaviour { }
 
     public static class Chainloader
     {

@@ -114,7 +114,7 @@ namespace NS_KingModUtilities
     /// <summary>One process is host and player, so every "networked" call acts at once.</summary>
     public class NetworkHandler : MonoBehaviour
     {
-        public void PlaySoundNetworked(GameObject go, uint soundId, uint volume = 100, bool isVoice = false) => AkSoundEngine.PostEvent(soundId, go);
+        public void PlaySoundNetworked(GameObject go, uint soundId, uint volume = 100, bool isVoice = false) => RoR2.Audio.EntitySoundManager.EmitSoundServer(soundId, go);
 
         public void SpawnFXNetworked(GameObject prefab, Vector3 position, Quaternion rotation, float duration = 2f, float scale = -1f)
         {

@@ -21,7 +21,6 @@ namespace NS_KingModUtilities
         public Vector3 hipRotation { get; private set; }
 
         public Transform activeModel => m_activeModel >= 0 ? m_models[m_activeModel].model : null;
-        public bool hipLocked => m_hipLocked;
 
         protected abstract GameObject GetCharacterAssetPrefab();
         public abstract Vector3 GetFlightHipRotationVector(Vector3 moveDir);
@@ -45,8 +44,6 @@ namespace NS_KingModUtilities
         {
             if (model != null) m_models.Add((model, skinCount));
         }
-
-        public void SetActiveModel(string modelName) => SetActiveModel(m_models.FindIndex(m => m.model.name == modelName));
 
         /// <summary>Shows that model, hides the others and hands its Animator to the body's direction.</summary>
         public void SetActiveModel(int index)

@@ -143,7 +143,6 @@ namespace RoR2
         private CharacterBody m_body;
 
         public CharacterBody GetBody() => m_body;
-        public GameObject GetBodyObject() => m_body?.gameObject;
 
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
         {

@@ -40,7 +40,6 @@ namespace RoR2
     {
         public DamageInfo damageInfo;
         public HealthComponent victim;
-        public CharacterBody victimBody => victim?.body;
         public GameObject attacker => damageInfo.attacker;
         public float damageDealt;
     }
@@ -144,7 +143,6 @@ namespace RoR2
     {
         public HealthComponent healthComponent;
         public HurtBoxGroup hurtBoxGroup;
-        public bool isBullseye;
         public Collider collider => GetComponent<Collider>();
         public TeamIndex teamIndex => healthComponent != null && healthComponent.GetComponent<TeamComponent>() != null ? healthComponent.GetComponent<TeamComponent>().teamIndex : TeamIndex.None;
     }
@@ -164,8 +162,6 @@ namespace RoR2
     {
         private static readonly List<BuffDef> s_buffDefs = new List<BuffDef>();
 
-        public static int buffCount => s_buffDefs.Count;
-
         internal static void Register(BuffDef def)
         {
             if (s_buffDefs.Contains(def)) return;
@@ -175,7 +171,6 @@ namespace RoR2
         }
 
         public static BuffDef GetBuffDef(BuffIndex index) => index >= 0 && (int)index < s_buffDefs.Count ? s_buffDefs[(int)index] : null;
-        public static BuffIndex FindBuffIndex(string name) => s_buffDefs.FirstOrDefault(b => b.name == name)?.buffIndex ?? BuffIndex.None;
     }
 
     public static class RoR2Content
@@ -201,9 +196,7 @@ namespace RoR2
 
         public static readonly LayerIndex world = new LayerIndex { intVal = 11 };
         public static readonly LayerIndex entityPrecise = new LayerIndex { intVal = 22 };
-        public static readonly LayerIndex defaultLayer = new LayerIndex { intVal = 0 };
         public static readonly LayerIndex projectile = new LayerIndex { intVal = 14 };
-        public static readonly LayerIndex fakeActor = new LayerIndex { intVal = 8 };
     }
 }
 

@@ -75,15 +75,12 @@ namespace RoR2
             bodyPrefab.GetComponent<CharacterBody>().bodyIndex = (BodyIndex)s_bodyPrefabs.Count;
             s_bodyPrefabs.Add(bodyPrefab);
         }
-
-        public static GameObject FindBodyPrefab(string name) => s_bodyPrefabs.FirstOrDefault(b => b.name == name);
     }
 
     public static class MasterCatalog
     {
         private static readonly List<GameObject> s_masterPrefabs = new List<GameObject>();
         public static void Register(GameObject masterPrefab) { if (!s_masterPrefabs.Contains(masterPrefab)) s_masterPrefabs.Add(masterPrefab); }
-        public static GameObject FindMasterPrefab(string name) => s_masterPrefabs.FirstOrDefault(m => m.name == name);
         public static GameObject FindMasterForBody(GameObject bodyPrefab) => s_masterPrefabs.FirstOrDefault(m => m.GetComponent<CharacterMaster>().bodyPrefab == bodyPrefab);
     }
 

@@ -20,7 +20,6 @@ namespace RoR2.Skills
         public int baseMaxStock = 1;
         public int stockToConsume = 1;
         public bool beginSkillCooldownOnSkillEnd;
-        public bool mustKeyPress;
 
         public virtual bool CanExecute(GenericSkill skillSlot) => skillSlot.stock >= stockToConsume;
 

@@ -34,8 +34,6 @@ namespace UnityEngine
             set { if (value != m_speed) Debug.Log($"animation {name} speed {value:0.##}"); m_speed = value; }
         }
 
-        public string GetCurrentState(int layer) => m_layerStates.TryGetValue(layer, out string s) ? s : null;
-
         public void Play(string stateName, int layer = 0) => CrossFadeInFixedTime(stateName, 0f, layer);
 
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = 0)

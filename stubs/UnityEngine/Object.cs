@@ -257,8 +257,6 @@ namespace UnityEngine
 
         internal IEnumerable<Transform> Children => m_children;
         public Transform parent => m_parent;
-        public int childCount => m_children.Count;
-        public Transform GetChild(int index) => m_children[index];
         public Transform root => m_parent == null ? this : m_parent.root;
 
         public Vector3 lossyScale => m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale);
