@@ -17,8 +17,7 @@ namespace NS_KingModUtilities
         private int m_activeModel = -1;
         private Vector3 m_chestTarget;
         private bool m_hipLocked;
-        public Vector3 hipLockOffset { get; private set; }
-        public Vector3 hipRotation { get; private set; }
+        private Vector3 m_hipLockOffset;
 
         public Transform activeModel => m_activeModel >= 0 ? m_models[m_activeModel].model : null;
 
@@ -67,17 +66,22 @@ namespace NS_KingModUtilities
         {
             if (locked != m_hipLocked) Debug.Log($"hip lock {name}: {(locked ? "on" : "off")}");
             m_hipLocked = locked;
-            hipLockOffset = offset;
+            m_hipLockOffset = offset;
         }
 
         public void SetChestTargetLookAt(Vector3 target) => m_chestTarget = target;
 
-        /// <summary>Each frame: the chest looks at its target, and the hips tilt with the flight direction in the air.</summary>
+        /// <summary>Each frame: the chest looks at its target, a locked model stays at its offset, and the model tilts
+        /// with the flight direction in the air.</summary>
         private void Update()
         {
+            Transform model = activeModel;
+            if (model == null) return;
             if (m_chestTarget != Vector3.zero) ApplyChestBoneLookAt();
+            if (m_hipLocked) model.localPosition = m_hipLockOffset;
             CharacterMotor motor = GetComponent<CharacterMotor>();
-            hipRotation = motor != null && !motor.isGrounded ? GetFlightHipRotationVector(motor.moveDirection) : Vector3.zero;
+            Vector3 tilt = motor != null && !motor.isGrounded ? GetFlightHipRotationVector(motor.moveDirection) : Vector3.zero;
+            model.localRotation = Quaternion.Euler(tilt.x, tilt.y, tilt.z);
         }
     }
 
