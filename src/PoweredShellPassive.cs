@@ -34,6 +34,11 @@ namespace NS_Broly {
                 return;
             }
 
+            // While the skill runs, its timed buff takes over the stack, so the passive no longer owns it.
+            if (EntityStateMachine.FindByCustomName(gameObject, "Weapon").state is EnergyShieldSkill) {
+                m_addedBuff = false;
+            }
+
             bool shellActive = m_kiHandler.IsKiOverflowing();
             bool hasBuff = body.HasBuff(EnergyShieldBuff.s_buffDef);
 

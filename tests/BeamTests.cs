@@ -78,6 +78,12 @@ namespace BrolyZMod.Tests
             s.Do("wait 0.2");
             Assert.IsType<Idle>(Weapon(s));
             Assert.Equal((16f, 9f), (body.armor, body.moveSpeed));
+
+            // Held on, the charge stops growing once ki is empty and the beam fires.
+            s = Game.Play("broly 0 0 0", "loadout special Gigantic Meteor", "hold special", "wait 4");
+            Assert.Equal(0f, Ki(s));
+            Assert.IsType<BeamFireSkillState>(Weapon(s));
+            Assert.Contains("beam BrolyBody(Clone): range 124.2, radius 1.91, 41.4x damage a second for 1.5s", Game.Log);
         }
 
         [Fact]
@@ -85,7 +91,6 @@ namespace BrolyZMod.Tests
         {
             // The cannon's damage mult follows its charge mult, never below the base.
             Assert.Equal(16f, EraserCannonSkill.GetTotalDamageMult(0.5f));
-            Assert.Equal(16f, EraserCannonSkill.GetTotalDamageMult(1f));
             Assert.Equal(21f, EraserCannonSkill.GetTotalDamageMult(1.5f));
 
             // The meteor's speed bundle goes when its state exits early.

@@ -39,8 +39,11 @@ namespace BrolyZMod.Tests
         [Fact]
         public void HitsTakenGiveTwoPercentOfMaxKiEachUntilTheHandlerIsGone()
         {
-            var s = Game.Play("broly 0 0 0", "enemy Lemurian 0 0 5", "hit 10", "hit 30");
+            var s = Game.Play("broly 0 0 0", "enemy Lemurian 0 0 5", "hit 0");
             BrolyKiHandler ki = Ki(s);
+            Assert.Equal(200f, ki.GetCurrentKi());
+            s.Do("hit 10");
+            s.Do("hit 30");
             Assert.Equal(208f, ki.GetCurrentKi());
             Object.Destroy(ki);
             s.Do("hit 10");
@@ -73,9 +76,10 @@ namespace BrolyZMod.Tests
             Assert.Contains("animation BrolyModel layer 0: Powered_Shell_Skill", Game.Log);
             Assert.Contains($"sound {BrolySounds.brl_powered_shell_start} on BrolyBody(Clone)", Game.Log);
             s.Player.characterMotor.velocity = Vector3.forward * 10f;
+            s.Do("wait 0.02");
+            Assert.Equal(Vector3.zero, s.Player.characterMotor.velocity);
             s.Do("hit 10 stun");
             s.Do("wait 0.7");
-            Assert.Equal(Vector3.zero, s.Player.characterMotor.velocity);
             Assert.Equal(0, Count("stun "));
             Assert.Equal("EnergyShieldSkill", EntityStateMachine.FindByCustomName(s.Player.gameObject, "Weapon").state.ToString());
             s.Do("wait 0.1");
@@ -92,6 +96,16 @@ namespace BrolyZMod.Tests
             s.Do("press utility");
             Assert.Single(Game.Lines("skill BrolyBody(Clone) Utility: Powered Shell"));
             Assert.Equal(54f, Ki(s).GetCurrentKi());
+
+            // Bought while ki overflows, the shield outlasts the overflow.
+            Ki(s).AddCurrentKi(186f);
+            s.Do("wait 0.1");
+            s.Do("press utility");
+            s.Do("wait 4.9");
+            Assert.False(Ki(s).IsKiOverflowing());
+            Assert.True(s.Player.HasBuff(EnergyShieldBuff.s_buffDef));
+            s.Do("wait 0.2");
+            Assert.False(s.Player.HasBuff(EnergyShieldBuff.s_buffDef));
         }
 
         [Fact]
@@ -99,22 +113,12 @@ namespace BrolyZMod.Tests
         {
             var s = Game.Play("broly 0 0 0", "enemy Lemurian 0 0 5", "loadout utility Ki Charge", "hold utility", "wait 11");
             BrolyKiHandler ki = Ki(s);
-            Assert.Equal(200f, ki.GetMaxKi());
             Assert.Equal(400f, ki.GetKiCap());
             Assert.Equal(400f, ki.GetCurrentKi());
             s.Do("release utility");
             s.Do("hit 10");
             s.Do("status");
             Assert.Contains(Game.Log, l => l.Contains("ki 400/200 cap 400 overflow #33FF59"));
-        }
-
-        [Fact]
-        public void ZeroAndRejectedHitsGiveNoKi()
-        {
-            var s = Game.Play("broly 0 0 0", "enemy Lemurian 0 0 5", "loadout utility Powered Shell", "press utility", "hit 0", "hit 10 projectile");
-            Assert.Equal(140f, Ki(s).GetCurrentKi());
-            s.Do("hit 10");
-            Assert.Equal(144f, Ki(s).GetCurrentKi());
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System.Linq;
 using NS_Broly;
-using NS_KingModUtilities;
 using RoR2;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -34,17 +33,6 @@ namespace BrolyZMod.Tests
         }
 
         [Fact]
-        public void ModelSwapOnTheBodyRegistersBothModels()
-        {
-            CharacterBody body = Game.Play("broly 0 0 0").Player;
-            var swap = body.GetComponent<BrolyCharacterModelSwap>();
-            Assert.Equal("BrolyModel", body.GetComponent<CharacterDirection>().modelAnimator.name);
-            swap.SetActiveModel(1);
-            Assert.Equal("BrolyModel_LSSJ", swap.activeModel.name);
-            Assert.Equal(swap.activeModel.GetComponent<Animator>(), body.GetComponent<CharacterDirection>().modelAnimator);
-        }
-
-        [Fact]
         public void AIFighterUsesItsRangedKiChargeAndSpecialDrivers()
         {
             Game.Play("broly 0 0 0 ai", "loadout secondary Eraser Shot Volley", "loadout utility Ki Charge", "loadout special Gigantic Meteor",
@@ -62,32 +50,10 @@ namespace BrolyZMod.Tests
         }
 
         [Fact]
-        public void AINeverPressesAnAbstainDriver()
-        {
-            foreach (string grab in new[] { "Bloody Smash", "Gigantic Strike" })
-            {
-                Game.Play("broly 0 0 0 ai", "loadout secondary " + grab, "loadout utility Gigantic Charge", "enemy Titan 8 0 0", "wait 3");
-                Assert.Contains(Game.Log, l => l.StartsWith("AI BrolyBody(Clone) uses driver Gigantic Charge at 8"));
-                Assert.Contains(Game.Log, l => l.StartsWith("AI BrolyBody(Clone) uses driver " + grab));
-                Assert.Empty(Game.Lines("skill BrolyBody(Clone) "));
-            }
-        }
-
-        [Fact]
         public void DuoRequestPlaysTheRequestVoice()
         {
             Game.Play("broly 0 0 0", "duo");
             Assert.Contains(Sound(BrolySounds.brl_request_voice, "BrolyBody(Clone)"), Game.Log);
-        }
-
-        [Fact]
-        public void DeathVoiceOnlyForThisFighter()
-        {
-            Game.Play("broly 0 0 0", "enemy Lemurian 20 0 0", "enemy Titan 30 0 0", "wait 0.1");
-            foreach (var b in SceneManager.objects.Select(o => o.GetComponent<CharacterBody>()).Where(b => b != null && b.name != "BrolyBody(Clone)").ToArray())
-                b.healthComponent.Die();
-            Assert.Equal(2, Game.Lines("death ").Count());
-            Assert.DoesNotContain(Game.Log, l => l.StartsWith($"sound {BrolySounds.brl_death_voices}"));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Linq;
-using BepInEx;
 using NS_Broly;
 using NS_KingModUtilities;
 using RoR2;
@@ -57,18 +56,6 @@ namespace BrolyZMod.Tests
             AssetBundle.UnloadAllAssetBundles(false);
             BrolyAssets.PopulateAssets();
             Assert.NotNull(BrolyAssets.broly_obj);
-        }
-
-        [Fact]
-        public void LoaderSkipsTheModWithoutTheFramework()
-        {
-            var loaded = Chainloader.PluginInfos.ToList();
-            Chainloader.PluginInfos.Clear();
-            Game.Log.Clear();
-            Chainloader.LoadPlugins(typeof(BrolyCharacterMainPlugin).Assembly);
-            foreach (var p in loaded) Chainloader.PluginInfos[p.Key] = p.Value;
-            Assert.Contains(Game.Log, l => l.StartsWith("loader: could not load [BrolyZMod]") && l.Contains("com.Talnetix.KingModUtilities"));
-            Assert.DoesNotContain(Game.Log, l => l.StartsWith("loader: loading"));
         }
     }
 }

@@ -180,7 +180,7 @@ namespace NS_KingModUtilities
         public bool rotateChestToFiringDirection;
     }
 
-    /// <summary>Charges while ki drains; once the minimum charge time has passed and the skill agrees, the beam fires.</summary>
+    /// <summary>Charges while ki drains; once the minimum charge time has passed and the skill agrees, or ki is empty, the beam fires.</summary>
     public abstract class BaseBeamChargeSkillState : CharacterModSkillState
     {
         public const string BonusStatBundleName = "BeamCharge";
@@ -220,9 +220,14 @@ namespace NS_KingModUtilities
             base.FixedUpdate();
             ProcessMainStateMovement(true);
             if (m_firing) return;
-            GetKiHandler().AddCurrentKi(-(m_beamChargeValues.baseKiDrainPerSecond + m_beamChargeValues.addKiDrainPerSecond * fixedAge) * Time.fixedDeltaTime);
-            SetChargeMult(m_beamChargeValues.increaseChargeMultFromCharging ? 1f + fixedAge : 1f);
-            if (fixedAge >= m_beamChargeValues.beamMinChargeTime && ChildCanFireBeam())
+            KiHandler ki = GetKiHandler();
+            // Charging is paid with ki, so an empty bar stops the growth and fires the beam.
+            if (!ki.IsKiEmpty())
+            {
+                ki.AddCurrentKi(-(m_beamChargeValues.baseKiDrainPerSecond + m_beamChargeValues.addKiDrainPerSecond * fixedAge) * Time.fixedDeltaTime);
+                SetChargeMult(m_beamChargeValues.increaseChargeMultFromCharging ? 1f + fixedAge : 1f);
+            }
+            if (fixedAge >= m_beamChargeValues.beamMinChargeTime && (ChildCanFireBeam() || ki.IsKiEmpty()))
             {
                 m_firing = true;
                 GotoFireBeamState();
