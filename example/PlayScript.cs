@@ -33,54 +33,75 @@ namespace BrolyExample
             foreach (string raw in lines)
             {
                 string line = raw.Split('#')[0].Trim();
-                if (line.Length > 0) Do(line);
+                if (line.Length > 0)
+                    Do(line);
             }
-            if (m_survivor != null) RoR2.Run.EndRun(m_survivor);
+            if (m_survivor != null)
+                RoR2.Run.EndRun(m_survivor);
         }
 
         public void Do(string line)
         {
             Debug.Log("> " + line);
-            string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            string rest = string.Join(" ", w.Skip(1));
-            switch (w[0])
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string rest = string.Join(" ", words.Skip(1));
+            switch (words[0])
             {
-                case "broly": SpawnFighter(Vec(w, 1), w.Length > 4 && w[4] == "ai"); break;
-                case "enemy": SpawnEnemy(w[1], Vec(w, 2)); break;
-                case "loadout": m_loadout[w[1]] = string.Join(" ", w.Skip(2)); ApplyLoadout(); break;
-                case "aim": Input().aimDirection = Vec(w, 1).normalized; break;
-                case "press": SetKey(w[1], true); Wait(Time.fixedDeltaTime); SetKey(w[1], false); break;
-                case "hold": SetKey(w[1], true); break;
-                case "release": SetKey(w[1], false); break;
+                case "broly": SpawnFighter(Vec(words, 1), words.Length > 4 && words[4] == "ai"); break;
+                case "enemy": SpawnEnemy(words[1], Vec(words, 2)); break;
+                case "loadout":
+                    m_loadout[words[1]] = string.Join(" ", words.Skip(2));
+                    ApplyLoadout();
+                    break;
+                case "aim":
+                    Input().aimDirection = Vec(words, 1).normalized;
+                    break;
+                case "press":
+                    SetKey(words[1], true);
+                    Wait(Time.fixedDeltaTime);
+                    SetKey(words[1], false);
+                    break;
+                case "hold": SetKey(words[1], true); break;
+                case "release": SetKey(words[1], false); break;
                 case "transform": m_player.GetComponent<TransformationHandler>().RequestTransformation(TransformationBank.FindLoadedTransformationIndex(rest)); break;
-                case "hit": Hit(Num(w[1]), w.Contains("projectile"), w.Contains("stun")); break;
-                case "wait": Wait(Num(w[1])); break;
+                case "hit": Hit(Num(words[1]), words.Contains("projectile"), words.Contains("stun")); break;
+                case "wait": Wait(Num(words[1])); break;
                 case "status": Status(); break;
-                case "lobby": CharacterSelectController.Open(); Wait(Time.fixedDeltaTime); break;
+                case "lobby":
+                    CharacterSelectController.Open();
+                    Wait(Time.fixedDeltaTime);
+                    break;
                 case "ready": RoR2.Run.PlayerReadied(m_player?.gameObject); break;
-                case "die": m_player.healthComponent.Die(); Wait(Time.fixedDeltaTime); break;
+                case "die":
+                    m_player.healthComponent.Die();
+                    Wait(Time.fixedDeltaTime);
+                    break;
                 case "duo": m_player.GetComponent<DuoSkillHandler>().RequestDuoSkill(); break;
-                default: Debug.Log($"unknown command {w[0]}"); break;
+                default: Debug.Log($"unknown command {words[0]}"); break;
             }
         }
 
-        private static float Num(string s) => float.Parse(s, CultureInfo.InvariantCulture);
-        private static Vector3 Vec(string[] w, int i) => new Vector3(Num(w[i]), Num(w[i + 1]), Num(w[i + 2]));
+        private static float Num(string number) => float.Parse(number, CultureInfo.InvariantCulture);
+        private static Vector3 Vec(string[] words, int first) => new Vector3(Num(words[first]), Num(words[first + 1]), Num(words[first + 2]));
 
         public void Wait(float seconds)
         {
-            for (int i = 0, n = Math.Max(1, (int)Math.Round(seconds / Time.fixedDeltaTime)); i < n; i++) SceneManager.Step();
+            for (int i = 0, n = Math.Max(1, (int)Math.Round(seconds / Time.fixedDeltaTime)); i < n; i++)
+                SceneManager.Step();
         }
 
         private void SpawnFighter(Vector3 position, bool ai)
         {
             GameObject master = ai ? UnityEngine.Object.Instantiate(MasterCatalog.FindMasterForBody(m_survivor.bodyPrefab)) : new GameObject("PlayerMaster");
-            CharacterMaster cm = master.GetComponent<CharacterMaster>() ?? master.AddComponent<CharacterMaster>();
-            cm.bodyPrefab = m_survivor.bodyPrefab;
-            cm.teamIndex = TeamIndex.Player;
-            cm.isPlayer = !ai;
-            CharacterBody body = cm.SpawnBody(position, Quaternion.identity);
-            if (ai) m_ai = body; else m_player = body;
+            CharacterMaster characterMaster = master.GetComponent<CharacterMaster>() ?? master.AddComponent<CharacterMaster>();
+            characterMaster.bodyPrefab = m_survivor.bodyPrefab;
+            characterMaster.teamIndex = TeamIndex.Player;
+            characterMaster.isPlayer = !ai;
+            CharacterBody body = characterMaster.SpawnBody(position, Quaternion.identity);
+            if (ai)
+                m_ai = body;
+            else
+                m_player = body;
             ApplyLoadout();
             Wait(Time.fixedDeltaTime);
         }
@@ -88,22 +109,33 @@ namespace BrolyExample
         private void SpawnEnemy(string bodyName, Vector3 position)
         {
             var prefab = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterMasters/" + bodyName + "MonsterMaster");
-            if (prefab == null) { Debug.Log($"no monster {bodyName}"); return; }
-            CharacterMaster cm = UnityEngine.Object.Instantiate(prefab).GetComponent<CharacterMaster>();
-            cm.teamIndex = TeamIndex.Monster;
-            cm.SpawnBody(position, Quaternion.identity);
+            if (prefab == null)
+            {
+                Debug.Log($"no monster {bodyName}");
+                return;
+            }
+            CharacterMaster master = UnityEngine.Object.Instantiate(prefab).GetComponent<CharacterMaster>();
+            master.teamIndex = TeamIndex.Monster;
+            master.SpawnBody(position, Quaternion.identity);
         }
 
         /// <summary>The picks go to the player's fighter and the AI-driven one.</summary>
         private void ApplyLoadout()
         {
             foreach (CharacterBody body in new[] { m_player, m_ai }.Where(b => b != null))
-            foreach (var pick in m_loadout)
             {
-                GenericSkill slot = Slot(pick.Key, body);
-                RoR2.Skills.SkillDef def = slot?.skillFamily.FindSkillDef(pick.Value);
-                if (def == null) { Debug.Log($"no {pick.Key} variant {pick.Value}"); continue; }
-                if (slot.skillDef != def) slot.SetBaseSkill(def);
+                foreach (var pick in m_loadout)
+                {
+                    GenericSkill slot = Slot(pick.Key, body);
+                    RoR2.Skills.SkillDef variant = slot?.skillFamily.FindSkillDef(pick.Value);
+                    if (variant == null)
+                    {
+                        Debug.Log($"no {pick.Key} variant {pick.Value}");
+                        continue;
+                    }
+                    if (slot.skillDef != variant)
+                        slot.SetBaseSkill(variant);
+                }
             }
         }
 
@@ -150,35 +182,39 @@ namespace BrolyExample
             }
             m_player.healthComponent.TakeDamage(new DamageInfo { damage = damage, attacker = enemy?.gameObject, inflictor = inflictor, position = m_player.corePosition,
                 damageType = stun ? DamageType.Stun1s : DamageType.Generic });
-            if (projectile) UnityEngine.Object.Destroy(inflictor);
+            if (projectile)
+                UnityEngine.Object.Destroy(inflictor);
         }
 
         private static IEnumerable<CharacterBody> Bodies() => SceneManager.objects.Select(o => o.GetComponent<CharacterBody>()).Where(b => b != null).ToArray();
 
         public void Status()
         {
-            foreach (CharacterBody b in Bodies())
+            foreach (CharacterBody body in Bodies())
             {
                 var parts = new List<string>
                 {
-                    $"{b.name} ({b.teamComponent.teamIndex}) at {b.transform.position}",
-                    $"health {b.healthComponent.health:0.##}/{b.maxHealth:0.##}",
+                    $"{body.name} ({body.teamComponent.teamIndex}) at {body.transform.position}",
+                    $"health {body.healthComponent.health:0.##}/{body.maxHealth:0.##}",
                 };
-                KiHandler ki = b.GetComponent<KiHandler>();
-                if (ki != null) parts.Add(ki.Describe());
-                parts.Add("buffs [" + string.Join(", ", b.BuffNames) + "]");
-                parts.Add("states " + string.Join(", ", b.GetComponents<EntityStateMachine>().Select(m => $"{m.customName}={m.state}")));
+                KiHandler ki = body.GetComponent<KiHandler>();
+                if (ki != null)
+                    parts.Add(ki.Describe());
+                parts.Add("buffs [" + string.Join(", ", body.BuffNames) + "]");
+                parts.Add("states " + string.Join(", ", body.GetComponents<EntityStateMachine>().Select(m => $"{m.customName}={m.state}")));
                 Debug.Log("status " + string.Join("; ", parts));
-                if (b != m_player) continue;
+                if (body != m_player)
+                    continue;
                 Debug.Log("status loadout " + string.Join(", ", new[] { "primary", "secondary", "utility", "special", "ultimate" }
                     .Select(s => $"{s}={Slot(s)?.skillDef?.skillName ?? "none"}")));
-                Debug.Log("status parts " + string.Join(", ", b.GetComponents<MonoBehaviour>().Select(c => c.GetType().Name).Distinct()));
-                CharacterModelSwapBase swap = b.GetComponent<CharacterModelSwapBase>();
-                HurtBoxGroup group = b.hurtBoxGroup;
-                Debug.Log($"status model {swap?.activeModel?.name}, animator {b.GetComponent<CharacterDirection>().modelAnimator?.name}, hurt boxes " +
+                Debug.Log("status parts " + string.Join(", ", body.GetComponents<MonoBehaviour>().Select(c => c.GetType().Name).Distinct()));
+                CharacterModelSwapBase swap = body.GetComponent<CharacterModelSwapBase>();
+                HurtBoxGroup group = body.hurtBoxGroup;
+                Debug.Log($"status model {swap?.activeModel?.name}, animator {body.GetComponent<CharacterDirection>().modelAnimator?.name}, hurt boxes " +
                     string.Join(", ", group.hurtBoxes.Select(h => h.name + (h.gameObject.activeInHierarchy ? "" : " (hidden)"))));
-                TransformationHandler forms = b.GetComponent<TransformationHandler>();
-                if (forms != null) Debug.Log($"status forms current {forms.GetCurrentTransformationState()}; valid: {forms.DescribeValidForms()}");
+                TransformationHandler forms = body.GetComponent<TransformationHandler>();
+                if (forms != null)
+                    Debug.Log($"status forms current {forms.GetCurrentTransformationState()}; valid: {forms.DescribeValidForms()}");
             }
         }
     }

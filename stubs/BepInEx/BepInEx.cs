@@ -1,5 +1,6 @@
-// Plug-in loader stand-in (BepInEx): plug-ins found by [BepInPlugin] in the assemblies it is given, loaded in
-// [BepInDependency] order; a plug-in whose hard dependency is missing is not loaded.
+// Plug-in loader stand-in (BepInEx, BepInEx.Configuration): plug-ins found by [BepInPlugin] in the assemblies it is
+// given, loaded in [BepInDependency] order; a plug-in whose hard dependency is missing is not loaded.
+// BepInEx.Configuration is a placeholder the mod names in using lines and uses nothing from.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,16 +15,25 @@ namespace BepInEx
         public string GUID { get; }
         public string Name { get; }
         public string Version { get; }
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
+        public BepInPlugin(string guid, string name, string version)
+        {
+            GUID = guid;
+            Name = name;
+            Version = version;
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
+        public enum DependencyFlags { HardDependency = 1 }
         public string DependencyGUID { get; }
         public DependencyFlags Flags { get; }
-        public BepInDependency(string dependencyGUID, DependencyFlags flags = DependencyFlags.HardDependency) { DependencyGUID = dependencyGUID; Flags = flags; }
+        public BepInDependency(string dependencyGUID, DependencyFlags flags = DependencyFlags.HardDependency)
+        {
+            DependencyGUID = dependencyGUID;
+            Flags = flags;
+        }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour { }
@@ -39,14 +49,16 @@ namespace BepInEx
             var pending = assemblies.SelectMany(a => a.GetTypes())
                 .Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<BepInPlugin>() != null)
                 .ToList();
-            if (s_manager == null) s_manager = new GameObject("BepInEx_Manager");
+            if (s_manager == null)
+                s_manager = new GameObject("BepInEx_Manager");
             for (bool progress = true; progress;)
             {
                 progress = false;
                 foreach (Type type in pending.ToArray())
                 {
-                    var deps = type.GetCustomAttributes<BepInDependency>().Where(d => d.Flags == BepInDependency.DependencyFlags.HardDependency).ToArray();
-                    if (!deps.All(d => PluginInfos.ContainsKey(d.DependencyGUID))) continue;
+                    var hardDependencies = type.GetCustomAttributes<BepInDependency>().Where(d => d.Flags == BepInDependency.DependencyFlags.HardDependency).ToArray();
+                    if (!hardDependencies.All(d => PluginInfos.ContainsKey(d.DependencyGUID)))
+                        continue;
                     pending.Remove(type);
                     progress = true;
                     BepInPlugin info = type.GetCustomAttribute<BepInPlugin>();

@@ -1,4 +1,6 @@
-// Hook stand-in (On.RoR2): static events whose handlers wrap the game stand-in's method, in the order added.
+// Hook stand-in (On.RoR2): the hooks on HealthComponent.TakeDamage, CharacterBody's first buff stack gained and final
+// stack lost, and CharacterDirection.Start. Each is a static event whose handlers wrap the game stand-in's method, in
+// the order added.
 using System;
 using System.Collections.Generic;
 
@@ -10,7 +12,8 @@ namespace On.RoR2
         internal static TOrig Build<TOrig, THook>(List<THook> hooks, TOrig orig, Func<THook, TOrig, TOrig> wrap)
         {
             TOrig chain = orig;
-            foreach (THook h in hooks.ToArray()) chain = wrap(h, chain);
+            foreach (THook hook in hooks.ToArray())
+                chain = wrap(hook, chain);
             return chain;
         }
     }

@@ -1,4 +1,6 @@
-// Modding API stand-in (R2API): content added to the game's catalogs, prefab clones, the stat hook and a reflection call.
+// Modding API stand-in (R2API, R2API.Utils, R2API.Networking, R2API.Networking.Interfaces): the API's plug-in, content
+// added to the game's catalogs, prefab clones, the stat hook and a reflection call. The networking namespaces are
+// placeholders the mod names in using lines and uses nothing from.
 using System;
 using System.Reflection;
 using BepInEx;
@@ -17,11 +19,36 @@ namespace R2API
 
     public static class ContentAddition
     {
-        public static bool AddBuffDef(BuffDef buffDef) { BuffCatalog.Register(buffDef); return true; }
-        public static bool AddBody(GameObject bodyPrefab) { BodyCatalog.Register(bodyPrefab); return true; }
-        public static bool AddMaster(GameObject masterPrefab) { MasterCatalog.Register(masterPrefab); return true; }
-        public static bool AddSurvivorDef(SurvivorDef survivorDef) { SurvivorCatalog.Register(survivorDef); return true; }
-        public static bool AddProjectile(GameObject projectilePrefab) { ProjectileCatalog.Register(projectilePrefab); return true; }
+        public static bool AddBuffDef(BuffDef buffDef)
+        {
+            BuffCatalog.Register(buffDef);
+            return true;
+        }
+
+        public static bool AddBody(GameObject bodyPrefab)
+        {
+            BodyCatalog.Register(bodyPrefab);
+            return true;
+        }
+
+        public static bool AddMaster(GameObject masterPrefab)
+        {
+            MasterCatalog.Register(masterPrefab);
+            return true;
+        }
+
+        public static bool AddSurvivorDef(SurvivorDef survivorDef)
+        {
+            SurvivorCatalog.Register(survivorDef);
+            return true;
+        }
+
+        public static bool AddProjectile(GameObject projectilePrefab)
+        {
+            ProjectileCatalog.Register(projectilePrefab);
+            return true;
+        }
+
         public static bool AddEntityState(Type entityStateType, out bool wasAdded)
         {
             wasAdded = !EntityStateCatalog.IsRegistered(entityStateType);
@@ -33,9 +60,9 @@ namespace R2API
     public static class PrefabAPI
     {
         /// <summary>A copy of the prefab that stays out of the scene, under the new name.</summary>
-        public static GameObject InstantiateClone(GameObject g, string nameToSet, bool registerNetwork = true)
+        public static GameObject InstantiateClone(GameObject prefab, string nameToSet, bool registerNetwork = true)
         {
-            GameObject clone = GameObject.CopyPrefab(g);
+            GameObject clone = GameObject.CopyPrefab(prefab);
             clone.name = nameToSet;
             return clone;
         }
@@ -62,8 +89,8 @@ namespace R2API.Utils
     {
         public static object InvokeMethod(object instance, string methodName, params object[] args)
         {
-            MethodInfo m = instance.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            return m.Invoke(instance, args);
+            MethodInfo method = instance.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            return method.Invoke(instance, args);
         }
     }
 }
@@ -75,8 +102,5 @@ namespace R2API.Networking
 
 namespace R2API.Networking.Interfaces
 {
-    public interface INetMessage
-    {
-        void OnReceived();
-    }
+    public interface INetMessage { }
 }

@@ -1,4 +1,4 @@
-// Engine stand-in (UnityEngine.Networking): one process is host and player, so the server is active.
+// Engine stand-in (UnityEngine.Networking): NetworkServer; one process is host and player, so the server is active.
 namespace UnityEngine.Networking
 {
     public static class NetworkServer

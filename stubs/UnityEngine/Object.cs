@@ -1,4 +1,5 @@
-// Engine stand-in (UnityEngine): objects, GameObjects with components, the transform hierarchy and Debug output.
+// Engine stand-in (UnityEngine): objects with Instantiate and Destroy, ScriptableObject, GameObjects with their
+// components and messages, the transform hierarchy and Debug output.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,24 +15,32 @@ namespace UnityEngine
         internal bool m_destroyed;
 
         /// <summary>A destroyed object equals null, as in the engine.</summary>
-        public static bool operator ==(Object a, Object b)
+        public static bool operator ==(Object lhs, Object rhs)
         {
-            bool aNull = a is null || a.m_destroyed, bNull = b is null || b.m_destroyed;
-            return aNull || bNull ? aNull && bNull : ReferenceEquals(a, b);
+            bool lhsNull = lhs is null || lhs.m_destroyed, rhsNull = rhs is null || rhs.m_destroyed;
+            return lhsNull || rhsNull ? lhsNull && rhsNull : ReferenceEquals(lhs, rhs);
         }
 
-        public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
+        public static bool operator !=(Object lhs, Object rhs) => !(lhs == rhs);
+        public static implicit operator bool(Object obj) => obj != null;
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
         public static void Destroy(Object obj, float delay)
         {
-            if (obj is null || obj.m_destroyed) return;
-            if (delay > 0f) { SceneManager.DestroyLater(obj, delay); return; }
-            if (obj is GameObject go) go.DestroyNow();
-            else if (obj is Component c) c.DestroyNow();
-            else obj.m_destroyed = true;
+            if (obj is null || obj.m_destroyed)
+                return;
+            if (delay > 0f)
+            {
+                SceneManager.DestroyLater(obj, delay);
+                return;
+            }
+            if (obj is GameObject gameObject)
+                gameObject.DestroyNow();
+            else if (obj is Component component)
+                component.DestroyNow();
+            else
+                obj.m_destroyed = true;
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null, null);
@@ -42,11 +51,14 @@ namespace UnityEngine
         {
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             GameObject copy = GameObject.CopyHierarchy(source, parent);
-            if (position.HasValue) copy.transform.position = position.Value;
-            if (rotation.HasValue) copy.transform.rotation = rotation.Value;
+            if (position.HasValue)
+                copy.transform.position = position.Value;
+            if (rotation.HasValue)
+                copy.transform.rotation = rotation.Value;
             copy.name = source.name + "(Clone)";
             copy.Activate();
-            if (original is GameObject) return copy;
+            if (original is GameObject)
+                return copy;
             return copy.GetComponents<Component>().First(c => c.GetType() == original.GetType());
         }
 
@@ -86,13 +98,11 @@ namespace UnityEngine
         /// <summary>An object that lives outside the scene, as a prefab or an asset does.</summary>
         public static GameObject CreatePrefab(string name)
         {
-            var go = new GameObject(name);
-            go.m_inScene = false;
-            SceneManager.Remove(go);
-            return go;
+            var prefab = new GameObject(name);
+            prefab.m_inScene = false;
+            SceneManager.Remove(prefab);
+            return prefab;
         }
-
-        public GameObject gameObject => this;
 
         /// <summary>A copy of the hierarchy that stays out of the scene, as a prefab.</summary>
         public static GameObject CopyPrefab(GameObject source) => CopyHierarchy(source, null);
@@ -101,25 +111,26 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            var c = (Component)Activator.CreateInstance(type);
-            c.Attach(this);
-            m_components.Add(c);
-            if (m_inScene && activeSelf) c.SendMessage("Awake");
-            return c;
+            var component = (Component)Activator.CreateInstance(type);
+            component.Attach(this);
+            m_components.Add(component);
+            if (m_inScene && activeSelf)
+                component.SendMessage("Awake");
+            return component;
         }
 
         public T GetComponent<T>() => m_components.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => m_components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => m_components.OfType<T>().ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
 
         public void SetActive(bool value) => activeSelf = value;
 
         internal void DestroyNow()
         {
-            foreach (Transform child in transform.Children.ToArray()) child.gameObject.DestroyNow();
-            foreach (Component c in m_components.ToArray()) c.DestroyNow();
+            foreach (Transform child in transform.Children.ToArray())
+                child.gameObject.DestroyNow();
+            foreach (Component component in m_components.ToArray())
+                component.DestroyNow();
             transform.SetParent(null);
             m_destroyed = true;
             SceneManager.Remove(this);
@@ -128,12 +139,13 @@ namespace UnityEngine
         /// <summary>Puts a copied hierarchy into the scene and wakes its components.</summary>
         internal void Activate()
         {
-            foreach (GameObject go in transform.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject))
+            foreach (GameObject node in transform.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject))
             {
-                go.m_inScene = true;
-                SceneManager.Add(go);
+                node.m_inScene = true;
+                SceneManager.Add(node);
             }
-            foreach (Component c in transform.GetComponentsInChildren<Component>(true).ToArray()) c.SendMessage("Awake");
+            foreach (Component component in transform.GetComponentsInChildren<Component>(true).ToArray())
+                component.SendMessage("Awake");
         }
 
         /// <summary>Copies the hierarchy, each component with its field values; references inside it point at the copies.</summary>
@@ -141,18 +153,29 @@ namespace UnityEngine
         {
             var map = new Dictionary<Object, Object>();
             GameObject copy = CopyNode(source, parent, map);
-            foreach (Object o in map.Values)
+            foreach (Object copied in map.Values)
             {
-                if (!(o is Component c) || c is Transform) continue;
-                for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)
-                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!(copied is Component component) || component is Transform)
+                    continue;
+                for (Type type = component.GetType(); type != typeof(Component); type = type.BaseType)
+                {
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        object v = f.GetValue(c);
-                        if (v is Object target && map.TryGetValue(target, out Object mapped)) f.SetValue(c, mapped);
-                        else if (v is Object[] array)
+                        object value = field.GetValue(component);
+                        if (value is Object target && map.TryGetValue(target, out Object mapped))
+                        {
+                            field.SetValue(component, mapped);
+                        }
+                        else if (value is Object[] array)
+                        {
                             for (int i = 0; i < array.Length; i++)
-                                if (array[i] != null && map.TryGetValue(array[i], out Object m)) array[i] = m;
+                            {
+                                if (array[i] != null && map.TryGetValue(array[i], out Object mappedElement))
+                                    array[i] = mappedElement;
+                            }
+                        }
                     }
+                }
             }
             return copy;
         }
@@ -168,15 +191,17 @@ namespace UnityEngine
             copy.transform.localPosition = source.transform.localPosition;
             copy.transform.localRotation = source.transform.localRotation;
             copy.transform.localScale = source.transform.localScale;
-            foreach (Component c in source.m_components)
+            foreach (Component component in source.m_components)
             {
-                if (c is Transform) continue;
-                Component cc = c.Copy();
-                cc.Attach(copy);
-                copy.m_components.Add(cc);
-                map[c] = cc;
+                if (component is Transform)
+                    continue;
+                Component componentCopy = component.Copy();
+                componentCopy.Attach(copy);
+                copy.m_components.Add(componentCopy);
+                map[component] = componentCopy;
             }
-            foreach (Transform child in source.transform.Children) CopyNode(child.gameObject, copy.transform, map);
+            foreach (Transform child in source.transform.Children)
+                CopyNode(child.gameObject, copy.transform, map);
             return copy;
         }
     }
@@ -191,48 +216,60 @@ namespace UnityEngine
 
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
-        internal void Attach(GameObject go) => gameObject = go;
+        internal void Attach(GameObject owner) => gameObject = owner;
 
         /// <summary>A new component with the serialized fields copied: public ones and those marked [SerializeField].
         /// Other fields keep their initial values, as in the engine.</summary>
         internal Component Copy()
         {
-            var c = (Component)Activator.CreateInstance(GetType());
-            for (Type t = GetType(); t != typeof(Component); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            var copy = (Component)Activator.CreateInstance(GetType());
+            for (Type type = GetType(); type != typeof(Component); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
-                    object v = f.GetValue(this);
-                    if (v is Array a) v = a.Clone();
-                    else if (v is System.Collections.IList l && v.GetType().IsGenericType) v = Activator.CreateInstance(v.GetType(), l);
-                    f.SetValue(c, v);
+                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false))
+                        continue;
+                    object value = field.GetValue(this);
+                    if (value is Array array)
+                        value = array.Clone();
+                    else if (value is System.Collections.IList list && value.GetType().IsGenericType)
+                        value = Activator.CreateInstance(value.GetType(), list);
+                    field.SetValue(copy, value);
                 }
-            return c;
+            }
+            return copy;
         }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
 
         /// <summary>Runs the engine message of that name, as the most derived class declares it.</summary>
         public void SendMessage(string methodName)
         {
             var key = (GetType(), methodName);
-            if (!s_messages.TryGetValue(key, out MethodInfo m))
+            if (!s_messages.TryGetValue(key, out MethodInfo method))
             {
-                for (Type t = GetType(); m == null && t != null; t = t.BaseType)
-                    m = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                s_messages[key] = m;
+                for (Type type = GetType(); method == null && type != null; type = type.BaseType)
+                    method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                s_messages[key] = method;
             }
-            try { m?.Invoke(this, null); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            try
+            {
+                method?.Invoke(this, null);
+            }
+            catch (TargetInvocationException exception)
+            {
+                Debug.LogException(exception.InnerException);
+            }
         }
 
         internal void DestroyNow()
         {
-            if (m_destroyed) return;
-            if (gameObject.m_inScene) SendMessage("OnDestroy");
+            if (m_destroyed)
+                return;
+            if (gameObject.m_inScene)
+                SendMessage("OnDestroy");
             gameObject.m_components.Remove(this);
             m_destroyed = true;
         }
@@ -266,10 +303,14 @@ namespace UnityEngine
             get => m_parent == null ? localPosition : m_parent.position + m_parent.rotation * Vector3.Scale(m_parent.lossyScale, localPosition);
             set
             {
-                if (m_parent == null) { localPosition = value; return; }
+                if (m_parent == null)
+                {
+                    localPosition = value;
+                    return;
+                }
                 Vector3 local = Quaternion.Inverse(m_parent.rotation) * (value - m_parent.position);
-                Vector3 s = m_parent.lossyScale;
-                localPosition = new Vector3(local.x / s.x, local.y / s.y, local.z / s.z);
+                Vector3 parentScale = m_parent.lossyScale;
+                localPosition = new Vector3(local.x / parentScale.x, local.y / parentScale.y, local.z / parentScale.z);
             }
         }
 
@@ -285,15 +326,19 @@ namespace UnityEngine
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
-            Vector3 pos = position;
-            Quaternion rot = rotation;
+            Vector3 worldPosition = position;
+            Quaternion worldRotation = rotation;
             m_parent?.m_children.Remove(this);
             m_parent = parent;
             parent?.m_children.Add(this);
-            if (worldPositionStays) { position = pos; rotation = rot; }
+            if (worldPositionStays)
+            {
+                position = worldPosition;
+                rotation = worldRotation;
+            }
         }
 
-        public Transform Find(string n) => m_children.FirstOrDefault(c => c.name == n && !c.m_destroyed);
+        public Transform Find(string childName) => m_children.FirstOrDefault(c => c.name == childName && !c.m_destroyed);
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -306,9 +351,11 @@ namespace UnityEngine
 
         private void Collect<T>(List<T> found, bool includeInactive)
         {
-            if (!includeInactive && !gameObject.activeSelf) return;
+            if (!includeInactive && !gameObject.activeSelf)
+                return;
             found.AddRange(gameObject.m_components.OfType<T>());
-            foreach (Transform c in m_children) c.Collect(found, includeInactive);
+            foreach (Transform child in m_children)
+                child.Collect(found, includeInactive);
         }
     }
 
@@ -319,8 +366,10 @@ namespace UnityEngine
         public static void Log(object message)
         {
             string line = message?.ToString();
-            if (logMessageReceived != null) logMessageReceived(line);
-            else Console.WriteLine(line);
+            if (logMessageReceived != null)
+                logMessageReceived(line);
+            else
+                Console.WriteLine(line);
         }
         public static void LogError(object message) => Log("error: " + message);
         public static void LogException(Exception e) => Log("exception: " + e);

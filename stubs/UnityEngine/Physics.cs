@@ -1,11 +1,13 @@
-// Engine stand-in (UnityEngine): colliders and the physics queries, which test the live colliders by layer.
+// Engine stand-in (UnityEngine): colliders, and the physics queries with their hit results, which test the live
+// colliders by layer.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    /// <summary>Ignore keeps the engine's number; the queries here take no triggers either way.</summary>
+    public enum QueryTriggerInteraction { Ignore = 1 }
 
     public struct RaycastHit
     {
@@ -28,9 +30,9 @@ namespace UnityEngine
         public float radius = 0.5f;
         public override Vector3 ClosestPoint(Vector3 position)
         {
-            Vector3 d = position - worldCenter;
-            float r = radius * transform.lossyScale.x;
-            return d.magnitude <= r ? position : worldCenter + d.normalized * r;
+            Vector3 offset = position - worldCenter;
+            float worldRadius = radius * transform.lossyScale.x;
+            return offset.magnitude <= worldRadius ? position : worldCenter + offset.normalized * worldRadius;
         }
     }
 
@@ -42,10 +44,10 @@ namespace UnityEngine
         public override Vector3 ClosestPoint(Vector3 position)
         {
             float half = Mathf.Max(0f, height * 0.5f - radius);
-            Vector3 c = worldCenter;
-            Vector3 axis = new Vector3(c.x, Mathf.Clamp(position.y, c.y - half, c.y + half), c.z);
-            Vector3 d = position - axis;
-            return d.magnitude <= radius ? position : axis + d.normalized * radius;
+            Vector3 middle = worldCenter;
+            Vector3 axis = new Vector3(middle.x, Mathf.Clamp(position.y, middle.y - half, middle.y + half), middle.z);
+            Vector3 offset = position - axis;
+            return offset.magnitude <= radius ? position : axis + offset.normalized * radius;
         }
     }
 
@@ -55,8 +57,9 @@ namespace UnityEngine
         public Vector3 size = Vector3.one;
         public override Vector3 ClosestPoint(Vector3 position)
         {
-            Vector3 c = worldCenter, h = size * 0.5f;
-            return new Vector3(Mathf.Clamp(position.x, c.x - h.x, c.x + h.x), Mathf.Clamp(position.y, c.y - h.y, c.y + h.y), Mathf.Clamp(position.z, c.z - h.z, c.z + h.z));
+            Vector3 middle = worldCenter, half = size * 0.5f;
+            return new Vector3(Mathf.Clamp(position.x, middle.x - half.x, middle.x + half.x), Mathf.Clamp(position.y, middle.y - half.y, middle.y + half.y),
+                Mathf.Clamp(position.z, middle.z - half.z, middle.z + half.z));
         }
     }
 
@@ -78,16 +81,18 @@ namespace UnityEngine
             const float step = 0.05f;
             for (float travelled = 0f; ; travelled = Mathf.Min(maxDistance, travelled + step))
             {
-                Vector3 p = origin + direction * travelled;
-                foreach (Collider c in colliders)
+                Vector3 sphereCenter = origin + direction * travelled;
+                foreach (Collider collider in colliders)
                 {
-                    Vector3 closest = c.ClosestPoint(p);
-                    if ((closest - p).magnitude > radius) continue;
-                    Vector3 normal = (p - closest).normalized;
-                    hitInfo = new RaycastHit { point = closest, normal = normal == Vector3.zero ? -direction : normal, distance = travelled, collider = c };
+                    Vector3 closest = collider.ClosestPoint(sphereCenter);
+                    if ((closest - sphereCenter).magnitude > radius)
+                        continue;
+                    Vector3 normal = (sphereCenter - closest).normalized;
+                    hitInfo = new RaycastHit { point = closest, normal = normal == Vector3.zero ? -direction : normal, distance = travelled, collider = collider };
                     return true;
                 }
-                if (travelled >= maxDistance) return false;
+                if (travelled >= maxDistance)
+                    return false;
             }
         }
     }

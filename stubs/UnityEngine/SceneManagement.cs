@@ -11,8 +11,13 @@ namespace UnityEngine.SceneManagement
 
         public static IEnumerable<GameObject> objects => s_objects.Where(o => !o.m_destroyed);
 
-        internal static void Add(GameObject go) { if (!s_objects.Contains(go)) s_objects.Add(go); }
-        internal static void Remove(GameObject go) => s_objects.Remove(go);
+        internal static void Add(GameObject gameObject)
+        {
+            if (!s_objects.Contains(gameObject))
+                s_objects.Add(gameObject);
+        }
+
+        internal static void Remove(GameObject gameObject) => s_objects.Remove(gameObject);
         internal static void DestroyLater(Object obj, float delay) => s_pendingDestroys.Add((obj, Time.time + delay));
 
         /// <summary>One frame: Start once for new components, then FixedUpdate and Update, then due destroys.</summary>
@@ -20,13 +25,21 @@ namespace UnityEngine.SceneManagement
         {
             Time.frameCount++;
             Component[] live = Live().ToArray();
-            foreach (Component c in live.Where(c => !c.m_started && Alive(c)))
+            foreach (Component component in live.Where(c => !c.m_started && Alive(c)))
             {
-                c.m_started = true;
-                c.SendMessage("Start");
+                component.m_started = true;
+                component.SendMessage("Start");
             }
-            foreach (Component c in live) if (Alive(c)) c.SendMessage("FixedUpdate");
-            foreach (Component c in live) if (Alive(c)) c.SendMessage("Update");
+            foreach (Component component in live)
+            {
+                if (Alive(component))
+                    component.SendMessage("FixedUpdate");
+            }
+            foreach (Component component in live)
+            {
+                if (Alive(component))
+                    component.SendMessage("Update");
+            }
             foreach (var due in s_pendingDestroys.Where(p => p.time <= Time.time + 1E-4f).ToArray())
             {
                 s_pendingDestroys.Remove(due);
@@ -37,7 +50,11 @@ namespace UnityEngine.SceneManagement
         /// <summary>Empties the scene, as loading a new one does.</summary>
         public static void Clear()
         {
-            foreach (GameObject go in s_objects.ToArray()) if (go.transform.parent == null) Object.Destroy(go);
+            foreach (GameObject gameObject in s_objects.ToArray())
+            {
+                if (gameObject.transform.parent == null)
+                    Object.Destroy(gameObject);
+            }
             s_objects.Clear();
             s_pendingDestroys.Clear();
         }
@@ -45,6 +62,7 @@ namespace UnityEngine.SceneManagement
         private static IEnumerable<Component> Live() =>
             s_objects.Where(go => go.activeInHierarchy && !go.m_destroyed).SelectMany(go => go.m_components).Where(c => !(c is Transform)).ToArray();
 
-        private static bool Alive(Component c) => !c.m_destroyed && !c.gameObject.m_destroyed && (!(c is Behaviour b) || b.enabled);
+        private static bool Alive(Component component) =>
+            !component.m_destroyed && !component.gameObject.m_destroyed && (!(component is Behaviour behaviour) || behaviour.enabled);
     }
 }
