@@ -1,4 +1,5 @@
-// Game stand-in (RoR2): bodies and masters with their stats, buffs, teams, motors, directions and inputs.
+// Game stand-in (RoR2, KinematicCharacterController): bodies and masters with their stats, buffs and timed buffs, teams,
+// motors and the kinematic motor, directions, inputs, model locators, the stun on hurt and placeholder worm bodies.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,7 +51,6 @@ namespace RoR2
         public InputBankTest inputBank => GetComponent<InputBankTest>();
         public SkillLocator skillLocator => GetComponent<SkillLocator>();
         public HurtBoxGroup hurtBoxGroup => GetComponentInChildren<HurtBoxGroup>();
-        public ModelLocator modelLocator => GetComponent<ModelLocator>();
         public float radius => GetComponent<CapsuleCollider>()?.radius ?? 1f;
         public Vector3 footPosition => transform.position;
         public Vector3 corePosition => transform.position + Vector3.up * ((GetComponent<CapsuleCollider>()?.height ?? 2f) * 0.5f);
@@ -74,7 +74,7 @@ namespace RoR2
             moveSpeed = (baseMoveSpeed + args.baseMoveSpeedAdd) * Mathf.Max(0f, 1f + args.moveSpeedMultAdd);
         }
 
-        public int GetBuffCount(BuffIndex buffIndex) => m_buffs.TryGetValue(buffIndex, out int n) ? n : 0;
+        public int GetBuffCount(BuffIndex buffIndex) => m_buffs.TryGetValue(buffIndex, out int count) ? count : 0;
         public bool HasBuff(BuffIndex buffIndex) => GetBuffCount(buffIndex) > 0;
         public bool HasBuff(BuffDef buffDef) => buffDef != null && HasBuff(buffDef.buffIndex);
         public void AddBuff(BuffDef buffDef) => AddBuff(buffDef.buffIndex);
@@ -82,19 +82,23 @@ namespace RoR2
 
         public void AddBuff(BuffIndex buffIndex)
         {
-            BuffDef def = BuffCatalog.GetBuffDef(buffIndex);
+            BuffDef buffDef = BuffCatalog.GetBuffDef(buffIndex);
             int count = GetBuffCount(buffIndex);
-            if (count > 0 && !def.canStack) return;
+            if (count > 0 && !buffDef.canStack)
+                return;
             m_buffs[buffIndex] = count + 1;
-            if (count == 0) On.RoR2.CharacterBody.InvokeOnBuffFirstStackGained(this, def, OnBuffFirstStackGained);
+            if (count == 0)
+                On.RoR2.CharacterBody.InvokeOnBuffFirstStackGained(this, buffDef, OnBuffFirstStackGained);
         }
 
         public void RemoveBuff(BuffIndex buffIndex)
         {
             int count = GetBuffCount(buffIndex);
-            if (count == 0) return;
+            if (count == 0)
+                return;
             m_buffs[buffIndex] = count - 1;
-            if (count == 1) On.RoR2.CharacterBody.InvokeOnBuffFinalStackLost(this, BuffCatalog.GetBuffDef(buffIndex), OnBuffFinalStackLost);
+            if (count == 1)
+                On.RoR2.CharacterBody.InvokeOnBuffFinalStackLost(this, BuffCatalog.GetBuffDef(buffIndex), OnBuffFinalStackLost);
         }
 
         /// <summary>A timed buff expires after its duration; giving it again restarts the time.</summary>
@@ -102,10 +106,9 @@ namespace RoR2
         {
             m_timedBuffs.RemoveAll(t => t.buff == buffIndex);
             m_timedBuffs.Add((buffIndex, Time.time + duration));
-            if (!HasBuff(buffIndex)) AddBuff(buffIndex);
+            if (!HasBuff(buffIndex))
+                AddBuff(buffIndex);
         }
-
-        public void AddTimedBuff(BuffDef buffDef, float duration) => AddTimedBuff(buffDef.buffIndex, duration);
 
         private void OnBuffFirstStackGained(CharacterBody self, BuffDef buffDef)
         {
@@ -121,16 +124,20 @@ namespace RoR2
 
         public IEnumerable<string> BuffNames => m_buffs.Where(b => b.Value > 0).Select(b => BuffCatalog.GetBuffDef(b.Key).name + (b.Value > 1 ? "x" + b.Value : ""));
 
+        /// <summary>Expired timed buffs lose all their stacks (a hair early, so one that ends on this tick is not kept a tick
+        /// longer by the clock's rounding); then the body regenerates.</summary>
         private void FixedUpdate()
         {
             aimTimer = Mathf.Max(0f, aimTimer - Time.fixedDeltaTime);
             foreach (var expired in m_timedBuffs.Where(t => t.end <= Time.time + 1E-4f).ToArray())
             {
                 m_timedBuffs.Remove(expired);
-                while (HasBuff(expired.buff)) RemoveBuff(expired.buff);
+                while (HasBuff(expired.buff))
+                    RemoveBuff(expired.buff);
             }
-            HealthComponent hc = healthComponent;
-            if (hc != null && hc.alive) hc.Heal(regen * Time.fixedDeltaTime);
+            HealthComponent health = healthComponent;
+            if (health != null && health.alive)
+                health.Heal(regen * Time.fixedDeltaTime);
         }
     }
 
@@ -146,10 +153,10 @@ namespace RoR2
 
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
         {
-            GameObject go = Instantiate(bodyPrefab, position, rotation);
-            m_body = go.GetComponent<CharacterBody>();
+            GameObject bodyObject = Instantiate(bodyPrefab, position, rotation);
+            m_body = bodyObject.GetComponent<CharacterBody>();
             m_body.master = this;
-            go.GetComponent<TeamComponent>().teamIndex = teamIndex;
+            bodyObject.GetComponent<TeamComponent>().teamIndex = teamIndex;
             m_body.RecalculateStats();
             m_body.healthComponent.health = m_body.maxHealth;
             return m_body;
@@ -173,20 +180,22 @@ namespace RoR2
         public void ApplyForceImpulse(in PhysForceInfo info)
         {
             velocity += info.force / (info.massIsOne ? 1f : mass);
-            if (info.ignoreGroundStick) Motor.ForceUnground();
+            if (info.ignoreGroundStick)
+                Motor.ForceUnground();
         }
 
         /// <summary>Steers toward the move direction (less in the air), falls under gravity, moves, and lands on the world below.</summary>
         private void FixedUpdate()
         {
-            float dt = Time.fixedDeltaTime;
+            float deltaTime = Time.fixedDeltaTime;
             CharacterBody body = GetComponent<CharacterBody>();
             Vector3 target = moveDirection * (body != null ? body.moveSpeed : 0f);
-            Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), new Vector3(target.x, 0f, target.z), acceleration * (isGrounded ? 1f : airControl) * dt);
+            Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), new Vector3(target.x, 0f, target.z), acceleration * (isGrounded ? 1f : airControl) * deltaTime);
             velocity = new Vector3(flat.x, velocity.y, flat.z);
             bool forcedUnground = Motor.ungroundTimer > 0f;
-            if (useGravity && (!isGrounded || forcedUnground)) velocity.y += gravity * dt;
-            Vector3 position = transform.position + velocity * dt + rootMotion;
+            if (useGravity && (!isGrounded || forcedUnground))
+                velocity.y += gravity * deltaTime;
+            Vector3 position = transform.position + velocity * deltaTime + rootMotion;
             rootMotion = Vector3.zero;
             float? ground = GroundHeight(position);
             isGrounded = false;
@@ -208,11 +217,13 @@ namespace RoR2
         private float? GroundHeight(Vector3 position)
         {
             float? best = null;
-            foreach (Collider c in Physics.OverlapSphere(position + Vector3.up * 50f, 100f, LayerIndex.world.mask))
+            foreach (Collider worldCollider in Physics.OverlapSphere(position + Vector3.up * 50f, 100f, LayerIndex.world.mask))
             {
-                Vector3 top = c.ClosestPoint(new Vector3(position.x, position.y + 0.5f, position.z));
-                if (Mathf.Abs(top.x - position.x) > 0.01f || Mathf.Abs(top.z - position.z) > 0.01f) continue;
-                if (top.y <= position.y + 0.5f && (!best.HasValue || top.y > best.Value)) best = top.y;
+                Vector3 top = worldCollider.ClosestPoint(new Vector3(position.x, position.y + 0.5f, position.z));
+                if (Mathf.Abs(top.x - position.x) > 0.01f || Mathf.Abs(top.z - position.z) > 0.01f)
+                    continue;
+                if (top.y <= position.y + 0.5f && (!best.HasValue || top.y > best.Value))
+                    best = top.y;
             }
             return best;
         }
@@ -226,13 +237,15 @@ namespace RoR2
         public bool hasEffectiveAuthority { get; private set; }
         private Vector3 m_forward = Vector3.forward;
 
+        /// <summary>Kept level; a straight up, straight down or zero direction leaves the facing as it was.</summary>
         public Vector3 forward
         {
             get => m_forward;
             set
             {
                 value.y = 0f;
-                if (value == Vector3.zero) return;
+                if (value == Vector3.zero)
+                    return;
                 m_forward = value.normalized;
                 (targetTransform ?? transform).rotation = Quaternion.LookRotation(m_forward);
             }
@@ -244,7 +257,8 @@ namespace RoR2
         {
             Debug.Log($"CharacterDirection start {name}");
             ModelLocator locator = GetComponent<ModelLocator>();
-            if (locator != null && locator.modelTransform != null) modelAnimator = locator.modelTransform.GetComponent<Animator>();
+            if (locator != null && locator.modelTransform != null)
+                modelAnimator = locator.modelTransform.GetComponent<Animator>();
             UpdateAuthority();
         }
 
@@ -258,8 +272,10 @@ namespace RoR2
         {
             CharacterBody body = GetComponent<CharacterBody>();
             InputBankTest input = GetComponent<InputBankTest>();
-            if (body != null && input != null && body.aimTimer > 0f) forward = input.aimDirection;
-            else if (moveVector != Vector3.zero) forward = moveVector;
+            if (body != null && input != null && body.aimTimer > 0f)
+                forward = input.aimDirection;
+            else if (moveVector != Vector3.zero)
+                forward = moveVector;
         }
     }
 
@@ -269,7 +285,13 @@ namespace RoR2
         {
             public bool down;
             public bool justPressed;
-            public void PushState(bool newState) { justPressed = newState && !down; down = newState; }
+
+            /// <summary>A press counts as just pressed only on the tick the button goes down.</summary>
+            public void PushState(bool newState)
+            {
+                justPressed = newState && !down;
+                down = newState;
+            }
         }
 
         public ButtonState skill1, skill2, skill3, skill4;
@@ -292,7 +314,8 @@ namespace RoR2
 
         public void SetStun(float duration)
         {
-            if (!canBeStunned) return;
+            if (!canBeStunned)
+                return;
             EntityStateMachine body = EntityStateMachine.FindByCustomName(gameObject, "Body");
             if (body != null && body.SetInterruptState(new StunState { stunDuration = duration }, InterruptPriority.Pain))
             {
@@ -322,7 +345,8 @@ namespace KinematicCharacterController
         public void SetCapsuleCollisionsActivation(bool active)
         {
             CapsuleCollider capsule = GetComponent<CapsuleCollider>();
-            if (capsule != null) capsule.enabled = active;
+            if (capsule != null)
+                capsule.enabled = active;
         }
 
         private void FixedUpdate() => ungroundTimer = Mathf.Max(0f, ungroundTimer - Time.fixedDeltaTime);

@@ -1,4 +1,5 @@
-// Game stand-in (RoR2): health, hurt boxes, damage, buffs, teams' friendly fire and the game's global events.
+// Game stand-in (RoR2, RoR2.Networking): damage and its report, health, hurt boxes, force impulses, buffs and their catalog,
+// friendly fire, layer indices, the game's global events and the damage message a client is told.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,8 +16,8 @@ namespace RoR2
     {
         public DamageType damageType;
         public static DamageTypeCombo Generic => new DamageTypeCombo();
-        public static implicit operator DamageTypeCombo(DamageType t) => new DamageTypeCombo { damageType = t };
-        public static DamageTypeCombo operator |(DamageTypeCombo a, DamageType b) => new DamageTypeCombo { damageType = a.damageType | b };
+        public static implicit operator DamageTypeCombo(DamageType type) => new DamageTypeCombo { damageType = type };
+        public static DamageTypeCombo operator |(DamageTypeCombo combo, DamageType type) => new DamageTypeCombo { damageType = combo.damageType | type };
         public override string ToString() => damageType.ToString();
     }
 
@@ -32,7 +33,6 @@ namespace RoR2
         public Vector3 force;
         public float procCoefficient = 1f;
         public DamageTypeCombo damageType;
-        public DamageColorIndex damageColorIndex;
         public bool rejected;
     }
 
@@ -40,7 +40,6 @@ namespace RoR2
     {
         public DamageInfo damageInfo;
         public HealthComponent victim;
-        public GameObject attacker => damageInfo.attacker;
         public float damageDealt;
     }
 
@@ -60,7 +59,7 @@ namespace RoR2
 
     public static class FriendlyFireManager
     {
-        public enum FriendlyFireMode { Off, FriendlyFire, FreeForAll }
+        public enum FriendlyFireMode { Off, FriendlyFire }
         public static FriendlyFireMode friendlyFireMode = FriendlyFireMode.Off;
     }
 
@@ -82,19 +81,34 @@ namespace RoR2
         public float fullHealth => body != null ? body.maxHealth : 100f;
         public bool alive => health > 0f;
 
-        private void Awake() { if (health < 0f) health = fullHealth; }
+        /// <summary>A health left unset (below zero) starts full.</summary>
+        private void Awake()
+        {
+            if (health < 0f)
+                health = fullHealth;
+        }
 
-        public void AddOnTakeDamageServerReceiver(IOnTakeDamageServerReceiver receiver) { if (!m_receivers.Contains(receiver)) m_receivers.Add(receiver); }
+        public void AddOnTakeDamageServerReceiver(IOnTakeDamageServerReceiver receiver)
+        {
+            if (!m_receivers.Contains(receiver))
+                m_receivers.Add(receiver);
+        }
+
         public void RemoveOnTakeDamageServerReceiver(IOnTakeDamageServerReceiver receiver) => m_receivers.Remove(receiver);
 
-        public void Heal(float amount) { if (alive) health = Mathf.Min(fullHealth, health + amount); }
+        public void Heal(float amount)
+        {
+            if (alive)
+                health = Mathf.Min(fullHealth, health + amount);
+        }
 
         public void TakeDamage(DamageInfo damageInfo) => On.RoR2.HealthComponent.InvokeTakeDamage(this, damageInfo, TakeDamageOriginal);
 
         /// <summary>Armor cuts the hit, a crit doubles it; then force, stun, the receivers, the client notice and death.</summary>
         private void TakeDamageOriginal(HealthComponent self, DamageInfo damageInfo)
         {
-            if (!alive) return;
+            if (!alive)
+                return;
             string attacker = damageInfo.attacker != null ? damageInfo.attacker.name : "world";
             if (damageInfo.rejected)
             {
@@ -106,12 +120,19 @@ namespace RoR2
             amount *= armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor);
             health = Mathf.Max(0f, health - amount);
             Debug.Log($"damage {attacker} -> {name}: {amount:0.##} ({damageInfo.damageType}{(damageInfo.crit ? ", crit" : "")}), health {health:0.##}");
-            if (damageInfo.force != Vector3.zero) GetComponent<CharacterMotor>()?.ApplyForceImpulse(new PhysForceInfo { force = damageInfo.force });
-            if ((damageInfo.damageType.damageType & DamageType.Stun1s) != 0 && alive) GetComponent<SetStateOnHurt>()?.SetStun(1f);
+            if (damageInfo.force != Vector3.zero)
+                GetComponent<CharacterMotor>()?.ApplyForceImpulse(new PhysForceInfo { force = damageInfo.force });
+            if ((damageInfo.damageType.damageType & DamageType.Stun1s) != 0 && alive)
+                GetComponent<SetStateOnHurt>()?.SetStun(1f);
             var report = new DamageReport { damageInfo = damageInfo, victim = this, damageDealt = amount };
-            if (NetworkServer.active) foreach (IOnTakeDamageServerReceiver r in m_receivers.ToArray()) r.OnTakeDamageServer(report);
+            if (NetworkServer.active)
+            {
+                foreach (IOnTakeDamageServerReceiver receiver in m_receivers.ToArray())
+                    receiver.OnTakeDamageServer(report);
+            }
             GlobalEventManager.ClientDamageNotified(new DamageDealtMessage { victim = gameObject, attacker = damageInfo.attacker, damage = amount, position = damageInfo.position, crit = damageInfo.crit });
-            if (!alive) Die(report);
+            if (!alive)
+                Die(report);
         }
 
         /// <summary>The body dies: the death event runs, then the body goes.</summary>
@@ -127,7 +148,8 @@ namespace RoR2
         public void TakeDamageForce(PhysForceInfo info)
         {
             CharacterMotor motor = GetComponent<CharacterMotor>();
-            if (motor == null) return;
+            if (motor == null)
+                return;
             motor.ApplyForceImpulse(info);
             Debug.Log($"force {name}: {info.force.magnitude:0.##} {info.force.normalized}");
         }
@@ -162,12 +184,14 @@ namespace RoR2
     {
         private static readonly List<BuffDef> s_buffDefs = new List<BuffDef>();
 
-        internal static void Register(BuffDef def)
+        /// <summary>A buff's index is its place in the catalog, given once.</summary>
+        internal static void Register(BuffDef buffDef)
         {
-            if (s_buffDefs.Contains(def)) return;
-            def.buffIndex = (BuffIndex)s_buffDefs.Count;
-            s_buffDefs.Add(def);
-            Debug.Log($"buff catalog: {def.name} = {(int)def.buffIndex}");
+            if (s_buffDefs.Contains(buffDef))
+                return;
+            buffDef.buffIndex = (BuffIndex)s_buffDefs.Count;
+            s_buffDefs.Add(buffDef);
+            Debug.Log($"buff catalog: {buffDef.name} = {(int)buffDef.buffIndex}");
         }
 
         public static BuffDef GetBuffDef(BuffIndex index) => index >= 0 && (int)index < s_buffDefs.Count ? s_buffDefs[(int)index] : null;
@@ -181,10 +205,10 @@ namespace RoR2
 
             private static BuffDef Make(string name)
             {
-                var def = ScriptableObject.CreateInstance<BuffDef>();
-                def.name = name;
-                BuffCatalog.Register(def);
-                return def;
+                var buffDef = ScriptableObject.CreateInstance<BuffDef>();
+                buffDef.name = name;
+                BuffCatalog.Register(buffDef);
+                return buffDef;
             }
         }
     }

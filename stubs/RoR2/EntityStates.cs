@@ -1,11 +1,12 @@
-// Game stand-in (EntityStates, RoR2): entity states and the state machines that run them.
+// Game stand-in (EntityStates, RoR2): interrupt priorities, the entity state base with the main, idle and stun states,
+// and the state machines that run them.
 using System;
 using RoR2;
 using UnityEngine;
 
 namespace EntityStates
 {
-    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Frozen, Vehicle, Death }
+    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Frozen }
 
     public class EntityState
     {
@@ -39,12 +40,14 @@ namespace EntityStates
         public void StartAimMode(float duration, bool snap = false)
         {
             characterBody.aimTimer = Mathf.Max(characterBody.aimTimer, duration);
-            if (snap) characterDirection.forward = new Vector3(inputBank.aimDirection.x, 0f, inputBank.aimDirection.z);
+            if (snap)
+                characterDirection.forward = new Vector3(inputBank.aimDirection.x, 0f, inputBank.aimDirection.z);
         }
 
         public static void Destroy(UnityEngine.Object obj)
         {
-            if (obj is GameObject go && go) Debug.Log($"destroyed {go.name}");
+            if (obj is GameObject destroyed && destroyed)
+                Debug.Log($"destroyed {destroyed.name}");
             UnityEngine.Object.Destroy(obj);
         }
 
@@ -58,15 +61,23 @@ namespace EntityStates
         {
             base.FixedUpdate();
             InputBankTest input = inputBank;
-            if (input == null) return;
-            if (characterMotor != null) characterMotor.moveDirection = input.moveVector;
-            if (characterDirection != null && input.moveVector != Vector3.zero) characterDirection.moveVector = input.moveVector;
+            if (input == null)
+                return;
+            if (characterMotor != null)
+                characterMotor.moveDirection = input.moveVector;
+            if (characterDirection != null && input.moveVector != Vector3.zero)
+                characterDirection.moveVector = input.moveVector;
             SkillLocator skills = skillLocator;
-            if (skills == null) return;
-            if (input.skill1.down) skills.primary?.ExecuteIfReady();
-            if (input.skill2.down) skills.secondary?.ExecuteIfReady();
-            if (input.skill3.down) skills.utility?.ExecuteIfReady();
-            if (input.skill4.down) skills.special?.ExecuteIfReady();
+            if (skills == null)
+                return;
+            if (input.skill1.down)
+                skills.primary?.ExecuteIfReady();
+            if (input.skill2.down)
+                skills.secondary?.ExecuteIfReady();
+            if (input.skill3.down)
+                skills.utility?.ExecuteIfReady();
+            if (input.skill4.down)
+                skills.special?.ExecuteIfReady();
         }
     }
 
@@ -79,13 +90,15 @@ namespace EntityStates
         public override void OnEnter()
         {
             base.OnEnter();
-            if (characterMotor != null) characterMotor.moveDirection = Vector3.zero;
+            if (characterMotor != null)
+                characterMotor.moveDirection = Vector3.zero;
         }
 
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (fixedAge >= stunDuration) outer.SetNextStateToMain();
+            if (fixedAge >= stunDuration)
+                outer.SetNextStateToMain();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Frozen;
@@ -110,16 +123,20 @@ namespace RoR2
         public void SetNextState(EntityState newNextState) => nextState = newNextState;
         public void SetNextStateToMain() => nextState = CreateMain();
 
+        /// <summary>A state already queued is the one an interruption would replace.</summary>
         public bool CanInterruptState(InterruptPriority priority) =>
             (nextState ?? state).GetMinimumInterruptPriority() <= priority;
 
         public bool SetInterruptState(EntityState newNextState, InterruptPriority priority)
         {
-            if (!CanInterruptState(priority)) return false;
+            if (!CanInterruptState(priority))
+                return false;
             SetNextState(newNextState);
             return true;
         }
 
+        /// <summary>The old state exits before the new one enters; if its exit switched the machine to yet another state,
+        /// the new one does not enter.</summary>
         public void SetState(EntityState newState)
         {
             nextState = null;
@@ -129,12 +146,14 @@ namespace RoR2
             old?.OnExit();
             if (!(newState is Idle) && !(newState is GenericCharacterMain))
                 Debug.Log($"state {gameObject.name} {customName}: {newState}");
-            if (state == newState) newState.OnEnter();
+            if (state == newState)
+                newState.OnEnter();
         }
 
         private void FixedUpdate()
         {
-            if (nextState != null) SetState(nextState);
+            if (nextState != null)
+                SetState(nextState);
             state?.FixedUpdate();
         }
 
@@ -147,7 +166,7 @@ namespace RoR2
             old?.OnExit();
         }
 
-        public static EntityStateMachine FindByCustomName(GameObject go, string name) =>
-            Array.Find(go.GetComponents<EntityStateMachine>(), m => m.customName == name);
+        public static EntityStateMachine FindByCustomName(GameObject owner, string name) =>
+            Array.Find(owner.GetComponents<EntityStateMachine>(), m => m.customName == name);
     }
 }
