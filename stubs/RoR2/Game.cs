@@ -1,5 +1,5 @@
-// Game stand-in (RoR2 and its sub-namespaces): the game's resources and prefabs, catalogs, effects, camera
-// shakes, utilities, the stage, character select, ready-up and the run's end.
+// Game stand-in (RoR2, RoR2.DLC3): effects, camera shakes, utilities, the body, master, survivor and entity state
+// catalogs, and the game's own resources: its bodies with their masters, a projectile, an effect and the DLC3 mine pod.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,11 +22,12 @@ namespace RoR2
     {
         public static void SpawnEffect(GameObject effectPrefab, EffectData effectData, bool transmit)
         {
-            if (effectPrefab == null) return;
-            GameObject fx = UnityEngine.Object.Instantiate(effectPrefab, effectData.origin, effectData.rotation);
-            fx.transform.localScale = Vector3.one * effectData.scale;
+            if (effectPrefab == null)
+                return;
+            GameObject effect = UnityEngine.Object.Instantiate(effectPrefab, effectData.origin, effectData.rotation);
+            effect.transform.localScale = Vector3.one * effectData.scale;
             Debug.Log($"effect spawned {effectPrefab.name} at {effectData.origin}, scale {effectData.scale:0.##}");
-            UnityEngine.Object.Destroy(fx, 2f);
+            UnityEngine.Object.Destroy(effect, 2f);
         }
     }
 
@@ -46,16 +47,16 @@ namespace RoR2
 
         public static ShakeEmitter CreateSimpleShakeEmitter(Vector3 position, Wave wave, float duration, float radius, bool amplitudeTimeDecay)
         {
-            var go = new GameObject("ShakeEmitter");
-            go.transform.position = position;
-            ShakeEmitter s = go.AddComponent<ShakeEmitter>();
-            s.wave = wave;
-            s.duration = duration;
-            s.radius = radius;
-            s.amplitudeTimeDecay = amplitudeTimeDecay;
+            var shakeObject = new GameObject("ShakeEmitter");
+            shakeObject.transform.position = position;
+            ShakeEmitter emitter = shakeObject.AddComponent<ShakeEmitter>();
+            emitter.wave = wave;
+            emitter.duration = duration;
+            emitter.radius = radius;
+            emitter.amplitudeTimeDecay = amplitudeTimeDecay;
             Debug.Log($"camera shake at {position}: amplitude {wave.amplitude:0.##}, frequency {wave.frequency:0.##}, {duration:0.##}s, radius {radius:0.##}");
-            Destroy(go, duration);
-            return s;
+            Destroy(shakeObject, duration);
+            return emitter;
         }
     }
 
@@ -71,7 +72,8 @@ namespace RoR2
 
         public static void Register(GameObject bodyPrefab)
         {
-            if (s_bodyPrefabs.Contains(bodyPrefab)) return;
+            if (s_bodyPrefabs.Contains(bodyPrefab))
+                return;
             bodyPrefab.GetComponent<CharacterBody>().bodyIndex = (BodyIndex)s_bodyPrefabs.Count;
             s_bodyPrefabs.Add(bodyPrefab);
         }
@@ -80,7 +82,13 @@ namespace RoR2
     public static class MasterCatalog
     {
         private static readonly List<GameObject> s_masterPrefabs = new List<GameObject>();
-        public static void Register(GameObject masterPrefab) { if (!s_masterPrefabs.Contains(masterPrefab)) s_masterPrefabs.Add(masterPrefab); }
+
+        public static void Register(GameObject masterPrefab)
+        {
+            if (!s_masterPrefabs.Contains(masterPrefab))
+                s_masterPrefabs.Add(masterPrefab);
+        }
+
         public static GameObject FindMasterForBody(GameObject bodyPrefab) => s_masterPrefabs.FirstOrDefault(m => m.GetComponent<CharacterMaster>().bodyPrefab == bodyPrefab);
     }
 
@@ -108,7 +116,12 @@ namespace RoR2
     {
         private static readonly List<Type> s_stateTypes = new List<Type>();
         public static bool IsRegistered(Type stateType) => s_stateTypes.Contains(stateType);
-        public static void Register(Type stateType) { if (!s_stateTypes.Contains(stateType)) s_stateTypes.Add(stateType); }
+
+        public static void Register(Type stateType)
+        {
+            if (!s_stateTypes.Contains(stateType))
+                s_stateTypes.Add(stateType);
+        }
     }
 
     /// <summary>The game's own resources: its bodies, masters, projectiles and effects, by path.</summary>
@@ -118,8 +131,9 @@ namespace RoR2
 
         public static T Load<T>(string path) where T : UnityEngine.Object
         {
-            if (s_resources == null) s_resources = GameContent.Build();
-            return s_resources.TryGetValue(path.ToLowerInvariant(), out UnityEngine.Object o) ? o as T : null;
+            if (s_resources == null)
+                s_resources = GameContent.Build();
+            return s_resources.TryGetValue(path.ToLowerInvariant(), out UnityEngine.Object resource) ? resource as T : null;
         }
     }
 
@@ -129,8 +143,8 @@ namespace RoR2
 
         internal static Dictionary<string, UnityEngine.Object> Build()
         {
-            var r = new Dictionary<string, UnityEngine.Object>();
-            void Add(string path, GameObject go) => r[path.ToLowerInvariant()] = go;
+            var resources = new Dictionary<string, UnityEngine.Object>();
+            void Add(string path, GameObject prefab) => resources[path.ToLowerInvariant()] = prefab;
             Add("Prefabs/CharacterBodies/CommandoBody", Body("CommandoBody", 110f, 12f, 7f, 0.5f, 1.8f));
             Add("Prefabs/CharacterBodies/LemurianBody", Body("LemurianBody", 80f, 11f, 6f, 1f, 2f));
             Add("Prefabs/CharacterBodies/BeetleBody", Body("BeetleBody", 80f, 12f, 6f, 1f, 1.5f));
@@ -144,29 +158,29 @@ namespace RoR2
             GameObject minePod = Body("MinePodBody", 60f, 10f, 0f, 0.8f, 1.2f);
             DLC3.DLC3Content.BodyPrefabs.MinePodBody = minePod.GetComponent<CharacterBody>();
             Add("Prefabs/CharacterBodies/MinePodBody", minePod);
-            foreach (GameObject body in r.Values.OfType<GameObject>().ToArray())
+            foreach (GameObject body in resources.Values.OfType<GameObject>().ToArray())
             {
                 BodyCatalog.Register(body);
                 string masterName = body.name.Replace("Body", "MonsterMaster");
                 GameObject master = GameObject.CreatePrefab(masterName);
-                CharacterMaster cm = master.AddComponent<CharacterMaster>();
-                cm.bodyPrefab = body;
-                cm.isBoss = body.name == "TitanBody";
+                CharacterMaster characterMaster = master.AddComponent<CharacterMaster>();
+                characterMaster.bodyPrefab = body;
+                characterMaster.isBoss = body.name == "TitanBody";
                 master.AddComponent<BaseAI>();
                 MasterCatalog.Register(master);
                 Add("Prefabs/CharacterMasters/" + masterName, master);
             }
             Add("prefabs/projectiles/MageLightningBombProjectile", MageLightningBomb());
             Add("Prefabs/Effects/ImpactEffects/BeetleGuardGroundSlam", GameObject.CreatePrefab("BeetleGuardGroundSlam"));
-            return r;
+            return resources;
         }
 
         /// <summary>The game's usual body layout: the body, a ModelBase child, the model with its hurt box under it.</summary>
         private static GameObject Body(string name, float health, float damage, float speed, float radius, float height)
         {
-            GameObject go = GameObject.CreatePrefab(name);
-            go.layer = bodyLayer;
-            CharacterBody body = go.AddComponent<CharacterBody>();
+            GameObject bodyObject = GameObject.CreatePrefab(name);
+            bodyObject.layer = bodyLayer;
+            CharacterBody body = bodyObject.AddComponent<CharacterBody>();
             body.baseNameToken = name.Replace("Body", "").ToUpperInvariant() + "_BODY_NAME";
             body.baseMaxHealth = health;
             body.levelMaxHealth = health * 0.3f;
@@ -176,28 +190,28 @@ namespace RoR2
             body.baseRegen = 0f;
             body.levelRegen = 0f;
             body.baseCrit = 0f;
-            go.AddComponent<HealthComponent>();
-            go.AddComponent<TeamComponent>();
-            CapsuleCollider capsule = go.AddComponent<CapsuleCollider>();
+            bodyObject.AddComponent<HealthComponent>();
+            bodyObject.AddComponent<TeamComponent>();
+            CapsuleCollider capsule = bodyObject.AddComponent<CapsuleCollider>();
             capsule.radius = radius;
             capsule.height = height;
             capsule.center = Vector3.up * (height * 0.5f);
-            go.AddComponent<KinematicCharacterMotor>();
-            go.AddComponent<CharacterMotor>();
-            go.AddComponent<InputBankTest>();
-            go.AddComponent<SetStateOnHurt>();
-            EntityStateMachine bodyMachine = go.AddComponent<EntityStateMachine>();
+            bodyObject.AddComponent<KinematicCharacterMotor>();
+            bodyObject.AddComponent<CharacterMotor>();
+            bodyObject.AddComponent<InputBankTest>();
+            bodyObject.AddComponent<SetStateOnHurt>();
+            EntityStateMachine bodyMachine = bodyObject.AddComponent<EntityStateMachine>();
             bodyMachine.customName = "Body";
             bodyMachine.mainStateType = typeof(GenericCharacterMain);
-            go.AddComponent<EntityStateMachine>().customName = "Weapon";
-            SkillLocator locator = go.AddComponent<SkillLocator>();
-            locator.primary = Slot(go, "Primary");
-            locator.secondary = Slot(go, "Secondary");
-            locator.utility = Slot(go, "Utility");
-            locator.special = Slot(go, "Special");
+            bodyObject.AddComponent<EntityStateMachine>().customName = "Weapon";
+            SkillLocator locator = bodyObject.AddComponent<SkillLocator>();
+            locator.primary = Slot(bodyObject, "Primary");
+            locator.secondary = Slot(bodyObject, "Secondary");
+            locator.utility = Slot(bodyObject, "Utility");
+            locator.special = Slot(bodyObject, "Special");
 
             GameObject modelBase = GameObject.CreatePrefab("ModelBase");
-            modelBase.transform.SetParent(go.transform, false);
+            modelBase.transform.SetParent(bodyObject.transform, false);
             GameObject model = GameObject.CreatePrefab("mdl" + name.Replace("Body", ""));
             model.transform.SetParent(modelBase.transform, false);
             model.AddComponent<Animator>();
@@ -210,42 +224,44 @@ namespace RoR2
             hurtCapsule.height = height;
             hurtCapsule.center = Vector3.up * (height * 0.5f);
             HurtBox hurtBox = hurtBoxObject.AddComponent<HurtBox>();
-            hurtBox.healthComponent = go.GetComponent<HealthComponent>();
+            hurtBox.healthComponent = bodyObject.GetComponent<HealthComponent>();
             hurtBox.hurtBoxGroup = group;
             group.hurtBoxes = new[] { hurtBox };
             group.mainHurtBox = hurtBox;
 
-            ModelLocator modelLocator = go.AddComponent<ModelLocator>();
+            ModelLocator modelLocator = bodyObject.AddComponent<ModelLocator>();
             modelLocator.modelBaseTransform = modelBase.transform;
             modelLocator.modelTransform = model.transform;
-            CharacterDirection direction = go.AddComponent<CharacterDirection>();
+            CharacterDirection direction = bodyObject.AddComponent<CharacterDirection>();
             direction.targetTransform = modelBase.transform;
-            return go;
+            return bodyObject;
         }
 
-        private static GenericSkill Slot(GameObject go, string slotName)
+        private static GenericSkill Slot(GameObject bodyObject, string slotName)
         {
-            GenericSkill skill = go.AddComponent<GenericSkill>();
+            GenericSkill skill = bodyObject.AddComponent<GenericSkill>();
             skill.skillName = slotName;
             skill.skillFamily = ScriptableObject.CreateInstance<Skills.SkillFamily>();
-            skill.skillFamily.name = go.name + slotName + "Family";
+            skill.skillFamily.name = bodyObject.name + slotName + "Family";
             return skill;
         }
 
+        /// <summary>The lightning bomb all the mod's projectiles are cloned from. Its zap controller starts disabled: only
+        /// the Omega Blaster's projectile switches it on.</summary>
         private static GameObject MageLightningBomb()
         {
-            GameObject go = GameObject.CreatePrefab("MageLightningBombProjectile");
-            go.layer = LayerIndex.projectile.intVal;
-            go.AddComponent<ProjectileController>().ghostPrefab = GameObject.CreatePrefab("MageLightningBombGhost");
-            go.AddComponent<ProjectileDamage>();
-            ProjectileSimple simple = go.AddComponent<ProjectileSimple>();
+            GameObject projectile = GameObject.CreatePrefab("MageLightningBombProjectile");
+            projectile.layer = LayerIndex.projectile.intVal;
+            projectile.AddComponent<ProjectileController>().ghostPrefab = GameObject.CreatePrefab("MageLightningBombGhost");
+            projectile.AddComponent<ProjectileDamage>();
+            ProjectileSimple simple = projectile.AddComponent<ProjectileSimple>();
             simple.desiredForwardSpeed = 40f;
-            ProjectileImpactExplosion impact = go.AddComponent<ProjectileImpactExplosion>();
+            ProjectileImpactExplosion impact = projectile.AddComponent<ProjectileImpactExplosion>();
             impact.blastRadius = 4f;
             impact.lifetime = simple.lifetime;
-            go.AddComponent<SphereCollider>().radius = 0.5f;
-            go.AddComponent<ProjectileProximityBeamController>().enabled = false;
-            return go;
+            projectile.AddComponent<SphereCollider>().radius = 0.5f;
+            projectile.AddComponent<ProjectileProximityBeamController>().enabled = false;
+            return projectile;
         }
     }
 }

@@ -1,4 +1,5 @@
-// Game stand-in (RoR2.Projectile, RoR2.Orbs): the projectile catalog, firing, flight, impact and proximity zaps.
+// Game stand-in (RoR2.Projectile, RoR2.Orbs): lightning types, the projectile catalog, ghosts, firing, flight, impact
+// and proximity zaps.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -7,7 +8,7 @@ namespace RoR2.Orbs
 {
     public class LightningOrb
     {
-        public enum LightningType { Ukulele, Tesla, BFG, Loader, RazorWire }
+        public enum LightningType { Ukulele, Tesla }
     }
 }
 
@@ -21,13 +22,12 @@ namespace RoR2.Projectile
         {
             s_prefabs.RemoveAll(p => p.name == prefab.name);
             s_prefabs.Add(prefab);
-            ProjectileController pc = prefab.GetComponent<ProjectileController>();
-            Debug.Log($"projectile registered {prefab.name}: ghost {pc?.ghostPrefab?.name ?? "none"}, damage type {prefab.GetComponent<ProjectileDamage>()?.damageType}");
+            ProjectileController controller = prefab.GetComponent<ProjectileController>();
+            Debug.Log($"projectile registered {prefab.name}: ghost {controller?.ghostPrefab?.name ?? "none"}, damage type {prefab.GetComponent<ProjectileDamage>()?.damageType}");
         }
 
         public static int FindProjectileIndex(string name) => s_prefabs.FindIndex(p => p.name == name);
         public static GameObject GetProjectilePrefab(int index) => index >= 0 && index < s_prefabs.Count ? s_prefabs[index] : null;
-        public static IEnumerable<GameObject> prefabs => s_prefabs;
     }
 
     public class ProjectileGhostController : MonoBehaviour { }
@@ -41,10 +41,11 @@ namespace RoR2.Projectile
 
         private void Start()
         {
-            if (ghostPrefab == null) return;
-            GameObject g = Instantiate(ghostPrefab, transform.position, transform.rotation);
-            g.transform.SetParent(transform);
-            ghost = g.GetComponent<ProjectileGhostController>() ?? g.AddComponent<ProjectileGhostController>();
+            if (ghostPrefab == null)
+                return;
+            GameObject ghostObject = Instantiate(ghostPrefab, transform.position, transform.rotation);
+            ghostObject.transform.SetParent(transform);
+            ghost = ghostObject.GetComponent<ProjectileGhostController>() ?? ghostObject.AddComponent<ProjectileGhostController>();
         }
 
         public TeamIndex teamIndex => owner != null && owner.GetComponent<TeamComponent>() != null ? owner.GetComponent<TeamComponent>().teamIndex : TeamIndex.Neutral;
@@ -89,33 +90,40 @@ namespace RoR2.Projectile
 
         private void FixedUpdate()
         {
-            if (m_exploded) return;
+            if (m_exploded)
+                return;
             m_age += Time.fixedDeltaTime;
             SphereCollider sphere = GetComponent<SphereCollider>();
             ProjectileController controller = GetComponent<ProjectileController>();
             bool touching = false;
             if (sphere != null && sphere.enabled)
             {
-                float r = sphere.radius;
-                touching = (destroyOnEnemy && controller.EnemyHurtBoxes(transform.position, r).Any())
-                    || (destroyOnWorld && Physics.OverlapSphere(transform.position, r, LayerIndex.world.mask).Any(c => (c.ClosestPoint(transform.position) - transform.position).magnitude < r - 1E-3f));
+                float radius = sphere.radius;
+                touching = (destroyOnEnemy && controller.EnemyHurtBoxes(transform.position, radius).Any())
+                    || (destroyOnWorld && Physics.OverlapSphere(transform.position, radius, LayerIndex.world.mask)
+                        .Any(c => (c.ClosestPoint(transform.position) - transform.position).magnitude < radius - 1E-3f));
             }
-            if (touching || m_age >= lifetime) Detonate();
+            if (touching || m_age >= lifetime)
+                Detonate();
         }
 
         public void Detonate()
         {
             m_exploded = true;
             ProjectileController controller = GetComponent<ProjectileController>();
-            ProjectileDamage pd = GetComponent<ProjectileDamage>();
+            ProjectileDamage projectileDamage = GetComponent<ProjectileDamage>();
             Debug.Log($"projectile exploded {name} at {transform.position}, radius {blastRadius:0.##}");
-            if (impactEffect != null) EffectManager.SpawnEffect(impactEffect, new EffectData { origin = transform.position, scale = blastRadius }, true);
-            foreach (HurtBox h in controller.EnemyHurtBoxes(transform.position, blastRadius).ToArray())
-                h.healthComponent.TakeDamage(new DamageInfo
+            if (impactEffect != null)
+                EffectManager.SpawnEffect(impactEffect, new EffectData { origin = transform.position, scale = blastRadius }, true);
+            foreach (HurtBox hurtBox in controller.EnemyHurtBoxes(transform.position, blastRadius).ToArray())
+            {
+                hurtBox.healthComponent.TakeDamage(new DamageInfo
                 {
-                    damage = pd.damage * blastDamageCoefficient, crit = pd.crit, attacker = controller.owner, inflictor = gameObject,
-                    position = transform.position, damageType = pd.damageType, procCoefficient = controller.procCoefficient,
+                    damage = projectileDamage.damage * blastDamageCoefficient, crit = projectileDamage.crit, attacker = controller.owner,
+                    inflictor = gameObject, position = transform.position, damageType = projectileDamage.damageType,
+                    procCoefficient = controller.procCoefficient,
                 });
+            }
             Destroy(gameObject);
         }
     }
@@ -134,17 +142,18 @@ namespace RoR2.Projectile
         private void FixedUpdate()
         {
             m_attackTimer -= Time.fixedDeltaTime;
-            if (m_attackTimer > 0f) return;
+            if (m_attackTimer > 0f)
+                return;
             m_attackTimer += attackInterval;
             ProjectileController controller = GetComponent<ProjectileController>();
-            ProjectileDamage pd = GetComponent<ProjectileDamage>();
-            foreach (HurtBox h in controller.EnemyHurtBoxes(transform.position, attackRange).Take(attackFireCount).ToArray())
+            ProjectileDamage projectileDamage = GetComponent<ProjectileDamage>();
+            foreach (HurtBox hurtBox in controller.EnemyHurtBoxes(transform.position, attackRange).Take(attackFireCount).ToArray())
             {
-                Debug.Log($"zap ({lightningType}) {name} -> {h.healthComponent.name}");
-                h.healthComponent.TakeDamage(new DamageInfo
+                Debug.Log($"zap ({lightningType}) {name} -> {hurtBox.healthComponent.name}");
+                hurtBox.healthComponent.TakeDamage(new DamageInfo
                 {
-                    damage = pd.damage * damageCoefficient, crit = pd.crit, attacker = controller.owner, inflictor = gameObject,
-                    position = h.transform.position, damageType = pd.damageType,
+                    damage = projectileDamage.damage * damageCoefficient, crit = projectileDamage.crit, attacker = controller.owner,
+                    inflictor = gameObject, position = hurtBox.transform.position, damageType = projectileDamage.damageType,
                 });
             }
         }
@@ -156,17 +165,18 @@ namespace RoR2.Projectile
 
         public void FireProjectile(GameObject prefab, Vector3 position, Quaternion rotation, GameObject owner, float damage, float force, bool crit, DamageColorIndex damageColorIndex = DamageColorIndex.Default, GameObject target = null, float speedOverride = -1f)
         {
-            GameObject p = Object.Instantiate(prefab, position, rotation);
-            p.name = prefab.name;
-            ProjectileController controller = p.GetComponent<ProjectileController>();
+            GameObject projectile = Object.Instantiate(prefab, position, rotation);
+            projectile.name = prefab.name;
+            ProjectileController controller = projectile.GetComponent<ProjectileController>();
             controller.owner = owner;
-            ProjectileDamage pd = p.GetComponent<ProjectileDamage>();
-            pd.damage = damage;
-            pd.force = force;
-            pd.crit = crit;
-            pd.damageColorIndex = damageColorIndex;
-            if (speedOverride >= 0f && p.GetComponent<ProjectileSimple>() != null) p.GetComponent<ProjectileSimple>().desiredForwardSpeed = speedOverride;
-            Debug.Log($"projectile fired {prefab.name} by {owner?.name} at {position} toward {rotation * Vector3.forward}, damage {damage:0.##}{(crit ? " crit" : "")}, speed {p.GetComponent<ProjectileSimple>()?.desiredForwardSpeed:0.##}");
+            ProjectileDamage projectileDamage = projectile.GetComponent<ProjectileDamage>();
+            projectileDamage.damage = damage;
+            projectileDamage.force = force;
+            projectileDamage.crit = crit;
+            projectileDamage.damageColorIndex = damageColorIndex;
+            if (speedOverride >= 0f && projectile.GetComponent<ProjectileSimple>() != null)
+                projectile.GetComponent<ProjectileSimple>().desiredForwardSpeed = speedOverride;
+            Debug.Log($"projectile fired {prefab.name} by {owner?.name} at {position} toward {rotation * Vector3.forward}, damage {damage:0.##}{(crit ? " crit" : "")}, speed {projectile.GetComponent<ProjectileSimple>()?.desiredForwardSpeed:0.##}");
         }
     }
 }

@@ -1,5 +1,6 @@
-// Game stand-in (RoR2, RoR2.CharacterAI, RoR2.UI, RoR2.Audio and the state namespaces the mod imports): the AI,
-// sound posting, character select, ready-up, the stage and the run's end.
+// Game stand-in (RoR2, RoR2.CharacterAI, RoR2.Audio, RoR2.UI, three EntityStates namespaces, the global one): the AI
+// and its skill drivers, sound posting and the sound engine, character select, the stage, ready-up and the run's end,
+// and placeholder namespaces the mod names in using lines, each with one empty state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +10,7 @@ namespace RoR2.CharacterAI
 {
     public class AISkillDriver : MonoBehaviour
     {
-        public enum ButtonPressType { Hold, Abstain, TapContinuous }
+        public enum ButtonPressType { Hold, Abstain }
         public enum MovementType { Stop, ChaseMoveTarget, StrafeMovetarget, FleeMoveTarget }
 
         public string customName;
@@ -33,46 +34,67 @@ namespace RoR2.CharacterAI
         private void FixedUpdate()
         {
             CharacterBody body = GetComponent<CharacterMaster>()?.GetBody();
-            if (body == null || !body.healthComponent.alive) return;
+            if (body == null || !body.healthComponent.alive)
+                return;
             m_decisionTimer -= Time.fixedDeltaTime;
-            if (m_decisionTimer > 0f) return;
+            if (m_decisionTimer > 0f)
+                return;
             m_decisionTimer = decisionInterval;
             InputBankTest input = body.inputBank;
             CharacterBody target = SceneObjects<CharacterBody>().Where(b => b.teamComponent.teamIndex != body.teamComponent.teamIndex && b.healthComponent.alive)
                 .OrderBy(b => (b.transform.position - body.transform.position).sqrMagnitude).FirstOrDefault();
-            input.skill1.PushState(false); input.skill2.PushState(false); input.skill3.PushState(false); input.skill4.PushState(false);
+            input.skill1.PushState(false);
+            input.skill2.PushState(false);
+            input.skill3.PushState(false);
+            input.skill4.PushState(false);
             input.moveVector = Vector3.zero;
-            if (target == null) return;
+            if (target == null)
+                return;
             Vector3 toTarget = target.transform.position - body.transform.position;
             float distance = toTarget.magnitude;
             input.aimDirection = (target.corePosition - input.aimOrigin).normalized;
             AISkillDriver driver = GetComponents<AISkillDriver>().FirstOrDefault(d => Fits(d, body, distance));
-            if (driver != m_current && driver != null) Debug.Log($"AI {body.name} uses driver {driver.customName} at {distance:0.#}");
+            if (driver != m_current && driver != null)
+                Debug.Log($"AI {body.name} uses driver {driver.customName} at {distance:0.#}");
             m_current = driver;
-            if (driver == null) return;
+            if (driver == null)
+                return;
             if (driver.buttonPressType != AISkillDriver.ButtonPressType.Abstain)
             {
-                if (driver.skillSlot == SkillSlot.Primary) input.skill1.PushState(true);
-                if (driver.skillSlot == SkillSlot.Secondary) input.skill2.PushState(true);
-                if (driver.skillSlot == SkillSlot.Utility) input.skill3.PushState(true);
-                if (driver.skillSlot == SkillSlot.Special) input.skill4.PushState(true);
+                if (driver.skillSlot == SkillSlot.Primary)
+                    input.skill1.PushState(true);
+                if (driver.skillSlot == SkillSlot.Secondary)
+                    input.skill2.PushState(true);
+                if (driver.skillSlot == SkillSlot.Utility)
+                    input.skill3.PushState(true);
+                if (driver.skillSlot == SkillSlot.Special)
+                    input.skill4.PushState(true);
             }
             Vector3 flat = new Vector3(toTarget.x, 0f, toTarget.z).normalized;
             switch (driver.movementType)
             {
-                case AISkillDriver.MovementType.ChaseMoveTarget: input.moveVector = flat; break;
-                case AISkillDriver.MovementType.FleeMoveTarget: input.moveVector = -flat; break;
-                case AISkillDriver.MovementType.StrafeMovetarget: input.moveVector = Vector3.Cross(Vector3.up, flat); break;
+                case AISkillDriver.MovementType.ChaseMoveTarget:
+                    input.moveVector = flat;
+                    break;
+                case AISkillDriver.MovementType.FleeMoveTarget:
+                    input.moveVector = -flat;
+                    break;
+                case AISkillDriver.MovementType.StrafeMovetarget:
+                    input.moveVector = Vector3.Cross(Vector3.up, flat);
+                    break;
             }
         }
 
-        private static bool Fits(AISkillDriver d, CharacterBody body, float distance)
+        private static bool Fits(AISkillDriver driver, CharacterBody body, float distance)
         {
-            if (distance < d.minDistance || distance > d.maxDistance) return false;
-            GenericSkill slot = body.skillLocator.GetSkill(d.skillSlot);
-            if (d.skillSlot == SkillSlot.None) return true;
-            if (slot == null || (d.requiredSkill != null && slot.skillDef != d.requiredSkill)) return false;
-            return !d.requireSkillReady || slot.IsReady();
+            if (distance < driver.minDistance || distance > driver.maxDistance)
+                return false;
+            GenericSkill slot = body.skillLocator.GetSkill(driver.skillSlot);
+            if (driver.skillSlot == SkillSlot.None)
+                return true;
+            if (slot == null || (driver.requiredSkill != null && slot.skillDef != driver.requiredSkill))
+                return false;
+            return !driver.requireSkillReady || slot.IsReady();
         }
 
         private static IEnumerable<T> SceneObjects<T>() => UnityEngine.SceneManagement.SceneManager.objects.SelectMany(o => o.GetComponents<T>());
@@ -84,7 +106,7 @@ namespace RoR2.Audio
     /// <summary>Posts a sound event on an object, as the sound engine does.</summary>
     public static class EntitySoundManager
     {
-        public static void EmitSoundServer(uint soundEventId, GameObject go) => AkSoundEngine.PostEvent(soundEventId, go);
+        public static void EmitSoundServer(uint soundEventId, GameObject gameObject) => AkSoundEngine.PostEvent(soundEventId, gameObject);
     }
 }
 
@@ -141,7 +163,8 @@ namespace RoR2
         {
             var report = new GameEndReport { survivor = survivor };
             onRunEnd?.Invoke(report);
-            foreach (string line in report.lines) Debug.Log($"outro: {line}");
+            foreach (string line in report.lines)
+                Debug.Log($"outro: {line}");
             return report;
         }
     }
@@ -156,7 +179,7 @@ public static class AkSoundEngine
 {
     private static readonly List<string> s_banks = new List<string>();
 
-    public static void PostEvent(uint eventId, GameObject go) => Debug.Log($"sound {eventId} on {(go != null ? go.name : "none")}");
+    public static void PostEvent(uint eventId, GameObject gameObject) => Debug.Log($"sound {eventId} on {(gameObject != null ? gameObject.name : "none")}");
 
     public static bool LoadBank(byte[] data, string name)
     {

@@ -1,4 +1,5 @@
-// Game stand-in (RoR2, RoR2.Skills): skill definitions, families, slots with stock and cooldown, and the locator.
+// Game stand-in (RoR2, RoR2.Skills): skill definitions, families, slots with stock and cooldown, and the locator with
+// its passive skill.
 using System;
 using System.Linq;
 using EntityStates;
@@ -26,7 +27,8 @@ namespace RoR2.Skills
         public virtual void OnExecute(GenericSkill skillSlot)
         {
             skillSlot.stock -= stockToConsume;
-            if (!beginSkillCooldownOnSkillEnd) skillSlot.StartCooldown();
+            if (!beginSkillCooldownOnSkillEnd)
+                skillSlot.StartCooldown();
         }
     }
 
@@ -57,7 +59,11 @@ namespace RoR2
         public float cooldownRemaining;
         private EntityState m_runningState;
 
-        private void Awake() { if (skillDef == null && skillFamily != null) SetBaseSkill(skillFamily.defaultSkillDef); }
+        private void Awake()
+        {
+            if (skillDef == null && skillFamily != null)
+                SetBaseSkill(skillFamily.defaultSkillDef);
+        }
 
         public void SetBaseSkill(SkillDef def)
         {
@@ -73,9 +79,11 @@ namespace RoR2
         /// <summary>Runs the variant's state on its machine, if the machine lets it interrupt.</summary>
         public bool ExecuteIfReady()
         {
-            if (skillDef == null || !IsReady()) return false;
+            if (skillDef == null || !IsReady())
+                return false;
             EntityStateMachine machine = EntityStateMachine.FindByCustomName(gameObject, skillDef.activationStateMachineName);
-            if (machine == null || !machine.CanInterruptState(skillDef.interruptPriority)) return false;
+            if (machine == null || !machine.CanInterruptState(skillDef.interruptPriority))
+                return false;
             var state = (EntityState)Activator.CreateInstance(skillDef.activationState);
             machine.SetInterruptState(state, skillDef.interruptPriority);
             m_runningState = state;
@@ -86,15 +94,18 @@ namespace RoR2
 
         private void FixedUpdate()
         {
-            if (skillDef == null) return;
+            if (skillDef == null)
+                return;
             if (skillDef.beginSkillCooldownOnSkillEnd && m_runningState != null)
             {
                 EntityStateMachine machine = m_runningState.outer;
-                if (machine == null || machine.state == m_runningState || machine.nextState != null) return;
+                if (machine == null || machine.state == m_runningState || machine.nextState != null)
+                    return;
                 m_runningState = null;
                 StartCooldown();
             }
-            if (stock >= skillDef.baseMaxStock) return;
+            if (stock >= skillDef.baseMaxStock)
+                return;
             cooldownRemaining -= Time.fixedDeltaTime;
             if (cooldownRemaining <= 0f)
             {
