@@ -1,5 +1,6 @@
-// Helper framework stand-in (NS_KingModUtilities): the framework's plug-in, its helpers, asset loading, shared assets
-// and sounds, projectile registration and timers. Written from the mod's calls and comments.
+// Helper framework stand-in (NS_KingModUtilities, NS_KingModUtilities.Networking, KingEnums): the framework's plug-in,
+// its helpers and colors, asset loading, shared assets and sounds, projectile registration, timers, and the last two
+// namespaces as placeholders for the mod's using lines. Written from the mod's calls and comments.
 using System;
 using System.IO;
 using System.Linq;
@@ -31,17 +32,20 @@ namespace NS_KingModUtilities
         /// <summary>Spawns the effect; it is destroyed after the duration, or stays with a negative one.</summary>
         public static GameObject SpawnFX(GameObject prefab, Vector3 position, Quaternion rotation, float duration = 2f)
         {
-            if (prefab == null) return null;
+            if (prefab == null)
+                return null;
             GameObject fx = Instantiate(prefab, position, rotation);
             fx.name = prefab.name;
             Debug.Log($"effect spawned {prefab.name} at {position}{(duration > 0f ? $" for {duration:0.##}s" : "")}");
-            if (duration > 0f) Destroy(fx, duration);
+            if (duration > 0f)
+                Destroy(fx, duration);
             return fx;
         }
 
         public static void StopFX(GameObject fx)
         {
-            if (fx == null) return;
+            if (fx == null)
+                return;
             Debug.Log($"effect stopped {fx.name}");
             Destroy(fx);
         }
@@ -62,7 +66,7 @@ namespace NS_KingModUtilities
         public static Transform FindTransformRecursive(Transform root, string name) =>
             root == null ? null : root.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name);
 
-        public static void PlayVoiceSoundEvent(GameObject go, uint soundId) => AkSoundEngine.PostEvent(soundId, go);
+        public static void PlayVoiceSoundEvent(GameObject source, uint soundId) => AkSoundEngine.PostEvent(soundId, source);
 
         public static void RegisterEntityStateUnique<T>() where T : EntityState => ContentAddition.AddEntityState(typeof(T), out bool _);
     }
@@ -125,7 +129,11 @@ namespace NS_KingModUtilities
         {
             using (Stream stream = Assembly.GetCallingAssembly().GetManifestResourceStream(resourceName))
             {
-                if (stream == null) { MainPlugin.DebugLog($"sound bank {resourceName} missing"); return; }
+                if (stream == null)
+                {
+                    MainPlugin.DebugLog($"sound bank {resourceName} missing");
+                    return;
+                }
                 var data = new byte[stream.Length];
                 stream.Read(data, 0, data.Length);
                 AkSoundEngine.LoadBank(data, resourceName);
@@ -136,7 +144,8 @@ namespace NS_KingModUtilities
         public static void LoadAsset<T>(ref T asset, string assetName, AssetBundle bundle) where T : UnityEngine.Object
         {
             asset = bundle != null ? bundle.LoadAsset<T>(assetName) : null;
-            if (asset == null) MainPlugin.DebugLog($"asset {assetName} ({typeof(T).Name}) not found");
+            if (asset == null)
+                MainPlugin.DebugLog($"asset {assetName} ({typeof(T).Name}) not found");
         }
     }
 
@@ -195,12 +204,15 @@ namespace NS_KingModUtilities
 
         public void Update(float deltaTime)
         {
-            if (!m_running) return;
+            if (!m_running)
+                return;
             m_current += deltaTime;
             // Frame times add up with rounding, so a time within 1E-4 of the end counts as reached.
-            if (m_current >= m_duration - 1E-4f) m_current = m_duration;
+            if (m_current >= m_duration - 1E-4f)
+                m_current = m_duration;
             m_onTick?.Invoke();
-            if (m_running && m_current >= m_duration) Elapse();
+            if (m_running && m_current >= m_duration)
+                Elapse();
         }
 
         /// <summary>Ends the timer now and runs the elapse callback; a repeating one starts over.</summary>
@@ -224,11 +236,13 @@ namespace NS_KingModUtilities
 
 namespace NS_KingModUtilities.Networking
 {
-    /// <summary>A call the framework sends to every peer; in one process it acts at once.</summary>
+    /// <summary>A call the framework sends to every peer; in one process it acts at once. Nothing calls it, but the
+    /// mod's using lines need a type in this namespace.</summary>
     public delegate void NetworkedCall();
 }
 
 namespace KingEnums
 {
-    public enum ESkillFamilySlot { Primary, Secondary, Utility, Special, Ultimate }
+    /// <summary>The mod uses none of the values; the type keeps the namespace its using line names.</summary>
+    public enum ESkillFamilySlot { }
 }

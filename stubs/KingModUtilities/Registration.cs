@@ -1,5 +1,6 @@
-// Helper framework stand-in (NS_KingModUtilities): character registration: the body, its model, hurt boxes, stats,
-// skills, passive, AI drivers, survivor entry, menu display and the game hooks. Written from the mod's calls and comments.
+// Helper framework stand-in (NS_KingModUtilities): the characters' data and skin catalog, and character registration:
+// the body, its model, hurt boxes, stats, skills, passive, AI drivers, survivor entry, menu display and the game hooks.
+// Written from the mod's calls and comments.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,7 +39,8 @@ namespace NS_KingModUtilities
         public static ref CharacterModData GetCharacterNameData(string characterName)
         {
             for (int i = 0; i < s_datas.Length; i++)
-                if (s_datas[i].CharacterName == characterName) return ref s_datas[i];
+                if (s_datas[i].CharacterName == characterName)
+                    return ref s_datas[i];
             throw new KeyNotFoundException($"no character named {characterName}");
         }
 
@@ -52,7 +54,11 @@ namespace NS_KingModUtilities
         {
             public readonly string name;
             public readonly Color color;
-            public CharacterSkinDefinition(string name, Color color) { this.name = name; this.color = color; }
+            public CharacterSkinDefinition(string name, Color color)
+            {
+                this.name = name;
+                this.color = color;
+            }
         }
 
         private static readonly Dictionary<string, CharacterSkinDefinition[]> s_skins = new Dictionary<string, CharacterSkinDefinition[]>();
@@ -89,8 +95,8 @@ namespace NS_KingModUtilities
         /// parts, skills, master and AI, survivor entry and hooks.</summary>
         protected void RegisterCharacter(string characterName, Type modelSwapType, Texture icon, GameObject assetPrefab)
         {
-            CharacterModData cmd = CharacterModDataManager.GetCharacterNameData(characterName);
-            GameObject body = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody"), cmd.CharacterPrefabName);
+            CharacterModData characterData = CharacterModDataManager.GetCharacterNameData(characterName);
+            GameObject body = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody"), characterData.CharacterPrefabName);
             CharacterBody characterBody = body.GetComponent<CharacterBody>();
             characterBody.baseNameToken = characterName;
             characterBody.portraitIcon = icon;
@@ -114,7 +120,7 @@ namespace NS_KingModUtilities
             RegisterKiHandler(body);
             GameObject display = GameObject.CreatePrefab(characterName + "Display");
             display.AddComponent(modelSwapType);
-            RegisterComponents(body, display, cmd);
+            RegisterComponents(body, display, characterData);
 
             SkillLocator skillLocator = body.GetComponent<SkillLocator>();
             RegisterSkills(body, skillLocator);
@@ -126,22 +132,22 @@ namespace NS_KingModUtilities
             GameObject master = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterMasters/CommandoMonsterMaster"), characterName + "MonsterMaster");
             master.GetComponent<CharacterMaster>().bodyPrefab = body;
             SetupAIDrivers(ref master);
-            foreach (AISkillDriver d in master.GetComponents<AISkillDriver>())
-                MainPlugin.DebugLog($"AI driver {d.customName} ({d.skillSlot}): {d.minDistance:0.#} to {d.maxDistance:0.#}, {d.buttonPressType}, {d.movementType}");
+            foreach (AISkillDriver driver in master.GetComponents<AISkillDriver>())
+                MainPlugin.DebugLog($"AI driver {driver.customName} ({driver.skillSlot}): {driver.minDistance:0.#} to {driver.maxDistance:0.#}, {driver.buttonPressType}, {driver.movementType}");
 
             CharacterSkinCatalog.Register(characterName, GetSkinDefinitions());
-            cmd.BodyPrefab = body;
-            cmd.DisplayPrefab = display;
-            cmd.MasterPrefab = master;
-            cmd.SurvivorDef = ScriptableObject.CreateInstance<SurvivorDef>();
-            cmd.SurvivorDef.bodyPrefab = body;
-            cmd.SurvivorDef.displayPrefab = display;
-            cmd.SurvivorDef.displayNameToken = characterName;
-            cmd.SurvivorDef.outroFlavorToken = CreateOutroText();
-            MainPlugin.DebugLog($"{characterName} outro: {cmd.SurvivorDef.outroFlavorToken}");
+            characterData.BodyPrefab = body;
+            characterData.DisplayPrefab = display;
+            characterData.MasterPrefab = master;
+            characterData.SurvivorDef = ScriptableObject.CreateInstance<SurvivorDef>();
+            characterData.SurvivorDef.bodyPrefab = body;
+            characterData.SurvivorDef.displayPrefab = display;
+            characterData.SurvivorDef.displayNameToken = characterName;
+            characterData.SurvivorDef.outroFlavorToken = CreateOutroText();
+            MainPlugin.DebugLog($"{characterName} outro: {characterData.SurvivorDef.outroFlavorToken}");
             ContentAddition.AddBody(body);
             ContentAddition.AddMaster(master);
-            ContentAddition.AddSurvivorDef(cmd.SurvivorDef);
+            ContentAddition.AddSurvivorDef(characterData.SurvivorDef);
             s_registrations.Add(this);
             SetupHooks();
             MainPlugin.DebugLog($"{characterName} registered");
@@ -168,14 +174,14 @@ namespace NS_KingModUtilities
             var boxes = new List<HurtBox>();
             foreach (Transform model in models.Where(m => m != null))
             {
-                GameObject go = GameObject.CreatePrefab(model.name + "HurtBox");
-                go.layer = LayerIndex.entityPrecise.intVal;
-                go.transform.SetParent(model, false);
-                CapsuleCollider capsule = go.AddComponent<CapsuleCollider>();
+                GameObject hurtBoxObject = GameObject.CreatePrefab(model.name + "HurtBox");
+                hurtBoxObject.layer = LayerIndex.entityPrecise.intVal;
+                hurtBoxObject.transform.SetParent(model, false);
+                CapsuleCollider capsule = hurtBoxObject.AddComponent<CapsuleCollider>();
                 capsule.radius = 1f;
                 capsule.height = 3f;
                 capsule.center = Vector3.up * 1.5f;
-                HurtBox box = go.AddComponent<HurtBox>();
+                HurtBox box = hurtBoxObject.AddComponent<HurtBox>();
                 box.healthComponent = healthComponent;
                 box.hurtBoxGroup = group;
                 boxes.Add(box);
@@ -187,7 +193,8 @@ namespace NS_KingModUtilities
 
         protected virtual void SetupAIDrivers(ref GameObject characterMasterGO)
         {
-            foreach (AISkillDriver d in characterMasterGO.GetComponents<AISkillDriver>()) UnityEngine.Object.Destroy(d);
+            foreach (AISkillDriver driver in characterMasterGO.GetComponents<AISkillDriver>())
+                UnityEngine.Object.Destroy(driver);
         }
 
         private static ModAISkillDriver CreateAISkillDriver(GameObject masterGO, SkillSlot slot, string skillName, float minDistance, float maxDistance, AISkillDriver.MovementType movement)
@@ -249,10 +256,11 @@ namespace NS_KingModUtilities
         /// <summary>The menu shows the character's registered display at the position; its model swap plays the entrance.</summary>
         public static void SpawnCharacterMenuDisplay(GameObject assetPrefab, Vector3 position)
         {
-            CharacterModData cmd = CharacterModDataManager.FindByAssetPrefabName(assetPrefab.name);
-            if (cmd?.DisplayPrefab == null) return;
-            GameObject display = UnityEngine.Object.Instantiate(cmd.DisplayPrefab, position, Quaternion.identity);
-            display.name = cmd.DisplayPrefab.name;
+            CharacterModData characterData = CharacterModDataManager.FindByAssetPrefabName(assetPrefab.name);
+            if (characterData?.DisplayPrefab == null)
+                return;
+            GameObject display = UnityEngine.Object.Instantiate(characterData.DisplayPrefab, position, Quaternion.identity);
+            display.name = characterData.DisplayPrefab.name;
             Debug.Log($"menu display {display.name} at {position}");
         }
 
@@ -260,12 +268,25 @@ namespace NS_KingModUtilities
         protected virtual void SetupHooks()
         {
             CharacterSelectController.onOpened += CallSpawnCharacterMenuDisplay;
-            Run.onPlayerReadied += go => { if (IsThisCharacter(go)) OnCharacterReadyUp(go); };
-            GlobalEventManager.onCharacterDeathGlobal += report => { if (IsThisCharacter(report.victim?.gameObject)) OnCharacterDeath(report.victim.gameObject); };
-            Run.onRunEnd += report => { if (report.survivor?.displayNameToken == m_cachedCharacterName) report.lines.Add(CreateOutroText()); };
+            Run.onPlayerReadied += body =>
+            {
+                if (IsThisCharacter(body))
+                    OnCharacterReadyUp(body);
+            };
+            GlobalEventManager.onCharacterDeathGlobal += report =>
+            {
+                if (IsThisCharacter(report.victim?.gameObject))
+                    OnCharacterDeath(report.victim.gameObject);
+            };
+            Run.onRunEnd += report =>
+            {
+                if (report.survivor?.displayNameToken == m_cachedCharacterName)
+                    report.lines.Add(CreateOutroText());
+            };
         }
 
-        private bool IsThisCharacter(GameObject go) =>
-            go != null && go.GetComponent<CharacterBody>()?.master?.bodyPrefab?.name == CharacterModDataManager.GetCharacterNameData(m_cachedCharacterName).CharacterPrefabName;
+        /// <summary>A spawned body's name ends in "(Clone)", so the body is known by its master's body prefab.</summary>
+        private bool IsThisCharacter(GameObject bodyObject) =>
+            bodyObject != null && bodyObject.GetComponent<CharacterBody>()?.master?.bodyPrefab?.name == CharacterModDataManager.GetCharacterNameData(m_cachedCharacterName).CharacterPrefabName;
     }
 }

@@ -1,5 +1,5 @@
-// Helper framework stand-in (NS_KingModUtilities): the loaded forms, a body's transformation handler and the
-// cutscene state. Written from the mod's calls and comments.
+// Helper framework stand-in (NS_KingModUtilities): the loaded forms, a body's transformation handler, the cutscene
+// camera and the cutscene state. Written from the mod's calls and comments.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,13 +59,14 @@ namespace NS_KingModUtilities
 
         internal static void LoadTransformations()
         {
-            if (s_loaded.Count > 0) return;
-            void Load(MainTransformationState s, string displayName, ETransformationType type = ETransformationType.Regular)
+            if (s_loaded.Count > 0)
+                return;
+            void Load(MainTransformationState form, string displayName, ETransformationType type = ETransformationType.Regular)
             {
-                s.displayName = displayName;
-                s.type = type;
-                s.startAura = GameObject.CreatePrefab(s.GetType().Name + "StartAura");
-                s_loaded.Add(s);
+                form.displayName = displayName;
+                form.type = type;
+                form.startAura = GameObject.CreatePrefab(form.GetType().Name + "StartAura");
+                s_loaded.Add(form);
             }
             Load(new TBaseForm(), "Base Form");
             Load(new TSuperSaiyanAType(), "Super Saiyan A Type");
@@ -79,7 +80,8 @@ namespace NS_KingModUtilities
 
         public static void AddChosenRuntimeTransformationIndex_Unsorted(int index)
         {
-            if (index >= 0 && !s_chosen.Contains(index)) s_chosen.Add(index);
+            if (index >= 0 && !s_chosen.Contains(index))
+                s_chosen.Add(index);
         }
 
         /// <summary>The forms the character's listeners choose, as runtime copies of the loaded ones.</summary>
@@ -103,7 +105,8 @@ namespace NS_KingModUtilities
             string characterName = CharacterModDataManager.FindByBodyPrefabName(GetCharacterBody().master.bodyPrefab.name)?.CharacterName;
             m_data = characterName != null ? CharacterModDataManager.GetCharacterNameData(characterName) : null;
             m_runtime = TransformationBank.SetupDefaultRuntimeTransformations(characterName);
-            foreach (MainTransformationState s in m_runtime.Where(s => s is TBaseForm || s is TKaiokenNone)) m_current[s.type] = s;
+            foreach (MainTransformationState form in m_runtime.Where(s => s is TBaseForm || s is TKaiokenNone))
+                m_current[form.type] = form;
             SetUltimateFor(GetCurrentTransformationState() as MainTransformationState);
             base.Init();
         }
@@ -117,24 +120,28 @@ namespace NS_KingModUtilities
             m_data == null ? "none" : string.Join(", ", m_data.ValidMainTransformationsIndexes.Select(i => TransformationBank.loaded[i].displayName));
 
         public TransformationState GetCurrentTransformationState(ETransformationType type = ETransformationType.Regular) =>
-            m_current.TryGetValue(type, out MainTransformationState s) ? s : null;
+            m_current.TryGetValue(type, out MainTransformationState form) ? form : null;
 
         /// <summary>The player's transform key for the form of that loaded index.</summary>
         public bool RequestTransformation(int loadedIndex)
         {
-            if (loadedIndex < 0) return false;
+            if (loadedIndex < 0)
+                return false;
             string displayName = TransformationBank.loaded[loadedIndex].displayName;
             MainTransformationState form = m_runtime.FirstOrDefault(s => s.displayName == displayName)
                 ?? TransformationBank.loaded[loadedIndex].CreateRuntimeCopy();
-            if (!m_runtime.Contains(form)) m_runtime.Add(form);
+            if (!m_runtime.Contains(form))
+                m_runtime.Add(form);
             if (!IsMainTransformationAvailable(form))
             {
                 Debug.Log($"transformation refused {name}: {displayName}");
                 return false;
             }
             OnStartTransforming(form);
-            if (CanPerformInstantTransformation(form)) ApplyTransformation(m_runtime.IndexOf(form));
-            else TriggerCutsceneTransformation(form, m_runtime.IndexOf(form));
+            if (CanPerformInstantTransformation(form))
+                ApplyTransformation(m_runtime.IndexOf(form));
+            else
+                TriggerCutsceneTransformation(form, m_runtime.IndexOf(form));
             return true;
         }
 
@@ -184,7 +191,8 @@ namespace NS_KingModUtilities
         {
             CharacterModSkillsHandler skills = GetComponent<CharacterModSkillsHandler>();
             CharacterTransformationData data = GetComponent<CharacterTransformationData>();
-            if (form == null || skills?.ultimate == null || data == null) return;
+            if (form == null || skills?.ultimate == null || data == null)
+                return;
             RoR2.Skills.SkillDef ultimate = skills.ultimate.skillFamily.FindSkillDef(data.GetTransformationSkillName(form.TransformationSkillID));
             skills.ultimate.SetBaseSkill(ultimate);
             Debug.Log($"ultimate {name}: {ultimate?.skillName ?? "none"}");
@@ -208,7 +216,8 @@ namespace NS_KingModUtilities
 
         public static void Set(Vector3 newOffset)
         {
-            if ((newOffset - offset).magnitude < 0.5f) return;
+            if ((newOffset - offset).magnitude < 0.5f)
+                return;
             offset = newOffset;
             Debug.Log($"camera offset {offset}");
         }
@@ -241,14 +250,17 @@ namespace NS_KingModUtilities
             base.OnEnter();
             m_canBeStunned = false;
             PlaySkillAnimation(AnimationStateToPlay, 0.1f, AnimationStateToPlayLayer);
-            if (m_shakeCamera) MainPlugin.CreateCameraShake(transform.position, m_transformationTime, 100f, 0.5f, 90f, 0f);
+            if (m_shakeCamera)
+                MainPlugin.CreateCameraShake(transform.position, m_transformationTime, 100f, 0.5f, 90f, 0f);
+            // One damage hook serves every cutscene state, so it is added by the first to start.
             if (!s_hooked)
             {
                 s_hooked = true;
                 On.RoR2.HealthComponent.TakeDamage += (orig, self, damageInfo) =>
                 {
                     EntityStateMachine body = EntityStateMachine.FindByCustomName(self.gameObject, "Body");
-                    if (body?.state is TransformationCutsceneState cutscene && cutscene.m_invulnerableForMainTransformation) damageInfo.rejected = true;
+                    if (body?.state is TransformationCutsceneState cutscene && cutscene.m_invulnerableForMainTransformation)
+                        damageInfo.rejected = true;
                     orig(self, damageInfo);
                 };
             }
@@ -257,15 +269,18 @@ namespace NS_KingModUtilities
         public override void Update()
         {
             base.Update();
-            if (forceToGround) characterMotor.velocity = new Vector3(0f, Mathf.Min(0f, characterMotor.velocity.y), 0f);
-            else characterMotor.velocity = Vector3.zero;
+            if (forceToGround)
+                characterMotor.velocity = new Vector3(0f, Mathf.Min(0f, characterMotor.velocity.y), 0f);
+            else
+                characterMotor.velocity = Vector3.zero;
             if (!m_transformed && fixedAge >= m_transformationTime)
             {
                 m_transformed = true;
                 GetTransformationHandler().ApplyTransformation(m_transformationStateIndex);
                 OnTransformed();
             }
-            if (fixedAge >= cutsceneTime) outer.SetNextStateToMain();
+            if (fixedAge >= cutsceneTime)
+                outer.SetNextStateToMain();
         }
 
         protected virtual void OnTransformed() { }
