@@ -1,5 +1,6 @@
-// Helper framework stand-in (NS_KingModUtilities): the components the framework puts on a character's body: ki,
-// "networked" calls, bonus stats, the ultimate slot, duo requests, model swap, and projectile and effect helpers.
+// Helper framework stand-in (NS_KingModUtilities): the components the framework puts on a character's body: ki and
+// the ki-cost skill, "networked" calls, bonus stats, the ultimate slot, duo requests, each form's ultimate, the
+// effect scaler, the projectile's end effects and the screen's colour grade.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +28,8 @@ namespace NS_KingModUtilities
             if (!m_initialized)
             {
                 CharacterBody body = GetCharacterBody();
-                if (body == null || body.master == null) return;
+                if (body == null || body.master == null)
+                    return;
                 Init();
             }
             InternalUpdate();
@@ -50,6 +52,7 @@ namespace NS_KingModUtilities
         {
             float dearest = GetComponents<GenericSkill>().Where(s => s.skillFamily != null)
                 .SelectMany(s => s.skillFamily.variants).Select(v => v.skillDef).OfType<KiSkillDef>().Select(d => d.kiCost).DefaultIfEmpty(100f).Max();
+            // With a max of 1, the cap a subclass sets in OnMaxKiSet is its ratio of cap to max ki.
             m_maxKi = 1f;
             OnMaxKiSet();
             m_maxKi = Mathf.Max(100f, dearest / (m_kiCap / m_maxKi));
@@ -64,7 +67,8 @@ namespace NS_KingModUtilities
 
         public void AddCurrentKi(float amount)
         {
-            if (m_lockCurrentKi) return;
+            if (m_lockCurrentKi)
+                return;
             m_currentKi = Mathf.Clamp(m_currentKi + amount, 0f, m_kiCap);
         }
 
@@ -73,7 +77,8 @@ namespace NS_KingModUtilities
 
         public void SetLockCurrentKi(bool locked)
         {
-            if (locked != m_lockCurrentKi) Debug.Log($"ki {(locked ? "locked" : "unlocked")} {name}");
+            if (locked != m_lockCurrentKi)
+                Debug.Log($"ki {(locked ? "locked" : "unlocked")} {name}");
             m_lockCurrentKi = locked;
         }
         public bool IsKiEmpty() => m_currentKi <= 0f;
@@ -114,12 +119,13 @@ namespace NS_KingModUtilities
     /// <summary>One process is host and player, so every "networked" call acts at once.</summary>
     public class NetworkHandler : MonoBehaviour
     {
-        public void PlaySoundNetworked(GameObject go, uint soundId, uint volume = 100, bool isVoice = false) => RoR2.Audio.EntitySoundManager.EmitSoundServer(soundId, go);
+        public void PlaySoundNetworked(GameObject emitter, uint soundId, uint volume = 100, bool isVoice = false) => RoR2.Audio.EntitySoundManager.EmitSoundServer(soundId, emitter);
 
         public void SpawnFXNetworked(GameObject prefab, Vector3 position, Quaternion rotation, float duration = 2f, float scale = -1f)
         {
             GameObject fx = MainPlugin.SpawnFX(prefab, position, rotation, duration);
-            if (fx != null && scale > 0f) fx.transform.localScale = Vector3.one * scale;
+            if (fx != null && scale > 0f)
+                fx.transform.localScale = Vector3.one * scale;
         }
 
         public void ApplyBuffNetworked(GameObject target, BuffDef buffDef, float duration) => ApplyBuffNetworked(target, buffDef.buffIndex, duration);
@@ -135,14 +141,18 @@ namespace NS_KingModUtilities
             foreach (GameObject body in bodies.Where(b => b != null))
             {
                 CharacterMotor motor = body.GetComponent<CharacterMotor>();
-                if (motor == null) { body.transform.position = position; continue; }
+                if (motor == null)
+                {
+                    body.transform.position = position;
+                    continue;
+                }
                 motor.Motor.SetPosition(position);
                 motor.velocity = Vector3.zero;
             }
         }
     }
 
-    public enum ELifetimeType { Permanent, Timed, StateBase }
+    public enum ELifetimeType { Timed, StateBase }
 
     public struct BonusStat
     {
@@ -179,7 +189,8 @@ namespace NS_KingModUtilities
 
         private void Awake()
         {
-            if (s_hooked) return;
+            if (s_hooked)
+                return;
             s_hooked = true;
             RecalculateStatsAPI.GetStatCoefficients += (body, args) => body.GetComponent<BonusStatHandler>()?.Apply(args);
         }
@@ -197,26 +208,28 @@ namespace NS_KingModUtilities
 
         public void RemoveBonusStatBundle(ref string bundleName)
         {
-            string n = bundleName;
-            if (m_bundles.RemoveAll(b => b.name == n) > 0) Changed($"bonus stats removed {n}");
+            // A ref parameter can't be read inside a lambda, so the lambda reads a copy.
+            string nameToRemove = bundleName;
+            if (m_bundles.RemoveAll(b => b.name == nameToRemove) > 0)
+                Changed($"bonus stats removed {nameToRemove}");
         }
 
         /// <summary>State-bound bundles end with the state that added them.</summary>
         internal void OnStateExit(EntityStates.EntityState state)
         {
-            foreach (BonusStatBundle b in m_bundles.Where(b => b.lifetime == ELifetimeType.StateBase && b.ownerState == state).ToArray())
+            foreach (BonusStatBundle bundle in m_bundles.Where(b => b.lifetime == ELifetimeType.StateBase && b.ownerState == state).ToArray())
             {
-                string n = b.name;
-                RemoveBonusStatBundle(ref n);
+                string bundleName = bundle.name;
+                RemoveBonusStatBundle(ref bundleName);
             }
         }
 
         private void FixedUpdate()
         {
-            foreach (BonusStatBundle b in m_bundles.Where(b => b.lifetime == ELifetimeType.Timed && b.endTime <= Time.time).ToArray())
+            foreach (BonusStatBundle bundle in m_bundles.Where(b => b.lifetime == ELifetimeType.Timed && b.endTime <= Time.time).ToArray())
             {
-                string n = b.name;
-                RemoveBonusStatBundle(ref n);
+                string bundleName = bundle.name;
+                RemoveBonusStatBundle(ref bundleName);
             }
         }
 
@@ -229,14 +242,20 @@ namespace NS_KingModUtilities
 
         private void Apply(RecalculateStatsAPI.StatHookEventArgs args)
         {
-            foreach (BonusStat s in m_bundles.SelectMany(b => b.stats))
+            foreach (BonusStat stat in m_bundles.SelectMany(b => b.stats))
             {
-                switch (s.focusType)
+                switch (stat.focusType)
                 {
-                    case "moveSpeed": args.baseMoveSpeedAdd += s.add; args.moveSpeedMultAdd += s.mult; break;
-                    case "armor": args.armorAdd += s.add; break;
-                    case "damage": args.damageAdd += s.add; args.damageMultAdd += s.mult; break;
-                    case "attackSpeed": args.attackSpeedMultAdd += s.mult; break;
+                    case "moveSpeed":
+                        args.baseMoveSpeedAdd += stat.add;
+                        args.moveSpeedMultAdd += stat.mult;
+                        break;
+                    case "armor": args.armorAdd += stat.add; break;
+                    case "damage":
+                        args.damageAdd += stat.add;
+                        args.damageMultAdd += stat.mult;
+                        break;
+                    case "attackSpeed": args.attackSpeedMultAdd += stat.mult; break;
                 }
             }
         }
@@ -251,15 +270,18 @@ namespace NS_KingModUtilities
 
         private void FixedUpdate()
         {
-            if (ultimateButton.down) ultimate?.ExecuteIfReady();
+            if (ultimateButton.down)
+                ultimate?.ExecuteIfReady();
         }
 
         internal void SetGravityDisabled(int change)
         {
             gravityDisableCounter = Math.Max(0, gravityDisableCounter + change);
             CharacterMotor motor = GetComponent<CharacterMotor>();
-            if (motor != null && motor.useGravity != (gravityDisableCounter == 0)) Debug.Log($"gravity {(gravityDisableCounter == 0 ? "on" : "off")} {name}");
-            if (motor != null) motor.useGravity = gravityDisableCounter == 0;
+            if (motor != null && motor.useGravity != (gravityDisableCounter == 0))
+                Debug.Log($"gravity {(gravityDisableCounter == 0 ? "on" : "off")} {name}");
+            if (motor != null)
+                motor.useGravity = gravityDisableCounter == 0;
         }
     }
 
@@ -301,9 +323,11 @@ namespace NS_KingModUtilities
 
         private void OnDestroy()
         {
-            if (SoundIDToPlayOnDestroy != 0) AkSoundEngine.PostEvent(SoundIDToPlayOnDestroy, gameObject);
+            if (SoundIDToPlayOnDestroy != 0)
+                AkSoundEngine.PostEvent(SoundIDToPlayOnDestroy, gameObject);
             GameObject fx = MainPlugin.SpawnFX(ExplosionFX, transform.position, transform.rotation);
-            if (fx != null) fx.transform.localScale = Vector3.one * explosionFxScale;
+            if (fx != null)
+                fx.transform.localScale = Vector3.one * explosionFxScale;
             if (cameraShakeOnDestroy)
                 MainPlugin.CreateCameraShake(transform.position, shakeDuration, shakeRadius, shakeAmplitude, shakeFrequency, 0f, shakeDecayAmplitude);
         }
@@ -323,9 +347,11 @@ namespace NS_KingModUtilities
 
         public static void Apply(GameObject source, float hue, float saturation, float exposure, float vignette)
         {
-            if (source == null || source != s_source) return;
+            if (source == null || source != s_source)
+                return;
             string grade = $"hue {hue:0} saturation {saturation:0} exposure {exposure:0} vignette {vignette:0.#}";
-            if (grade == s_current) return;
+            if (grade == s_current)
+                return;
             s_current = grade;
             Debug.Log("colour grade " + grade);
         }
@@ -333,12 +359,14 @@ namespace NS_KingModUtilities
         /// <summary>The grade ends once its source is gone.</summary>
         public static void Tick()
         {
-            if (s_current != null && s_source == null) End();
+            if (s_current != null && s_source == null)
+                End();
         }
 
         public static void End()
         {
-            if (s_current == null && s_source == null) return;
+            if (s_current == null && s_source == null)
+                return;
             s_source = null;
             s_current = null;
             Debug.Log("colour grade ends");

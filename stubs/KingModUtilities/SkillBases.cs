@@ -1,5 +1,5 @@
-// Helper framework stand-in (NS_KingModUtilities): the melee combo, ki charge and beam charge skill bases.
-// Written from the mod's calls and comments.
+// Helper framework stand-in (NS_KingModUtilities): the melee combo, ki charge and beam charge skill bases, the values
+// they are set up with, and the beam firing state. Written from the mod's calls and comments.
 using System.Collections.Generic;
 using System.Linq;
 using EntityStates;
@@ -76,7 +76,8 @@ namespace NS_KingModUtilities
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (!m_hasHit && m_attack.stepForward) characterMotor.velocity = characterDirection.forward * 5f;
+            if (!m_hasHit && m_attack.stepForward)
+                characterMotor.velocity = characterDirection.forward * 5f;
             if (!m_hasHit && fixedAge >= m_duration * m_attack.hitTimeScaled)
             {
                 m_hasHit = true;
@@ -84,7 +85,8 @@ namespace NS_KingModUtilities
                 Vector3 center = transform.position + Vector3.up + characterDirection.forward * 2f + side;
                 ColliderDamage(Physics.OverlapSphere(center, HitRadius, LayerIndex.entityPrecise.mask), DamageMult);
             }
-            if (fixedAge >= m_duration) outer.SetNextStateToMain();
+            if (fixedAge >= m_duration)
+                outer.SetNextStateToMain();
         }
 
         public override void OnExit()
@@ -203,15 +205,16 @@ namespace NS_KingModUtilities
                 GetNetworkHandler().PlaySoundNetworked(gameObject, m_beamChargeValues.beamChargeVoiceSoundEventID, 100, true);
             Vector3 at = transform.position + Vector3.up + characterDirection.forward;
             m_chargeFX = MainPlugin.SpawnFX(m_beamChargeValues.chargeFX, at, Quaternion.identity, -1f);
-            if (m_chargeFX != null && m_beamChargeValues.chargeEffectLocation == EChargeEffectLocation.CenterAttached) m_chargeFX.transform.SetParent(transform);
+            if (m_chargeFX != null && m_beamChargeValues.chargeEffectLocation == EChargeEffectLocation.CenterAttached)
+                m_chargeFX.transform.SetParent(transform);
             if (m_beamChargeValues.addBSB)
             {
-                var bsb = new BonusStatBundle(BonusStatBundleName, null, 0f);
+                var bundle = new BonusStatBundle(BonusStatBundleName, null, 0f);
                 var armor = new BonusStat { focusType = "armor", add = m_beamChargeValues.bsb_baseArmorAdd };
                 var speed = new BonusStat { focusType = "moveSpeed", mult = m_beamChargeValues.bsb_multMovementSpeed - 1f };
-                bsb.AddBonusStat(ref armor);
-                bsb.AddBonusStat(ref speed);
-                GetBonusStatHandler().AddBonusStatBundle(bsb, ELifetimeType.StateBase);
+                bundle.AddBonusStat(ref armor);
+                bundle.AddBonusStat(ref speed);
+                GetBonusStatHandler().AddBonusStatBundle(bundle, ELifetimeType.StateBase);
             }
         }
 
@@ -219,7 +222,8 @@ namespace NS_KingModUtilities
         {
             base.FixedUpdate();
             ProcessMainStateMovement(true);
-            if (m_firing) return;
+            if (m_firing)
+                return;
             KiHandler ki = GetKiHandler();
             // Charging is paid with ki, so an empty bar stops the growth and fires the beam.
             if (!ki.IsKiEmpty())
@@ -280,7 +284,8 @@ namespace NS_KingModUtilities
         {
             base.FixedUpdate();
             ProcessMainStateMovement(true);
-            if (m_values.rotateChestToFiringDirection) m_characterModelSwap?.SetChestTargetLookAt(transform.position + GetAimRayDirection() * 10f);
+            if (m_values.rotateChestToFiringDirection)
+                m_characterModelSwap?.SetChestTargetLookAt(transform.position + GetAimRayDirection() * 10f);
             m_tickTimer -= Time.fixedDeltaTime;
             if (m_tickTimer <= 0f)
             {
@@ -290,13 +295,14 @@ namespace NS_KingModUtilities
                     .Where(c => DistanceToBeam(c.ClosestPoint(origin + direction * Vector3.Dot(c.transform.position - origin, direction)), origin, direction) <= Radius).ToArray();
                 ColliderDamage(inBeam, DamageMultPerSecond * TickInterval);
             }
-            if (fixedAge >= m_values.beamDuration) outer.SetNextStateToMain();
+            if (fixedAge >= m_values.beamDuration)
+                outer.SetNextStateToMain();
         }
 
-        private float DistanceToBeam(Vector3 p, Vector3 origin, Vector3 direction)
+        private float DistanceToBeam(Vector3 point, Vector3 origin, Vector3 direction)
         {
-            float along = Mathf.Clamp(Vector3.Dot(p - origin, direction), 0f, Range);
-            return (p - (origin + direction * along)).magnitude;
+            float along = Mathf.Clamp(Vector3.Dot(point - origin, direction), 0f, Range);
+            return (point - (origin + direction * along)).magnitude;
         }
 
         public override void OnExit()

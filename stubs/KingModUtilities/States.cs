@@ -1,5 +1,5 @@
-// Helper framework stand-in (NS_KingModUtilities): the model swap and the skill state bases: the skill state helpers,
-// the melee combo, ki charge and beam charge. Written from the mod's calls and comments.
+// Helper framework stand-in (NS_KingModUtilities): the model swap, where a charge effect sits, and the base of the
+// skill states with the helpers every skill uses. Written from the mod's calls and comments.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,30 +29,36 @@ namespace NS_KingModUtilities
         protected abstract void SetEyebrowMaterial(Material newMat);
 
         /// <summary>A body uses the model registration put under its ModelBase; a display spawns the character's asset.</summary>
-        public void InitCharacterModel(CharacterModData cmd)
+        public void InitCharacterModel(CharacterModData characterData)
         {
             Transform root = GetComponent<ModelLocator>()?.modelTransform;
-            if (root == null) root = Instantiate(GetCharacterAssetPrefab(), transform).transform;
+            if (root == null)
+                root = Instantiate(GetCharacterAssetPrefab(), transform).transform;
             m_models.Clear();
             RegisterModelDatas(root, m_skinCount);
             SetActiveModel(0);
-            if (GetComponent<CharacterBody>() == null) OnDisplayModelEnter();
+            if (GetComponent<CharacterBody>() == null)
+                OnDisplayModelEnter();
         }
 
         protected void RegisterModelData(Transform model, int skinCount = 1)
         {
-            if (model != null) m_models.Add((model, skinCount));
+            if (model != null)
+                m_models.Add((model, skinCount));
         }
 
         /// <summary>Shows that model, hides the others and hands its Animator to the body's direction.</summary>
         public void SetActiveModel(int index)
         {
-            if (index < 0 || index >= m_models.Count || index == m_activeModel) return;
+            if (index < 0 || index >= m_models.Count || index == m_activeModel)
+                return;
             m_activeModel = index;
-            for (int i = 0; i < m_models.Count; i++) m_models[i].model.gameObject.SetActive(i == index);
+            for (int i = 0; i < m_models.Count; i++)
+                m_models[i].model.gameObject.SetActive(i == index);
             Animator animator = DetermineAnimator(m_models[index].model);
             CharacterDirection direction = GetComponent<CharacterDirection>();
-            if (direction != null) direction.modelAnimator = animator;
+            if (direction != null)
+                direction.modelAnimator = animator;
             Debug.Log($"model {name}: {m_models[index].model.name} active");
         }
 
@@ -64,7 +70,8 @@ namespace NS_KingModUtilities
 
         public void SetLockHipPosition(bool locked, Vector3 offset)
         {
-            if (locked != m_hipLocked) Debug.Log($"hip lock {name}: {(locked ? "on" : "off")}");
+            if (locked != m_hipLocked)
+                Debug.Log($"hip lock {name}: {(locked ? "on" : "off")}");
             m_hipLocked = locked;
             m_hipLockOffset = offset;
         }
@@ -76,16 +83,19 @@ namespace NS_KingModUtilities
         private void Update()
         {
             Transform model = activeModel;
-            if (model == null) return;
-            if (m_chestTarget != Vector3.zero) ApplyChestBoneLookAt();
-            if (m_hipLocked) model.localPosition = m_hipLockOffset;
+            if (model == null)
+                return;
+            if (m_chestTarget != Vector3.zero)
+                ApplyChestBoneLookAt();
+            if (m_hipLocked)
+                model.localPosition = m_hipLockOffset;
             CharacterMotor motor = GetComponent<CharacterMotor>();
             Vector3 tilt = motor != null && !motor.isGrounded ? GetFlightHipRotationVector(motor.moveDirection) : Vector3.zero;
             model.localRotation = Quaternion.Euler(tilt.x, tilt.y, tilt.z);
         }
     }
 
-    public enum EChargeEffectLocation { CenterNotAttached, CenterAttached, RightHand, BothHands }
+    public enum EChargeEffectLocation { CenterNotAttached, CenterAttached }
 
     /// <summary>The base of the framework's skill states: the helpers every skill uses.</summary>
     public class CharacterModSkillState : EntityState
@@ -107,14 +117,17 @@ namespace NS_KingModUtilities
         {
             base.FixedUpdate();
             SetStateOnHurt stun = gameObject.GetComponent<SetStateOnHurt>();
-            if (stun != null) stun.canBeStunned = m_canBeStunned;
+            if (stun != null)
+                stun.canBeStunned = m_canBeStunned;
         }
 
         public override void OnExit()
         {
             SetStateOnHurt stun = gameObject.GetComponent<SetStateOnHurt>();
-            if (stun != null) stun.canBeStunned = true;
-            while (m_gravityDisables > 0) RemoveGravityDisableCounter();
+            if (stun != null)
+                stun.canBeStunned = true;
+            while (m_gravityDisables > 0)
+                RemoveGravityDisableCounter();
             GetBonusStatHandler()?.OnStateExit(this);
             base.OnExit();
         }
@@ -125,7 +138,6 @@ namespace NS_KingModUtilities
         public KiHandler GetKiHandler() => gameObject.GetComponent<KiHandler>();
         public TransformationHandler GetTransformationHandler() => gameObject.GetComponent<TransformationHandler>();
         public BonusStatHandler GetBonusStatHandler() => gameObject.GetComponent<BonusStatHandler>();
-        public EntityStateMachine GetEntityStateMachine() => outer;
 
         public void SetChargeMult(float chargeMult) => m_chargeMult = chargeMult;
         public float GetChargeMult() => m_chargeMult;
@@ -135,11 +147,15 @@ namespace NS_KingModUtilities
         {
             InputBankTest input = inputBank;
             SkillLocator locator = skillLocator;
-            bool Runs(GenericSkill s) => s != null && s.skillDef != null && s.skillDef.activationState == GetType();
-            if (Runs(locator.primary)) return input.skill1.down;
-            if (Runs(locator.secondary)) return input.skill2.down;
-            if (Runs(locator.utility)) return input.skill3.down;
-            if (Runs(locator.special)) return input.skill4.down;
+            bool Runs(GenericSkill slot) => slot != null && slot.skillDef != null && slot.skillDef.activationState == GetType();
+            if (Runs(locator.primary))
+                return input.skill1.down;
+            if (Runs(locator.secondary))
+                return input.skill2.down;
+            if (Runs(locator.utility))
+                return input.skill3.down;
+            if (Runs(locator.special))
+                return input.skill4.down;
             CharacterModSkillsHandler skills = gameObject.GetComponent<CharacterModSkillsHandler>();
             return skills != null && Runs(skills.ultimate) && skills.ultimateButton.down;
         }
@@ -161,9 +177,9 @@ namespace NS_KingModUtilities
 
         public Vector3 GetAimRayDirectionXZ()
         {
-            Vector3 d = inputBank.aimDirection;
-            d.y = 0f;
-            return d.normalized;
+            Vector3 direction = inputBank.aimDirection;
+            direction.y = 0f;
+            return direction.normalized;
         }
 
         public Transform GetRightHandBone() => characterDirection?.modelAnimator?.GetBoneTransform(HumanBodyBones.RightHand);
@@ -180,7 +196,8 @@ namespace NS_KingModUtilities
 
         public void RemoveGravityDisableCounter()
         {
-            if (m_gravityDisables == 0) return;
+            if (m_gravityDisables == 0)
+                return;
             m_gravityDisables--;
             gameObject.GetComponent<CharacterModSkillsHandler>()?.SetGravityDisabled(-1);
         }
@@ -191,9 +208,12 @@ namespace NS_KingModUtilities
         public void ProcessMainStateMovement(bool faceAimDirection = false)
         {
             characterMotor.moveDirection = inputBank.moveVector;
-            if (faceAimDirection) characterDirection.moveVector = GetAimRayDirectionXZ();
-            else if (inputBank.moveVector != Vector3.zero) characterDirection.moveVector = inputBank.moveVector;
-            if (m_allowHover && !characterMotor.isGrounded && characterMotor.velocity.y < 0f) characterMotor.velocity.y = 0f;
+            if (faceAimDirection)
+                characterDirection.moveVector = GetAimRayDirectionXZ();
+            else if (inputBank.moveVector != Vector3.zero)
+                characterDirection.moveVector = inputBank.moveVector;
+            if (m_allowHover && !characterMotor.isGrounded && characterMotor.velocity.y < 0f)
+                characterMotor.velocity.y = 0f;
         }
 
         public void ResetMainStateMovement() => characterMotor.moveDirection = Vector3.zero;
@@ -204,28 +224,32 @@ namespace NS_KingModUtilities
         {
             var hit = new List<HealthComponent>();
             bool crit = RollCrit();
-            foreach (Collider c in colliders)
+            foreach (Collider collider in colliders)
             {
-                HurtBox hurtBox = c.GetComponent<HurtBox>() ?? c.GetComponentInChildren<HurtBox>();
-                HealthComponent hc = hurtBox?.healthComponent;
-                if (hc == null || !hc.alive || hc == healthComponent || hit.Contains(hc)) continue;
-                if (ignoreHurtBoxGroups != null && ignoreHurtBoxGroups.Contains(hurtBox.hurtBoxGroup)) continue;
-                if (hurtBox.teamIndex == teamComponent.teamIndex && FriendlyFireManager.friendlyFireMode == FriendlyFireManager.FriendlyFireMode.Off) continue;
-                hit.Add(hc);
+                HurtBox hurtBox = collider.GetComponent<HurtBox>() ?? collider.GetComponentInChildren<HurtBox>();
+                HealthComponent health = hurtBox?.healthComponent;
+                if (health == null || !health.alive || health == healthComponent || hit.Contains(health))
+                    continue;
+                if (ignoreHurtBoxGroups != null && ignoreHurtBoxGroups.Contains(hurtBox.hurtBoxGroup))
+                    continue;
+                if (hurtBox.teamIndex == teamComponent.teamIndex && FriendlyFireManager.friendlyFireMode == FriendlyFireManager.FriendlyFireMode.Off)
+                    continue;
+                hit.Add(health);
                 Vector3 away = hurtBox.transform.position - transform.position;
                 away.y = 0f;
                 GetNetworkHandler().ApplyDamageNetworked(new DamageInfo
                 {
                     damage = damageStat * damageMult, crit = crit, attacker = gameObject, inflictor = gameObject, position = hurtBox.transform.position,
                     procCoefficient = procCoefficient, damageType = damageType, force = forceDirection + away.normalized * force,
-                }, hc.gameObject);
+                }, health.gameObject);
             }
             return hit.Count > 0;
         }
 
         public static void ScaleFxViaParticleEffectScaler(GameObject fx, float scale)
         {
-            if (fx == null) return;
+            if (fx == null)
+                return;
             (fx.GetComponent<ParticleEffectScaler>() ?? fx.AddComponent<ParticleEffectScaler>()).SetScale(scale);
         }
     }
