@@ -331,9 +331,9 @@ namespace NS_Broly {
             CharacterModData cmd = CharacterModDataManager.GetCharacterNameData(m_cachedCharacterName);
 
             CharacterBody charBody = self.GetComponent<CharacterBody>();
-            // Directions with no CharacterBody, such as non-character objects, keep the default
-            // behaviour.
-            if (!charBody) {
+            // Directions with no CharacterBody or no master, such as non-character objects, keep the
+            // default behaviour.
+            if (!charBody || !charBody.master) {
                 orig.Invoke(self);
                 return;
             }

@@ -62,8 +62,8 @@ namespace NS_Broly {
         }
 
         /// <summary>
-        /// One shield effect per body. An entry is only removed when the buff ends, so a destroyed
-        /// body can leave a stale key.
+        /// One shield effect per body. An entry is removed when the buff ends, and the entries of
+        /// destroyed bodies when the next effect is spawned.
         /// </summary>
         private static readonly Dictionary<CharacterBody, GameObject> s_activeShieldFX = new Dictionary<CharacterBody, GameObject>();
 
@@ -71,6 +71,12 @@ namespace NS_Broly {
             // A missing or destroyed effect is respawned, but a live one is never duplicated.
             if (s_activeShieldFX.TryGetValue(body, out GameObject existing) && existing != null) {
                 return;
+            }
+
+            foreach (CharacterBody stale in new List<CharacterBody>(s_activeShieldFX.Keys)) {
+                if (stale == null) {
+                    s_activeShieldFX.Remove(stale);
+                }
             }
 
             GameObject fx = MainPlugin.SpawnFX(BrolyAssets.BrolyEnergyShieldFX, body.transform.position, Quaternion.identity, -1f);

@@ -25,6 +25,7 @@ namespace NS_Broly
         public const float ProjectileExplosionRadius = 3f;
         public const float ProjectileBaseDamageMult = 3f;
         public const float ProjectileSpeed = 80f;
+        public const float ProjectileMinSpeed = 60f;
         public const float ProjectileSpreadX = 10f;
         public const float ProjectileSpreadY = 25f;
         public const float SpawnForwardOffset = 1.5f;
@@ -135,9 +136,9 @@ namespace NS_Broly
                 // Shots are staggered along their own direction by 0.05 units per index, so the
                 // tenth starts 0.45 units further out than the first.
                 Vector3 projectileStartPos = firePosition + (direction * (Vector3.forward * (i * 0.05f)));
-                // Speed is a random value between ProjectileSpeed and BaseKiCost, i.e. between 80
-                // and 60.
-                float speed = Mathf.Lerp(ProjectileSpeed, BaseKiCost, UnityEngine.Random.value);
+                // Speed is a random value between ProjectileSpeed and ProjectileMinSpeed, i.e.
+                // between 80 and 60.
+                float speed = Mathf.Lerp(ProjectileSpeed, ProjectileMinSpeed, UnityEngine.Random.value);
                 ProjectileManager.instance.FireProjectile(
                     availableProjectilePrefab,
                     projectileStartPos,

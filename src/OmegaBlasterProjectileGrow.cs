@@ -77,14 +77,24 @@ namespace NS_Broly
         {
             m_scale = scale;
 
+            if (m_impact != null)
+                m_impact.blastRadius = m_baseBlastRadius * scale;
+
+            if (m_onDestroyComponent != null)
+                m_onDestroyComponent.explosionFxScale = scale;
+
+            if (m_sphereCollider != null)
+                m_sphereCollider.radius = m_baseProjectileCollisionRadius * scale;
+
+            // A dedicated server spawns no ghost, so only the visuals below need one.
             if (m_controller == null || m_controller.ghost == null)
                 return;
 
             if (m_particleEffectScaler == null)
                 m_particleEffectScaler = m_controller.ghost.GetComponent<ParticleEffectScaler>();
 
-            // The first time the scaler is added this update returns early, so nothing is scaled
-            // that frame.
+            // The first time the scaler is added this update returns early, so the visuals are not
+            // scaled that frame.
             if (m_particleEffectScaler == null)
             {
                 m_particleEffectScaler = m_controller.ghost.gameObject.AddComponent<ParticleEffectScaler>();
@@ -94,15 +104,6 @@ namespace NS_Broly
 
 
             m_particleEffectScaler.SetScale(scale);
-
-            if (m_impact != null)
-                m_impact.blastRadius = m_baseBlastRadius * scale;
-
-            if (m_onDestroyComponent != null)
-                m_onDestroyComponent.explosionFxScale = scale;
-
-            if (m_sphereCollider != null)
-                m_sphereCollider.radius = m_baseProjectileCollisionRadius * scale;
         }
     }
 }

@@ -62,6 +62,12 @@ namespace BrolyZMod.Tests
             Game.Play("broly 0 0 0 ai", "enemy Lemurian 20 0 0", "enemy Beetle 25 0 0", "enemy Titan 30 0 0", "wait 0.1");
             Assert.Equal(new[] { "LemurianBody(Clone)", "BeetleBody(Clone)", "TitanBody(Clone)" }, Game.Lines("CharacterDirection start ").Select(l => l.Substring(25)));
             Assert.Equal(4, Game.Lines("CharacterDirection authority ").Count());
+
+            GameObject masterless = new GameObject("Masterless");
+            masterless.AddComponent<CharacterBody>();
+            masterless.AddComponent<CharacterDirection>();
+            SceneManager.Step();
+            Assert.Contains("CharacterDirection start Masterless", Game.Log);
         }
     }
 }

@@ -139,6 +139,22 @@ namespace BrolyZMod.Tests
             Assert.Equal(60f, blast.GetComponent<ProjectileImpactExplosion>().blastRadius);
             Assert.Equal(20f, blast.GetComponent<OnProjectileDestroyComponent>().explosionFxScale);
             Assert.Equal(Vector3.one * 20f, blast.GetComponent<ProjectileController>().ghost.transform.localScale);
+
+            // A dedicated server spawns no ghost, and the blast still grows there.
+            ProjectileController prefab = ProjectileCatalog.GetProjectilePrefab(ProjectileCatalog.FindProjectileIndex(OmegaBlasterSkill.ProjectileName)).GetComponent<ProjectileController>();
+            GameObject ghostPrefab = prefab.ghostPrefab;
+            prefab.ghostPrefab = null;
+            try
+            {
+                s = Game.Play("broly 0 0 0", "loadout ultimate Omega Blaster", "aim 0 0 1");
+                s.Player.GetComponent<KiHandler>().AddCurrentKi(200f);
+                s.Do("press ultimate");
+                s.Wait(3.1f);
+                blast = SceneManager.objects.Single(o => o.name == OmegaBlasterSkill.ProjectileName);
+                Assert.Equal(20f, blast.GetComponent<SphereCollider>().radius);
+                Assert.Equal(60f, blast.GetComponent<ProjectileImpactExplosion>().blastRadius);
+            }
+            finally { prefab.ghostPrefab = ghostPrefab; }
         }
     }
 }
