@@ -103,7 +103,7 @@ namespace NS_Broly {
             // The hit lands once, at 15% of the clip, with a damage coefficient of 6.
             if (!m_hasDamaged && fixedAge >= m_animDuration * AttackHitTimeScaled) {
                 BrolyGrabUtil.RemoveDeadGrabbedBodies(characterBody.master);
-                BrolyGrabUtil.DamageGrabbedBodies(characterBody.master, GetNetworkHandler(), gameObject, damageStat, RollCrit(), 6f, true);
+                BrolyGrabUtil.DamageGrabbedBodies(characterBody.master, GetNetworkHandler(), gameObject, damageStat, RollCrit(), BrolyGrabUtil.AttackDamageMult, true);
                 GetNetworkHandler().PlaySoundNetworked(gameObject, BaseSounds.hits_medium);
                 m_hasDamaged = true;
             }

@@ -102,11 +102,11 @@ namespace NS_Broly {
                 return x.hurtBoxGroup;
             });
 
-            BrolyGrabUtil.DamageGrabbedBodies(characterBody.master, GetNetworkHandler(), gameObject, damageStat, RollCrit(), 8f);
+            BrolyGrabUtil.DamageGrabbedBodies(characterBody.master, GetNetworkHandler(), gameObject, damageStat, RollCrit(), BrolyGrabUtil.SlamDamageMult);
 
             // The area hit stuns for 1 second and pushes targets down, with a damage coefficient
             // of 8.
-            ColliderDamage(Physics.OverlapSphere(impactPosition, SlamRadius, LayerIndex.entityPrecise.mask), 8f, 1f, 0f, DamageType.Stun1s, forceDirection: Vector3.down * 2000f,
+            ColliderDamage(Physics.OverlapSphere(impactPosition, SlamRadius, LayerIndex.entityPrecise.mask), BrolyGrabUtil.SlamDamageMult, 1f, 0f, DamageType.Stun1s, forceDirection: Vector3.down * 2000f,
                 ignoreHurtBoxGroups: grabbedHurtGroups);
 
             EffectManager.SpawnEffect(

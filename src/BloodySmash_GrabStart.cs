@@ -144,8 +144,7 @@ namespace NS_Broly
             // The sphere sits 2 units ahead and 1 unit up from the feet, so it covers the space in
             // front of the character.
             var center = base.transform.position + base.characterDirection.forward * 2f + Vector3.up;
-            var radius = GrabRadius;
-            var overlaps = Physics.OverlapSphere(center, radius, LayerIndex.entityPrecise.mask);
+            var overlaps = Physics.OverlapSphere(center, GrabRadius, LayerIndex.entityPrecise.mask);
             // Drops colliders whose nearest point is more than 3 units above or below the
             // character's feet.
             overlaps = overlaps.Where(x => Mathf.Abs(x.ClosestPoint(base.transform.position).y - base.transform.position.y) <= GrabMaxYDiff).ToArray();

@@ -145,28 +145,28 @@ namespace NS_Broly {
             eraserShotAISkillDriver.minDistance = 10;
             
             // Secondary Attacks
-            ModAISkillDriver brolySecondarySmashAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, "Bloody Smash");
+            ModAISkillDriver brolySecondarySmashAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, BloodySmash_GrabStart.m_skillName);
             // Abstain means the driver picks the situation but never presses the button, so the AI
             // does not use these grabs.
             brolySecondarySmashAISkillDriver.buttonPressType = AISkillDriver.ButtonPressType.Abstain;
             
-            ModAISkillDriver giganticStrikeAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, "Gigantic Strike");
+            ModAISkillDriver giganticStrikeAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, GiganticStrike_GrabStart.m_skillName);
             giganticStrikeAISkillDriver.buttonPressType = AISkillDriver.ButtonPressType.Abstain;
 
             // Utility AI
-            CreateKiChargeAISkillDriver(ref characterMasterGO, SkillSlot.Utility, "Ki Charge");
-            ModAISkillDriver giganticChargeSkillAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Utility, "Gigantic Charge");
+            CreateKiChargeAISkillDriver(ref characterMasterGO, SkillSlot.Utility, BrolyKichargeSkill.SkillName);
+            ModAISkillDriver giganticChargeSkillAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Utility, GiganticChargeSkill.SkillName);
             giganticChargeSkillAISkillDriver.buttonPressType = AISkillDriver.ButtonPressType.Abstain;
             // The charge is only considered between 6 and 22 units from the target.
             giganticChargeSkillAISkillDriver.minDistance = 6;
             giganticChargeSkillAISkillDriver.maxDistance = 22;
             
             // Special AI
-            ModAISkillDriver giganticMeteorAISkillDriver = CreateRangedAISkillDriver(ref characterMasterGO, SkillSlot.Special, "Gigantic Meteor");
+            ModAISkillDriver giganticMeteorAISkillDriver = CreateRangedAISkillDriver(ref characterMasterGO, SkillSlot.Special, GiganticMeteorSkill.SkillName);
             giganticMeteorAISkillDriver.maxDistance = 60;
             giganticMeteorAISkillDriver.movementType = AISkillDriver.MovementType.StrafeMovetarget;
             
-            ModAISkillDriver eraserCannonAISkillDriver = CreateRangedAISkillDriver(ref characterMasterGO, SkillSlot.Special, "Eraser Cannon");
+            ModAISkillDriver eraserCannonAISkillDriver = CreateRangedAISkillDriver(ref characterMasterGO, SkillSlot.Special, EraserCannonSkill.SkillName);
             eraserCannonAISkillDriver.maxDistance = 60;
             eraserCannonAISkillDriver.movementType = AISkillDriver.MovementType.StrafeMovetarget;
             
@@ -184,31 +184,31 @@ namespace NS_Broly {
             SkillFamily specialFamily = locator.special.skillFamily;
 
             // Primary
-            Register_Skill<BrolyMeleeStrikeSkill>(primaryFamily, typeof(BrolyMeleeStrikeSkill), "Gigantic Strike", BrolyMeleeStrikeSkill.GetSkillDescription(), BaseAssets.MeleeStrikeSkillIcon);
+            Register_Skill<BrolyMeleeStrikeSkill>(primaryFamily, typeof(BrolyMeleeStrikeSkill), BrolyMeleeStrikeSkill.m_skillName, BrolyMeleeStrikeSkill.GetSkillDescription(), BaseAssets.MeleeStrikeSkillIcon);
 
             // Secondary
-            Register_Skill<BloodySmash_GrabStart>(secondaryFamily, typeof(BloodySmash_GrabStart), "Bloody Smash", BloodySmash_GrabStart.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, 20f, 0f, 1, 5f);
-            Register_Skill<GiganticStrike_GrabStart>(secondaryFamily, typeof(GiganticStrike_GrabStart), "Gigantic Strike", GiganticStrike_GrabStart.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, 20f, 0f, 1, 5f);
+            Register_Skill<BloodySmash_GrabStart>(secondaryFamily, typeof(BloodySmash_GrabStart), BloodySmash_GrabStart.m_skillName, BloodySmash_GrabStart.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, BloodySmash_GrabStart.BaseKiCost, 0f, 1, BloodySmash_GrabStart.SkillCooldown);
+            Register_Skill<GiganticStrike_GrabStart>(secondaryFamily, typeof(GiganticStrike_GrabStart), GiganticStrike_GrabStart.m_skillName, GiganticStrike_GrabStart.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, GiganticStrike_GrabStart.BaseKiCost, 0f, 1, GiganticStrike_GrabStart.SkillCooldown);
             
-            Register_Skill<EraserShotVolleySkill>(secondaryFamily, typeof(EraserShotVolleySkill), EraserShotVolleySkill.m_skillName, EraserShotVolleySkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, false, 15f, 0f, 1, 5f);
+            Register_Skill<EraserShotVolleySkill>(secondaryFamily, typeof(EraserShotVolleySkill), EraserShotVolleySkill.m_skillName, EraserShotVolleySkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, false, EraserShotVolleySkill.BaseKiCost, 0f, 1, EraserShotVolleySkill.SkillCooldown);
 
             // Utility
-            Register_Skill<GiganticChargeSkill>(utilityFamily, typeof(GiganticChargeSkill), "Gigantic Charge", GiganticChargeSkill.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, 20f, 0f, 1, 6f);
-            Register_Skill<BrolyKichargeSkill>(utilityFamily, typeof(BrolyKichargeSkill), "Ki Charge", BrolyKichargeSkill.GetSkillDescription(), BaseAssets.KiChargeSkillIcon, false, 0, 0f, 1, 8f);
+            Register_Skill<GiganticChargeSkill>(utilityFamily, typeof(GiganticChargeSkill), GiganticChargeSkill.SkillName, GiganticChargeSkill.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, GiganticChargeSkill.BaseKiCost, 0f, 1, GiganticChargeSkill.SkillCooldown);
+            Register_Skill<BrolyKichargeSkill>(utilityFamily, typeof(BrolyKichargeSkill), BrolyKichargeSkill.SkillName, BrolyKichargeSkill.GetSkillDescription(), BaseAssets.KiChargeSkillIcon, false, 0, 0f, 1, BrolyKichargeSkill.SkillCooldown);
             Register_Skill<EnergyShieldSkill>(utilityFamily, typeof(EnergyShieldSkill), EnergyShieldSkill.SkillName, EnergyShieldSkill.GetSkillDescription(), BaseAssets.UtilitySkillIcon, false, 0f, EnergyShieldSkill.KiPercentCost, 1, 8f);
             
             // Special
-            Register_Skill<EraserCannonSkill>(specialFamily, typeof(EraserCannonSkill), "Eraser Cannon", EraserCannonSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, 80f, 0f, 1, 10f);
-            Register_Skill<GiganticMeteorSkill>(specialFamily, typeof(GiganticMeteorSkill), "Gigantic Meteor", GiganticMeteorSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, 100f, 0f, 1, 10f);
+            Register_Skill<EraserCannonSkill>(specialFamily, typeof(EraserCannonSkill), EraserCannonSkill.SkillName, EraserCannonSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, EraserCannonSkill.BaseKiCost, 0f, 1, EraserCannonSkill.SkillCooldown);
+            Register_Skill<GiganticMeteorSkill>(specialFamily, typeof(GiganticMeteorSkill), GiganticMeteorSkill.SkillName, GiganticMeteorSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, GiganticMeteorSkill.BaseKiCost, 0f, 1, GiganticMeteorSkill.SkillCooldown);
             
             // Ultimates
             CharacterModSkillsHandler skillsHandler = characterPrefab.GetComponent<CharacterModSkillsHandler>();
             // Order here, along with the matching names in BrolyTransformationData, decides which
             // ultimate each transformation unlocks.
-            Register_Skill<GiganticClusterSkill>(skillsHandler.ultimate.skillFamily, typeof(GiganticClusterSkill), "Gigantic Cluster", GiganticClusterSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, 60f, 0f, 1, 10f);
-            Register_Skill<ExplosiveWaveSkill>(skillsHandler.ultimate.skillFamily, typeof(ExplosiveWaveSkill), ExplosiveWaveSkill.SkillName, ExplosiveWaveSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, 200f, 0f, 1, 10f);
-            Register_Skill<OmegaBlasterSkill>(skillsHandler.ultimate.skillFamily, typeof(OmegaBlasterSkill), "Omega Blaster", OmegaBlasterSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, 400f, 0f, 1, 10f);
-            Register_Skill<DoubleEraserCannonSkill>(skillsHandler.ultimate.skillFamily, typeof(DoubleEraserCannonSkill), "Double Eraser Cannon", DoubleEraserCannonSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, 80f, 0f, 1, 10f);
+            Register_Skill<GiganticClusterSkill>(skillsHandler.ultimate.skillFamily, typeof(GiganticClusterSkill), GiganticClusterSkill.SkillName, GiganticClusterSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, GiganticClusterSkill.BaseKiCost, 0f, 1, GiganticClusterSkill.SkillCooldown);
+            Register_Skill<ExplosiveWaveSkill>(skillsHandler.ultimate.skillFamily, typeof(ExplosiveWaveSkill), ExplosiveWaveSkill.SkillName, ExplosiveWaveSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, ExplosiveWaveSkill.BaseKiCost, 0f, 1, ExplosiveWaveSkill.SkillCooldown);
+            Register_Skill<OmegaBlasterSkill>(skillsHandler.ultimate.skillFamily, typeof(OmegaBlasterSkill), OmegaBlasterSkill.SkillName, OmegaBlasterSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, OmegaBlasterSkill.BaseKiCost, 0f, 1, OmegaBlasterSkill.SkillCooldown);
+            Register_Skill<DoubleEraserCannonSkill>(skillsHandler.ultimate.skillFamily, typeof(DoubleEraserCannonSkill), DoubleEraserCannonSkill.SkillName, DoubleEraserCannonSkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, true, DoubleEraserCannonSkill.BaseKiCost, 0f, 1, DoubleEraserCannonSkill.SkillCooldown);
         }
 
         protected override void OnCharacterDeath(GameObject characterGO) {

@@ -57,8 +57,7 @@ namespace NS_Broly
         void PushEnemiesAway()
         {
             Vector3 center = transform.position;
-            float pushRadius = EnemyPushRadius;
-            Collider[] hits = Physics.OverlapSphere(center, pushRadius, LayerIndex.entityPrecise.mask);
+            Collider[] hits = Physics.OverlapSphere(center, EnemyPushRadius, LayerIndex.entityPrecise.mask);
             // Tracks hurtbox groups so a body with several colliders is pushed only once per
             // update.
             List<HurtBoxGroup> processedGroups = new List<HurtBoxGroup>();

@@ -21,13 +21,13 @@ namespace NS_Broly {
                 default:
                     return "None";
                 case "TSuperSaiyanAType":
-                    return "Gigantic Cluster";
+                    return GiganticClusterSkill.SkillName;
                 case "TSuperSaiyanCType":
                     return ExplosiveWaveSkill.SkillName;
                 case "TLegendarySuperSaiyan":
-                    return "Omega Blaster";
+                    return OmegaBlasterSkill.SkillName;
                 case "TLegendarySuperSaiyan3":
-                    return "Double Eraser Cannon";
+                    return DoubleEraserCannonSkill.SkillName;
             }
         }
     }

@@ -20,9 +20,9 @@ namespace NS_Broly
 
         public static string GetSkillDescription()
         {
-            // The 20% shown here is a literal; the actual reduction lives in the buff and is not
-            // linked to this text.
-            return $"{MainPlugin.CreatePercentKiCostDescription(KiPercentCost)}\nForm an energy shield that protects you from attacks.\n{MainPlugin.ColorText("Blocks projectiles and reduces damage taken by " + KingUtil.MultToPercent(0.2f).ToString("n0") + "% for " + BuffDuration.ToString("0.#") + " seconds", "#03f4fc")}";
+            // The percentage shown is the buff's DamageReduction; the damage hook applies its own
+            // 0.8 multiplier.
+            return $"{MainPlugin.CreatePercentKiCostDescription(KiPercentCost)}\nForm an energy shield that protects you from attacks.\n{MainPlugin.ColorText("Blocks projectiles and reduces damage taken by " + KingUtil.MultToPercent(EnergyShieldBuff.DamageReduction).ToString("n0") + "% for " + BuffDuration.ToString("0.#") + " seconds", "#03f4fc")}";
         }
 
         public override void OnEnter()

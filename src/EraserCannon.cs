@@ -149,9 +149,9 @@ namespace NS_Broly
         {
             Quaternion aimRotation = Util.QuaternionSafeLookRotation(GetAimRayDirection());
 
-            // The prefab is looked up by its registered name, so it must match ProjectileName used
-            // in SetupProjectiles; if it is missing, only the camera shake plays.
-            GameObject projectilePrefab = ProjectileCatalog.GetProjectilePrefab(ProjectileCatalog.FindProjectileIndex("EraserCannonProjectile"));
+            // The prefab is looked up by the name SetupProjectiles registers; if it is missing, only
+            // the camera shake plays.
+            GameObject projectilePrefab = ProjectileCatalog.GetProjectilePrefab(ProjectileCatalog.FindProjectileIndex(EraserCannonSkill.ProjectileName));
             if (projectilePrefab != null)
             {
                 ProjectileManager.instance.FireProjectile(
@@ -167,7 +167,7 @@ namespace NS_Broly
                     EraserCannonSkill.ProjectileSpeed);
             }
 
-            NS_KingModUtilities.MainPlugin.CreateCameraShake(
+            MainPlugin.CreateCameraShake(
                 transform.position,
                 FireDelay,
                 50f,

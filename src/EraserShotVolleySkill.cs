@@ -61,7 +61,7 @@ namespace NS_Broly
 
         public static string GetSkillDescription() => string.Format(MainPlugin.CreateKiCostDescription(BaseKiCost.ToString()) + "\nFire a volley of energy blasts!\nDealing " + MainPlugin.CreateDamageDescription(GetDisplayBaseDamage()) + " for each one!\n");
 
-        public static string GetDisplayBaseDamage() => (400 * 1).ToString();
+        public static string GetDisplayBaseDamage() => 400.ToString();
 
         public override void OnEnter()
         {
@@ -138,7 +138,7 @@ namespace NS_Broly
                     origin,
                     rotation,
                     this.gameObject,
-                    (damageStat * 4f),
+                    (damageStat * kiblastBaseDamageMult),
                     1f,
                     Util.CheckRoll(this.critStat, base.characterBody.master),
                     DamageColorIndex.Default,

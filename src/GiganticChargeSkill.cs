@@ -205,11 +205,10 @@ namespace NS_Broly
                 return;
             }
 
-            float docked = m_additionalDashDuration;
             // Dash extension is capped by charge: total extra time lerps from 0 to 1.5s with
             // m_chargeRatio, minus what earlier hits already added. At ratio 0.5 the cap is 0.75s,
             // so three hits add 0.25s each and a fourth adds nothing.
-            float wanted = Mathf.Max(Mathf.Lerp(MinAdditionalDashTime, MaxAdditionalDashTime, m_chargeRatio) - docked, 0f);
+            float wanted = Mathf.Max(Mathf.Lerp(MinAdditionalDashTime, MaxAdditionalDashTime, m_chargeRatio) - m_additionalDashDuration, 0f);
             // Each hit adds at most one hit-stop length, so the frozen time is paid back to the
             // dash instead of shortening it.
             float extra = Mathf.Min(HitStopDuration, wanted);
@@ -332,8 +331,7 @@ namespace NS_Broly
             // The sphere sits 1.2 up and 2.5 ahead along the dash direction, radius 4, so it
             // reaches about 6.5 units forward.
             Vector3 hitCenter = transform.position + Vector3.up * 1.2f + m_moveDirection * HitForwardOffset;
-            float hitRadius = HitRadius;
-            Collider[] colliders = Physics.OverlapSphere(hitCenter, hitRadius, LayerIndex.entityPrecise.mask);
+            Collider[] colliders = Physics.OverlapSphere(hitCenter, HitRadius, LayerIndex.entityPrecise.mask);
             // Drops colliders behind the fighter on the horizontal plane. Colliders at almost the
             // same spot count as in front, since their direction cannot be normalized.
             bool IsInFront( Collider collider )
@@ -343,7 +341,7 @@ namespace NS_Broly
                 return vector.sqrMagnitude <= 0.0001f || Vector3.Dot(vector.normalized, m_moveDirection) >= 0f;
             }
             Collider[] collidersInFront = colliders.Where( IsInFront ).ToArray();
-            return ColliderDamage(collidersInFront, 5f);
+            return ColliderDamage(collidersInFront, DamageCoefficient);
         }
 
         private void FaceMoveDirection()

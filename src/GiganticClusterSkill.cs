@@ -49,7 +49,7 @@ namespace NS_Broly
         /// </summary>
         public static string GetDisplayBaseDamage()
         {
-            return ((float)300).ToString();
+            return 300f.ToString();
         }
 
         public override void OnEnter()

@@ -21,7 +21,7 @@ namespace NS_Broly
 
         public static string GetSkillDescription()
         {
-            return MainPlugin.CreateKiCostDescription(20f.ToString("n0"))
+            return MainPlugin.CreateKiCostDescription(BaseKiCost.ToString("n0"))
                 + "\nLunge forward and grab enemies, then throw them."
                 + "\nThrown enemies damage others as they pass through for "
                 + MainPlugin.CreateDamageDescription(GiganticStrike_Throw.GetDisplayPassDamage()) + "."

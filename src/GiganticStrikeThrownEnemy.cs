@@ -71,7 +71,7 @@ namespace NS_Broly
             }
             // Each living enemy takes at most one in-flight hit of 4 times damageStat; the thrown
             // body's own group is excluded from the start.
-            DamageOverlaps(m_position, 3.5f, 4f, DamageType.Generic, m_velocity.normalized * 400f, m_passedGroups);
+            DamageOverlaps(m_position, GiganticStrike_Throw.PassRadius, GiganticStrike_Throw.PassDamageMult, DamageType.Generic, m_velocity.normalized * 400f, m_passedGroups);
         }
 
         private bool Move(Vector3 displacement)
@@ -108,7 +108,7 @@ namespace NS_Broly
             m_hasLanded = true;
             DamageInfo damageInfo = new DamageInfo
             {
-                damage = m_damageStat * 8f,
+                damage = m_damageStat * GiganticStrike_Throw.LandingDamageMult,
                 attacker = m_attacker,
                 procCoefficient = 1f,
                 position = m_position,
@@ -126,7 +126,7 @@ namespace NS_Broly
             {
                 alreadyDamaged.Add(m_body.hurtBoxGroup);
             }
-            DamageOverlaps(m_position, 7f, 8f, DamageType.Stun1s, Vector3.down * 2000f, alreadyDamaged);
+            DamageOverlaps(m_position, GiganticStrike_Throw.LandingRadius, GiganticStrike_Throw.LandingDamageMult, DamageType.Stun1s, Vector3.down * 2000f, alreadyDamaged);
             EffectManager.SpawnEffect(LegacyResourcesAPI.Load<GameObject>("Prefabs/Effects/ImpactEffects/BeetleGuardGroundSlam"), new EffectData
             {
                 origin = m_position,

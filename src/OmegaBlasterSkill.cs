@@ -50,7 +50,7 @@ namespace NS_Broly
 
         public static string GetDisplayBaseDamage()
         {
-            return ((float)1500).ToString();
+            return 1500f.ToString();
         }
 
         public override void OnEnter()
@@ -136,7 +136,7 @@ namespace NS_Broly
 
             // DestroyChargeFX can be reached from both the timer and OnExit; nulling the field
             // makes the second call a no-op.
-            EntityStates.EntityState.Destroy(m_chargeFX);
+            Destroy(m_chargeFX);
             m_chargeFX = null;
         }
 
