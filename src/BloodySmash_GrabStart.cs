@@ -19,7 +19,7 @@ namespace NS_Broly
     {
         public const float SkillCooldown = 5f;
 
-        public const string m_skillName = "Bloody Smash";
+        public const string SkillName = "Bloody Smash";
 
         public const float BaseKiCost = 20f;
 

@@ -140,17 +140,17 @@ namespace NS_Broly {
             base.SetupAIDrivers(ref characterMasterGO);
 
             // Eraser shot AI
-            ModAISkillDriver eraserShotAISkillDriver = CreateRangedAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, EraserShotVolleySkill.m_skillName);
+            ModAISkillDriver eraserShotAISkillDriver = CreateRangedAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, EraserShotVolleySkill.SkillName);
             // Keeps the AI from firing the volley at point-blank range, under 10 units.
             eraserShotAISkillDriver.minDistance = 10;
             
             // Secondary Attacks
-            ModAISkillDriver brolySecondarySmashAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, BloodySmash_GrabStart.m_skillName);
+            ModAISkillDriver brolySecondarySmashAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, BloodySmash_GrabStart.SkillName);
             // Abstain means the driver picks the situation but never presses the button, so the AI
             // does not use these grabs.
             brolySecondarySmashAISkillDriver.buttonPressType = AISkillDriver.ButtonPressType.Abstain;
             
-            ModAISkillDriver giganticStrikeAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, GiganticStrike_GrabStart.m_skillName);
+            ModAISkillDriver giganticStrikeAISkillDriver = CreateMeleeAISkillDriver(ref characterMasterGO, SkillSlot.Secondary, GiganticStrike_GrabStart.SkillName);
             giganticStrikeAISkillDriver.buttonPressType = AISkillDriver.ButtonPressType.Abstain;
 
             // Utility AI
@@ -184,13 +184,13 @@ namespace NS_Broly {
             SkillFamily specialFamily = locator.special.skillFamily;
 
             // Primary
-            Register_Skill<BrolyMeleeStrikeSkill>(primaryFamily, typeof(BrolyMeleeStrikeSkill), BrolyMeleeStrikeSkill.m_skillName, BrolyMeleeStrikeSkill.GetSkillDescription(), BaseAssets.MeleeStrikeSkillIcon);
+            Register_Skill<BrolyMeleeStrikeSkill>(primaryFamily, typeof(BrolyMeleeStrikeSkill), BrolyMeleeStrikeSkill.SkillName, BrolyMeleeStrikeSkill.GetSkillDescription(), BaseAssets.MeleeStrikeSkillIcon);
 
             // Secondary
-            Register_Skill<BloodySmash_GrabStart>(secondaryFamily, typeof(BloodySmash_GrabStart), BloodySmash_GrabStart.m_skillName, BloodySmash_GrabStart.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, BloodySmash_GrabStart.BaseKiCost, 0f, 1, BloodySmash_GrabStart.SkillCooldown);
-            Register_Skill<GiganticStrike_GrabStart>(secondaryFamily, typeof(GiganticStrike_GrabStart), GiganticStrike_GrabStart.m_skillName, GiganticStrike_GrabStart.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, GiganticStrike_GrabStart.BaseKiCost, 0f, 1, GiganticStrike_GrabStart.SkillCooldown);
+            Register_Skill<BloodySmash_GrabStart>(secondaryFamily, typeof(BloodySmash_GrabStart), BloodySmash_GrabStart.SkillName, BloodySmash_GrabStart.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, BloodySmash_GrabStart.BaseKiCost, 0f, 1, BloodySmash_GrabStart.SkillCooldown);
+            Register_Skill<GiganticStrike_GrabStart>(secondaryFamily, typeof(GiganticStrike_GrabStart), GiganticStrike_GrabStart.SkillName, GiganticStrike_GrabStart.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, GiganticStrike_GrabStart.BaseKiCost, 0f, 1, GiganticStrike_GrabStart.SkillCooldown);
             
-            Register_Skill<EraserShotVolleySkill>(secondaryFamily, typeof(EraserShotVolleySkill), EraserShotVolleySkill.m_skillName, EraserShotVolleySkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, false, EraserShotVolleySkill.BaseKiCost, 0f, 1, EraserShotVolleySkill.SkillCooldown);
+            Register_Skill<EraserShotVolleySkill>(secondaryFamily, typeof(EraserShotVolleySkill), EraserShotVolleySkill.SkillName, EraserShotVolleySkill.GetSkillDescription(), BaseAssets.EnergySkillIcon, false, EraserShotVolleySkill.BaseKiCost, 0f, 1, EraserShotVolleySkill.SkillCooldown);
 
             // Utility
             Register_Skill<GiganticChargeSkill>(utilityFamily, typeof(GiganticChargeSkill), GiganticChargeSkill.SkillName, GiganticChargeSkill.GetSkillDescription(), BaseAssets.MeleeSkillIcon, false, GiganticChargeSkill.BaseKiCost, 0f, 1, GiganticChargeSkill.SkillCooldown);

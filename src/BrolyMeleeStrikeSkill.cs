@@ -8,7 +8,7 @@ namespace NS_Broly {
     /// </summary>
     public class BrolyMeleeStrikeSkill : MeleeStrikeSkill {
         public const float SkillCooldown = 1f;
-        public new const string m_skillName = "Gigantic Strike";
+        public new const string SkillName = "Gigantic Strike";
 
         public static new string GetSkillDescription() {
             return MeleeStrikeSkill.GetBaseSkillDescription();

@@ -29,11 +29,11 @@ namespace NS_Broly
     {
         public const float SkillCooldown = 5f;
 
-        public static string m_skillName = "Eraser Shot Volley";
+        public static string SkillName = "Eraser Shot Volley";
 
         public const string KiblastProjectileName = "EraserShotVolleyProjectile";
 
-        public const float kibastCollisionRadius = 1f;
+        public const float kiblastCollisionRadius = 1f;
 
         public const float kiblastBaseDamageMult = 4f;
 
@@ -71,7 +71,7 @@ namespace NS_Broly
                 m_skillAttackSpeedCap = 8f;
                 m_allowHover = true;
                 m_currentAnimDuration = GetAnimationTime(animationName_kiblast);
-                MainPlugin.DebugLog(string.Format("Duration of {0} : {1}", m_skillName, m_currentAnimDuration));
+                MainPlugin.DebugLog(string.Format("Duration of {0} : {1}", SkillName, m_currentAnimDuration));
                 m_shootTimerDatas.Clear();
 
                 // Five shots at fixed fractions of the clip, alternating right, left, right, left,

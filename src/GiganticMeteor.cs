@@ -103,7 +103,7 @@ namespace NS_Broly
         /// <summary>
         /// The same name is used to remove the bundle in OnExit; the two must stay equal.
         /// </summary>
-        public const string m_bsbName = "GiganticMeteorStart";
+        public const string BonusStatBundleName = "GiganticMeteorStart";
 
         private Transform m_shootingBoneTransform;
         private bool m_hasFired;
@@ -140,7 +140,7 @@ namespace NS_Broly
                 m_allowHover = true;
                 StartAimMode(m_animDuration);
 
-                BonusStatBundle bsb = new BonusStatBundle(m_bsbName, null, 0f);
+                BonusStatBundle bsb = new BonusStatBundle(BonusStatBundleName, null, 0f);
 
                 BonusStat s0 = new BonusStat();
                 s0.focusType = "moveSpeed";
@@ -219,7 +219,7 @@ namespace NS_Broly
                 ResetMainStateMovement();
                 m_characterModelSwap.SetChestTargetLookAt(Vector3.zero);
 
-                string bsbName = m_bsbName;
+                string bsbName = BonusStatBundleName;
                 GetBonusStatHandler().RemoveBonusStatBundle(ref bsbName); //removes bonus stat, just in case
             }
 

@@ -16,7 +16,7 @@ namespace NS_Broly
     /// </summary>
     public class GiganticStrike_GrabStart : BloodySmash_GrabStart
     {
-        public const string m_skillName = "Gigantic Strike";
+        public new const string SkillName = "Gigantic Strike";
         public const string StartAnimStateName = "Gigantic_Strike_Skill_Start";
 
         public static string GetSkillDescription()

@@ -28,8 +28,8 @@ namespace NS_Broly {
 
         private Timer m_cameraTimer;
         private Timer m_firstEffectTimer;
-        private Timer m_explosionTime;
-        private Timer m_ppTime;
+        private Timer m_explosionTimer;
+        private Timer m_ppTimer;
 
         private GameObject m_explosionFX;
 
@@ -51,12 +51,12 @@ namespace NS_Broly {
             m_firstEffectTimer = new Timer(STARTING_EFFECT_TIME, PlayFirstEffect, null, null);
             m_firstEffectTimer.Restart();
 
-            m_explosionTime = new Timer(STARTING_EXPLOSION_TIME, PlayFirstExplosionEffect, null, null);
-            m_explosionTime.Restart();
+            m_explosionTimer = new Timer(STARTING_EXPLOSION_TIME, PlayFirstExplosionEffect, null, null);
+            m_explosionTimer.Restart();
 
             // This timer is not started until the explosion. Its tick callback drives the colour
             // grade over 2 seconds.
-            m_ppTime = new Timer(COLOR_GRADE_TIME, null, null, UpdatePPEffects);
+            m_ppTimer = new Timer(COLOR_GRADE_TIME, null, null, UpdatePPEffects);
 
             GetNetworkHandler().PlaySoundNetworked(gameObject, SOUND_ID_TO_PLAY, 100, true);
 
@@ -82,12 +82,12 @@ namespace NS_Broly {
 
             m_cameraTimer.Update(Time.deltaTime);
             m_firstEffectTimer.Update(Time.deltaTime);
-            m_explosionTime.Update(Time.deltaTime);
+            m_explosionTimer.Update(Time.deltaTime);
 
-            m_ppTime.Update(Time.deltaTime);
+            m_ppTimer.Update(Time.deltaTime);
 
             // The explosion grows linearly, by 1 unit of scale per second at the default rate.
-            if (m_explosionTime.HasElapsed() && m_explosionFX != null) {
+            if (m_explosionTimer.HasElapsed() && m_explosionFX != null) {
                 CharacterModSkillState.ScaleFxViaParticleEffectScaler(m_explosionFX, m_currentExplosionScale);
                 m_currentExplosionScale += EXPLOSION_SCALING_PER_SECOND * Time.deltaTime;
             }
@@ -115,7 +115,7 @@ namespace NS_Broly {
 
             // t rises from 0 to 1 over COLOR_GRADE_TIME. Exposure peaks at 80 at t = 0.5, then
             // fades while saturation drops to -75.
-            float t = m_ppTime.GetRatioInverse();
+            float t = m_ppTimer.GetRatioInverse();
 
             float hue = 33f;
             float saturation = 0f;
@@ -171,7 +171,7 @@ namespace NS_Broly {
             FullscreenColorGrade.Begin(m_explosionFX);
             GetNetworkHandler().PlaySoundNetworked(gameObject, BaseSounds.explosion_1);
 
-            m_ppTime.Restart();
+            m_ppTimer.Restart();
 
             // Jumps the camera to 4 times its distance at the blast; later Updates return it to
             // the zoom scale.
