@@ -35,7 +35,7 @@ namespace BrolyZMod.Tests
             Where(b => b != null && b.teamComponent.teamIndex == TeamIndex.Monster).OrderBy(b => System.Math.Abs(b.transform.position.z - z)).First();
 
         [Fact]
-        public void Job17_FormsPlayTheirCutscenesFirstThenInstant()
+        public void FormsPlayTheirCutscenesFirstThenInstant()
         {
             Start("broly 0 0 0", "enemy Titan 0 0 30", "enemy Lemurian 0 0 40");
             var l = Do("transform Super Saiyan A Type");
@@ -81,7 +81,7 @@ namespace BrolyZMod.Tests
         }
 
         [Fact]
-        public void Job18_EachFormUnlocksItsUltimate()
+        public void EachFormUnlocksItsUltimate()
         {
             Start("broly 0 0 0");
             Assert.Equal("none", Ultimate());
@@ -98,7 +98,7 @@ namespace BrolyZMod.Tests
         }
 
         [Fact]
-        public void Job12_ExplosiveWaveGrowsAndHitsAroundTheFighter()
+        public void ExplosiveWaveGrowsAndHitsAroundTheFighter()
         {
             Start("broly 0 0 0", "enemy Titan 0 0 5", "enemy Titan 0 0 20", "transform Super Saiyan C Type", "wait 2", "press ultimate");
             CharacterBody near = Enemy(5), far = Enemy(20);
