@@ -17,13 +17,9 @@ namespace NS_Broly
     [BepInDependency("com.Talnetix.KingModUtilities", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency("com.bepis.r2api", BepInDependency.DependencyFlags.HardDependency)]
 
-    [BepInPlugin("com.Talnetix.BrolyZMod", MOD_NAME, "1.0.1")]
+    [BepInPlugin(MOD_UID, MOD_NAME, "1.0.1")]
     public class BrolyCharacterMainPlugin : BaseUnityPlugin
     {
-        /// <summary>
-        /// MOD_UID must stay equal to the GUID string in the BepInPlugin attribute, since the
-        /// attribute repeats it as a literal.
-        /// </summary>
         public const string MOD_NAME = "BrolyZMod";
         public const string MOD_UID = "com.Talnetix.BrolyZMod";
 
