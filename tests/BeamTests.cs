@@ -64,11 +64,11 @@ namespace BrolyZMod.Tests
             s.Do("release special");
             s.Do("wait 0.1");
             string[] beam = Game.Lines("beam BrolyBody(Clone): ").Single().Split(' ');
-            float F(int i) => float.Parse(beam[i].TrimEnd(',', 'x'), CultureInfo.InvariantCulture);
-            float charge = (F(3) - 60f) / 30f;
+            float Number(int wordIndex) => float.Parse(beam[wordIndex].TrimEnd(',', 'x'), CultureInfo.InvariantCulture);
+            float charge = (Number(3) - 60f) / 30f;
             Assert.True(charge > 1f);
-            Assert.Equal(1.2f + 0.33f * charge, F(5), 2);
-            Assert.Equal(20f + 10f * charge, F(6), 1);
+            Assert.Equal(1.2f + 0.33f * charge, Number(5), 2);
+            Assert.Equal(20f + 10f * charge, Number(6), 1);
             Assert.EndsWith("for 1.5s", Game.Log.Last(l => l.StartsWith("beam ")));
             Assert.Contains("animation BrolyModel layer 1: Gigantic_Meteor_Skill_2", Game.Log);
             Assert.Contains("effect spawned GiganticMeteorBeamFX at (0, 1, 0)", Game.Log);

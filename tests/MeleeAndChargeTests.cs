@@ -39,8 +39,8 @@ namespace BrolyZMod.Tests
             }, clips);
             Assert.Equal(9, Game.Lines("damage BrolyBody(Clone) -> TitanBody(Clone): 26 ").Count());
             Assert.Equal(9, Game.Lines("hip lock BrolyBody(Clone): on").Count());
-            Assert.Equal(8, Game.Lines("sound 1000001 on BrolyBody(Clone)").Count());
-            Assert.Single(Game.Lines("sound 1000002 on BrolyBody(Clone)"));
+            Assert.Equal(8, Game.Lines($"sound {BaseSounds.primary_swing_0} on BrolyBody(Clone)").Count());
+            Assert.Single(Game.Lines($"sound {BaseSounds.primary_swing_1} on BrolyBody(Clone)"));
         }
 
         [Fact]

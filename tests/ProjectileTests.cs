@@ -14,8 +14,8 @@ namespace BrolyZMod.Tests
     {
         static float[] Vec(string line)
         {
-            string s = line.Substring(line.IndexOf("toward (") + 8);
-            return s.Substring(0, s.IndexOf(')')).Split(", ").Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            string tail = line.Substring(line.IndexOf("toward (") + 8);
+            return tail.Substring(0, tail.IndexOf(')')).Split(", ").Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         }
 
         [Fact]
@@ -69,7 +69,7 @@ namespace BrolyZMod.Tests
                 Assert.Contains(", damage 39", shot);
                 Assert.InRange(float.Parse(shot.Substring(shot.LastIndexOf(' ') + 1), System.Globalization.CultureInfo.InvariantCulture), 60f, 80f);
             }
-            Assert.Contains("sound 1672680006 on BrolyBody(Clone)", Game.Log);
+            Assert.Contains($"sound {BrolySounds.brl_gigantic_cluster_fire} on BrolyBody(Clone)", Game.Log);
             Assert.Contains(Game.Log, l => l.StartsWith("effect spawned EraserShotVolleyFireFX"));
             s.Wait(0.5f);
             Assert.Contains(Game.Log, l => l.StartsWith("projectile exploded GiganticClusterProjectile") && l.EndsWith("radius 3"));
@@ -91,7 +91,7 @@ namespace BrolyZMod.Tests
             finally { prefab.name = GiganticClusterSkill.ProjectileName; }
             Assert.Contains("state BrolyBody(Clone) Weapon: GiganticClusterSkill", Game.Log);
             Assert.Empty(Game.Lines("projectile fired"));
-            Assert.DoesNotContain("sound 1672680006 on BrolyBody(Clone)", Game.Log);
+            Assert.DoesNotContain($"sound {BrolySounds.brl_gigantic_cluster_fire} on BrolyBody(Clone)", Game.Log);
             Assert.Empty(Game.Lines("effect spawned EraserShotVolleyFireFX"));
         }
 
@@ -103,9 +103,9 @@ namespace BrolyZMod.Tests
             s.Do("press ultimate");
             s.Wait(1.45f);
             Assert.Contains("effect spawned OmegaBlasterChargeFX at (-0.4, 2, 0.6) for 2s", Game.Log);
-            Assert.DoesNotContain("sound 1845461615 on BrolyBody(Clone)", Game.Log);
+            Assert.DoesNotContain($"sound {BrolySounds.brl_omega_blaster_laugh_voices} on BrolyBody(Clone)", Game.Log);
             s.Wait(0.1f);
-            Assert.Contains("sound 1845461615 on BrolyBody(Clone)", Game.Log);
+            Assert.Contains($"sound {BrolySounds.brl_omega_blaster_laugh_voices} on BrolyBody(Clone)", Game.Log);
             Assert.Empty(Game.Lines("projectile fired"));
             s.Wait(0.5f);
             Assert.Contains("projectile fired OmegaBlasterProjectile by BrolyBody(Clone) at (-0.4, 2, 2.1) toward (0, 0, 1), damage 195, speed 20", Game.Log);
@@ -119,7 +119,7 @@ namespace BrolyZMod.Tests
             Assert.Contains(Game.Log.Take(exploded), l => l == "zap (Tesla) OmegaBlasterProjectile -> LemurianBody(Clone)");
             Assert.Contains(Game.Log.Take(exploded), l => l.StartsWith("damage BrolyBody(Clone) -> ") && l.EndsWith(": 19.5 (Generic), health 60.5"));
             Assert.Contains("damage BrolyBody(Clone) -> LemurianBody(Clone): 195 (Generic), health 0", Game.Log.Skip(exploded));
-            Assert.Contains("sound 1000007 on OmegaBlasterProjectile", Game.Log.Skip(exploded));
+            Assert.Contains($"sound {BaseSounds.explosion_0} on OmegaBlasterProjectile", Game.Log.Skip(exploded));
             Assert.Contains(Game.Log.Skip(exploded), l => l.StartsWith("camera shake at (-0.4, 2, ") && l.EndsWith("amplitude 2, frequency 180, 1.5s, radius 150"));
         }
 

@@ -61,11 +61,8 @@ namespace NS_KingModUtilities
             }
         }
 
-        private static readonly Dictionary<string, CharacterSkinDefinition[]> s_skins = new Dictionary<string, CharacterSkinDefinition[]>();
-
         public static void Register(string characterName, CharacterSkinDefinition[] skins)
         {
-            s_skins[characterName] = skins;
             Debug.Log($"skins {characterName}: {string.Join(", ", skins.Select(s => $"{s.name} {MainPlugin.ColorToHex(s.color)}"))}");
         }
     }
@@ -76,7 +73,6 @@ namespace NS_KingModUtilities
     public abstract class CharacterRegistrationBase
     {
         protected string m_cachedCharacterName;
-        private static readonly List<CharacterRegistrationBase> s_registrations = new List<CharacterRegistrationBase>();
 
         protected abstract CharacterSkinCatalog.CharacterSkinDefinition[] GetSkinDefinitions();
         protected abstract void RegisterKiHandler(GameObject mainBody);
@@ -148,7 +144,6 @@ namespace NS_KingModUtilities
             ContentAddition.AddBody(body);
             ContentAddition.AddMaster(master);
             ContentAddition.AddSurvivorDef(characterData.SurvivorDef);
-            s_registrations.Add(this);
             SetupHooks();
             MainPlugin.DebugLog($"{characterName} registered");
         }

@@ -14,12 +14,12 @@ namespace NS_KingModUtilities
     {
         protected int m_skinCount = 1;
         private readonly List<(Transform model, int skinCount)> m_models = new List<(Transform, int)>();
-        private int m_activeModel = -1;
+        private int m_activeModelIndex = -1;
         private Vector3 m_chestTarget;
         private bool m_hipLocked;
         private Vector3 m_hipLockOffset;
 
-        public Transform activeModel => m_activeModel >= 0 ? m_models[m_activeModel].model : null;
+        public Transform activeModel => m_activeModelIndex >= 0 ? m_models[m_activeModelIndex].model : null;
 
         protected abstract GameObject GetCharacterAssetPrefab();
         public abstract Vector3 GetFlightHipRotationVector(Vector3 moveDir);
@@ -50,9 +50,9 @@ namespace NS_KingModUtilities
         /// <summary>Shows that model, hides the others and hands its Animator to the body's direction.</summary>
         public void SetActiveModel(int index)
         {
-            if (index < 0 || index >= m_models.Count || index == m_activeModel)
+            if (index < 0 || index >= m_models.Count || index == m_activeModelIndex)
                 return;
-            m_activeModel = index;
+            m_activeModelIndex = index;
             for (int i = 0; i < m_models.Count; i++)
                 m_models[i].model.gameObject.SetActive(i == index);
             Animator animator = DetermineAnimator(m_models[index].model);
@@ -64,7 +64,7 @@ namespace NS_KingModUtilities
 
         protected virtual void OnDisplayModelEnter()
         {
-            Animator animator = m_activeModel >= 0 ? DetermineAnimator(m_models[m_activeModel].model) : null;
+            Animator animator = m_activeModelIndex >= 0 ? DetermineAnimator(m_models[m_activeModelIndex].model) : null;
             animator?.Play("Display");
         }
 
@@ -116,16 +116,16 @@ namespace NS_KingModUtilities
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            SetStateOnHurt stun = gameObject.GetComponent<SetStateOnHurt>();
-            if (stun != null)
-                stun.canBeStunned = m_canBeStunned;
+            SetStateOnHurt stunOnHurt = gameObject.GetComponent<SetStateOnHurt>();
+            if (stunOnHurt != null)
+                stunOnHurt.canBeStunned = m_canBeStunned;
         }
 
         public override void OnExit()
         {
-            SetStateOnHurt stun = gameObject.GetComponent<SetStateOnHurt>();
-            if (stun != null)
-                stun.canBeStunned = true;
+            SetStateOnHurt stunOnHurt = gameObject.GetComponent<SetStateOnHurt>();
+            if (stunOnHurt != null)
+                stunOnHurt.canBeStunned = true;
             while (m_gravityDisables > 0)
                 RemoveGravityDisableCounter();
             GetBonusStatHandler()?.OnStateExit(this);
@@ -219,7 +219,7 @@ namespace NS_KingModUtilities
         public void ResetMainStateMovement() => characterMotor.moveDirection = Vector3.zero;
 
         /// <summary>Hits each enemy body among the colliders once, for damageMult times the damage stat.</summary>
-        public bool ColliderDamage(Collider[] colliders, float damageMult, float procCoefficient = 1f, float force = 0f, RoR2.DamageType damageType = RoR2.DamageType.Generic,
+        public bool ColliderDamage(Collider[] colliders, float damageMult, float procCoefficient = 1f, float force = 0f, DamageType damageType = DamageType.Generic,
             Vector3 forceDirection = default, List<HurtBoxGroup> ignoreHurtBoxGroups = null)
         {
             var hit = new List<HealthComponent>();

@@ -258,8 +258,8 @@ namespace NS_KingModUtilities
                 s_hooked = true;
                 On.RoR2.HealthComponent.TakeDamage += (orig, self, damageInfo) =>
                 {
-                    EntityStateMachine body = EntityStateMachine.FindByCustomName(self.gameObject, "Body");
-                    if (body?.state is TransformationCutsceneState cutscene && cutscene.m_invulnerableForMainTransformation)
+                    EntityStateMachine bodyMachine = EntityStateMachine.FindByCustomName(self.gameObject, "Body");
+                    if (bodyMachine?.state is TransformationCutsceneState cutscene && cutscene.m_invulnerableForMainTransformation)
                         damageInfo.rejected = true;
                     orig(self, damageInfo);
                 };

@@ -316,8 +316,8 @@ namespace RoR2
         {
             if (!canBeStunned)
                 return;
-            EntityStateMachine body = EntityStateMachine.FindByCustomName(gameObject, "Body");
-            if (body != null && body.SetInterruptState(new StunState { stunDuration = duration }, InterruptPriority.Pain))
+            EntityStateMachine bodyMachine = EntityStateMachine.FindByCustomName(gameObject, "Body");
+            if (bodyMachine != null && bodyMachine.SetInterruptState(new StunState { stunDuration = duration }, InterruptPriority.Pain))
             {
                 EntityStateMachine.FindByCustomName(gameObject, "Weapon")?.SetInterruptState(new Idle(), InterruptPriority.Pain);
                 Debug.Log($"stun {name} for {duration:0.##}s");

@@ -109,17 +109,17 @@ namespace RoR2
         {
             if (!alive)
                 return;
-            string attacker = damageInfo.attacker != null ? damageInfo.attacker.name : "world";
+            string attackerName = damageInfo.attacker != null ? damageInfo.attacker.name : "world";
             if (damageInfo.rejected)
             {
-                Debug.Log($"damage rejected {attacker} -> {name}");
+                Debug.Log($"damage rejected {attackerName} -> {name}");
                 return;
             }
             float armor = (damageInfo.damageType.damageType & DamageType.BypassArmor) != 0 ? 0f : body?.armor ?? 0f;
             float amount = damageInfo.damage * (damageInfo.crit ? 2f : 1f);
             amount *= armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor);
             health = Mathf.Max(0f, health - amount);
-            Debug.Log($"damage {attacker} -> {name}: {amount:0.##} ({damageInfo.damageType}{(damageInfo.crit ? ", crit" : "")}), health {health:0.##}");
+            Debug.Log($"damage {attackerName} -> {name}: {amount:0.##} ({damageInfo.damageType}{(damageInfo.crit ? ", crit" : "")}), health {health:0.##}");
             if (damageInfo.force != Vector3.zero)
                 GetComponent<CharacterMotor>()?.ApplyForceImpulse(new PhysForceInfo { force = damageInfo.force });
             if ((damageInfo.damageType.damageType & DamageType.Stun1s) != 0 && alive)

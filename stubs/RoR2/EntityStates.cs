@@ -46,8 +46,8 @@ namespace EntityStates
 
         public static void Destroy(UnityEngine.Object obj)
         {
-            if (obj is GameObject destroyed && destroyed)
-                Debug.Log($"destroyed {destroyed.name}");
+            if (obj is GameObject target && target)
+                Debug.Log($"destroyed {target.name}");
             UnityEngine.Object.Destroy(obj);
         }
 

@@ -136,7 +136,7 @@ namespace RoR2.Projectile
         public int attackFireCount = 1;
         public float attackRange = 20f;
         public float damageCoefficient = 1f;
-        public RoR2.Orbs.LightningOrb.LightningType lightningType = RoR2.Orbs.LightningOrb.LightningType.Ukulele;
+        public Orbs.LightningOrb.LightningType lightningType = Orbs.LightningOrb.LightningType.Ukulele;
         private float m_attackTimer;
 
         private void FixedUpdate()

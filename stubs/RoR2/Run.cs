@@ -29,7 +29,7 @@ namespace RoR2.CharacterAI
     {
         public float decisionInterval = 0.2f;
         private float m_decisionTimer;
-        private AISkillDriver m_current;
+        private AISkillDriver m_currentDriver;
 
         private void FixedUpdate()
         {
@@ -54,9 +54,9 @@ namespace RoR2.CharacterAI
             float distance = toTarget.magnitude;
             input.aimDirection = (target.corePosition - input.aimOrigin).normalized;
             AISkillDriver driver = GetComponents<AISkillDriver>().FirstOrDefault(d => Fits(d, body, distance));
-            if (driver != m_current && driver != null)
+            if (driver != m_currentDriver && driver != null)
                 Debug.Log($"AI {body.name} uses driver {driver.customName} at {distance:0.#}");
-            m_current = driver;
+            m_currentDriver = driver;
             if (driver == null)
                 return;
             if (driver.buttonPressType != AISkillDriver.ButtonPressType.Abstain)
@@ -177,13 +177,10 @@ namespace EntityStates.Huntress { public class BaseArrowBarrage : EntityState { 
 /// <summary>Game stand-in for the sound engine the game posts its events to.</summary>
 public static class AkSoundEngine
 {
-    private static readonly List<string> s_banks = new List<string>();
-
     public static void PostEvent(uint eventId, GameObject gameObject) => Debug.Log($"sound {eventId} on {(gameObject != null ? gameObject.name : "none")}");
 
     public static bool LoadBank(byte[] data, string name)
     {
-        s_banks.Add(name);
         Debug.Log($"sound bank loaded {name} ({data.Length} bytes)");
         return true;
     }

@@ -24,7 +24,6 @@ namespace UnityEngine
     {
         /// <summary>Clip lengths of the controller, by clip name.</summary>
         public Dictionary<string, float> clipLengths = new Dictionary<string, float>();
-        private readonly Dictionary<int, string> m_layerStates = new Dictionary<int, string>();
         private float m_speed = 1f;
 
         /// <summary>Playback speed; 0 pauses the animation.</summary>
@@ -43,7 +42,6 @@ namespace UnityEngine
 
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = 0)
         {
-            m_layerStates[layer] = stateName;
             Debug.Log($"animation {name} layer {layer}: {stateName}");
         }
 

@@ -45,9 +45,9 @@ namespace UnityEngine
         {
             float half = Mathf.Max(0f, height * 0.5f - radius);
             Vector3 middle = worldCenter;
-            Vector3 axis = new Vector3(middle.x, Mathf.Clamp(position.y, middle.y - half, middle.y + half), middle.z);
-            Vector3 offset = position - axis;
-            return offset.magnitude <= radius ? position : axis + offset.normalized * radius;
+            Vector3 axisPoint = new Vector3(middle.x, Mathf.Clamp(position.y, middle.y - half, middle.y + half), middle.z);
+            Vector3 offset = position - axisPoint;
+            return offset.magnitude <= radius ? position : axisPoint + offset.normalized * radius;
         }
     }
 
